@@ -1,0 +1,28 @@
+using IxnoNix.Core;
+using IxnoNix.Framework.Data;
+using IxnoNix.Framework.Utils;
+using BeatEmUpGame.Audio;
+using IxnoNix.Framework;
+using BeatEmUpGame.Data;
+using BeatEmUpGame.GameStates;
+
+
+
+namespace BeatEmUpGame.GameUI
+{
+    class VsSettingsMenu : GameCascadeMenu
+    {
+
+        protected override void InitializeComponent()
+        {
+            AddHeader("GAMEPLAY_SETTINGS", "", "", "");
+
+            AddSpeedSelector();
+
+            AddDoneButton("GO_FOR_IT");
+
+            AutoCenter();
+            Y += 32; //offset
+        }
+    }
+}

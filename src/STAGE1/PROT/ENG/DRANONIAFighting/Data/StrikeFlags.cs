@@ -1,0 +1,6 @@
+namespace BeatEmUpGame.Data {
+	public enum StrikeFlags {
+		UNBLOCKABLE,
+        ENABLED_AIR_RECOVERY
+	}
+}
