@@ -1,0 +1,10 @@
+namespace IxnoNix.Framework
+{
+    public interface IMusic : IAudioPlayback
+    {
+        void Pause();
+        void Resume();
+
+        IMusic GetBaseMusic();
+    }
+}

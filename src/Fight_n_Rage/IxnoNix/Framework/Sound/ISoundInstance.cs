@@ -1,0 +1,6 @@
+namespace IxnoNix.Framework
+{
+    public interface ISoundInstance : IAudioPlayback
+    {
+    }
+}

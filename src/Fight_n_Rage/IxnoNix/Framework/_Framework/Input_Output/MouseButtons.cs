@@ -1,0 +1,4 @@
+namespace IxnoNix.Framework
+{
+    public enum MouseButtons { Left, Right, Middle, XButton1, XButton2 }
+}

@@ -1,0 +1,4 @@
+namespace IxnoNix.Framework
+{
+    public enum AXIS_SPECIFICS { TOP, BOTTOM, LEFT, RIGHT, TOP_LEFT, TOP_RIGHT, BOTTOM_LEFT, BOTTOM_RIGHT, CENTER }
+}

@@ -1,0 +1,4 @@
+namespace IxnoNix.Framework
+{
+    public enum BLEND_MODE { NORMAL, ADD, MULTIPLY }
+}

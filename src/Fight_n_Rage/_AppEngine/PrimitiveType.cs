@@ -1,0 +1,4 @@
+namespace IxnoNix.Framework
+{
+    public enum PrimitiveType { Point, Line, LineLoop, TriangleFrame, Quads }
+}

@@ -1,0 +1,4 @@
+namespace IxnoNix.Framework
+{
+    public enum TextureAddressingMode { CLAMP, Wrap }
+}
