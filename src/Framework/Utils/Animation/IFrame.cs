@@ -1,0 +1,7 @@
+namespace IxnoNix.Framework.Utils.Animation
+{
+    public interface IFrame
+    {
+        int Duration { get; }
+    }
+}

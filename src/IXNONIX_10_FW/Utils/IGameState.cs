@@ -1,0 +1,9 @@
+using System;
+
+namespace IxnoNix.Framework.Utils
+{
+    public interface IGameState : IUpdateable, IRendereable, IDisposable
+    {
+        void Initialize();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxnoNix.Framework.Utils
+{
+    public interface IRendereable
+    {
+        void Render(float aDeltaTime);
+    }
+}

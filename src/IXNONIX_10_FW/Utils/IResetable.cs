@@ -1,0 +1,7 @@
+namespace IxnoNix.Framework.Utils
+{
+    public interface IResetable
+    {
+        void Reset();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxnoNix.Framework.Utils
+{
+    public interface IUpdateable
+    {
+        void Update(float aDeltaTime);
+    }
+}
