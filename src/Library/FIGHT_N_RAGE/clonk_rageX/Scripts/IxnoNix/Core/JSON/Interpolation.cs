@@ -30,18 +30,18 @@ namespace IxnoNix.Core
             return 1 - EaseInOutQuad(aX);
         }
 
-        public static float EaseInQuad(float aX)
+        public static float EaseInQuad(this float aX)
         {
             return aX * aX;
         }        
         
-        public static float EaseOutQuad(float aX)
+        public static float EaseOutQuad(this float aX)
         {
             aX = 1 - aX;
             return 1 - aX * aX;
         }
 
-        public static float EaseInOutQuad(float aX)
+        public static float EaseInOutQuad(this float aX)
         {
             if(aX < 0.5f)
             {
@@ -63,7 +63,7 @@ namespace IxnoNix.Core
             return (float)MathBasics.Cos(aX);
         }
 
-        public static float EaseInSin(float aX)
+        public static float EaseInSin(this float aX)
         {
             aX *= MathBasics.PI_OVER_TWO;
             aX -= MathBasics.TWO_PI;
@@ -87,7 +87,7 @@ namespace IxnoNix.Core
 			}
 		}
 
-		public static float Jump(float aX)
+		public static float Jump(this float aX)
 		{
 			aX *= 0.5f;
 			return Math.Abs(MathBasics.Sin(aX * MathBasics.TWO_PI));

@@ -9,6 +9,12 @@ namespace IxnoNix.Core
 		public const float PI = (float)Math.PI;
 		public const float TWO_PI = PI * 2;
 		public const float PI_OVER_TWO = PI * 0.5f;
+		public const float Pi = PI;
+		public const float TAU = TWO_PI;
+		public const float PI2 = TWO_PI;
+		public const float PI_X2 = TWO_PI;
+		public const float HALF_PI = PI_OVER_TWO;
+		public const float PI_HALF = PI_OVER_TWO;
 
 		public const float TICK_15 = 1.0f / 15.0f;
 		public const float TICK_30 = 1.0f / 30.0f;
@@ -76,7 +82,7 @@ namespace IxnoNix.Core
             }
         }
 
-        public static int Clamp(int aValue, int aMin, int aMax)
+        public static int Clamp(this int aValue, int aMin, int aMax)
         {
             if(aValue < aMin)
             {
@@ -109,7 +115,7 @@ namespace IxnoNix.Core
             return (value - aMin)/(aMax - aMin);
         }
 
-        public static float GetValueFromByte(byte aByte)
+        public static float GetValueFromByte(this byte aByte)
         {
             return (aByte / 255f);
         }
@@ -186,7 +192,7 @@ namespace IxnoNix.Core
             return (int) (GetMinutes(aTime) / 60);
         }
         
-		public static bool IsBetween(int aValueToCheck, int aLimitA, int aLimitB, bool aIncludeLimits)
+		public static bool IsBetween(this int aValueToCheck, int aLimitA, int aLimitB, bool aIncludeLimits)
 		{
             int lowerLimit = Math.Min(aLimitA, aLimitB);
 			int higherLimit = lowerLimit == aLimitA ? aLimitB : aLimitA;
@@ -201,7 +207,7 @@ namespace IxnoNix.Core
 			}
 		}
 
-		public static bool IsBetween(float aValueToCheck, float aLimitA, float aLimitB, bool aIncludeLimits)
+		public static bool IsBetween(this float aValueToCheck, float aLimitA, float aLimitB, bool aIncludeLimits)
 		{
 			float lowerLimit = Math.Min(aLimitA, aLimitB);
 			float higherLimit = lowerLimit == aLimitA ? aLimitB : aLimitA;
@@ -330,7 +336,7 @@ namespace IxnoNix.Core
 		}
         
         #region Time
-        public static bool PassedTime(float aCurrentTime, float aLastTimeLapse, float aTimeLimit)
+        public static bool PassedTime(this float aCurrentTime, float aLastTimeLapse, float aTimeLimit)
         {
             return (aCurrentTime - aLastTimeLapse <= aTimeLimit && aCurrentTime >= aTimeLimit);
         }
@@ -340,14 +346,14 @@ namespace IxnoNix.Core
             return (aPrevTime <= aTimeLimit && aCurrentTime > aTimeLimit);
         }
 
-        public static bool PassedTimeLoop(float aCurrentTime, float aLastTimeLapse, float aLoopValue)
+        public static bool PassedTimeLoop(this float aCurrentTime, float aLastTimeLapse, float aLoopValue)
         {            
             return aLastTimeLapse >= aLoopValue || (aCurrentTime - aLastTimeLapse)%aLoopValue > (aCurrentTime%aLoopValue);
         }
         #endregion
 
         #region Progress
-        public static float GetValuePortion(float value, float from, float to)
+        public static float GetValuePortion(this float value, float from, float to)
         {
             return Clamp(GetProportionAt(value, from, to), 0f,1f);
         }

@@ -1,0 +1,4 @@
+namespace IxnoNix.Core.Perspective
+{
+    public delegate Coord2D Function(Coord3D aPosition);
+}
