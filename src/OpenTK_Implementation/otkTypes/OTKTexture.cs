@@ -6,6 +6,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using System.Drawing.Imaging;
 using Color = IxnoNix.Core.Color;
+using Bitmap = System.Drawing.Bitmap;
 using Rectangle = IxnoNix.Core.Rectangle;
 
 namespace OpenTK_Implementation.otkTypes {
