@@ -17,7 +17,7 @@ namespace IxnoNix.Framework
         {
             Position = new Vector2D(aX, aY);
             TextCoord = new Vector2D(aTextCoordX, aTextCoordY);
-            Color = new ColorF { R = aR, G = aG, B = aB, A = aA };
+            Color = new ColorF(aR, aG, aB, aA);
         }
     }
 }

@@ -2,8 +2,7 @@ using System;
 
 namespace IxnoNix.Framework.Utils
 {
-    public interface IGameState : IUpdateable, IRendereable, IDisposable
+    public interface IGameState : IInitializable, IUpdateable, IRendereable, IDisposable
     {
-        void Initialize();
     }
 }

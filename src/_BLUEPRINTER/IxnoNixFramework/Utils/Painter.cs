@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxnoNix.Core;
-using IxnoNix.Core.Drawing;
-using IxnoNix.Core.Interpolation;
+using static IxnoNix.Core.Interpolation;
 
 namespace IxnoNix.Framework.Utils
 {
