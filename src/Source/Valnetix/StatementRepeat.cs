@@ -24,7 +24,7 @@ namespace ValneTix
             }
 
             for(int i = 0;i < wRes.AsNumber; i++)
-                mAction.Evaluate(aContext);
+                mAction.Run(aContext);
 
             return new ValueVoid();
         }

@@ -1,0 +1,14 @@
+namespace ValneTix
+{
+    public class EqualityOperation : BinaryOperation
+    {
+        public EqualityOperation(Statement aLeft, Statement aRight) : base(aLeft, aRight, "==", ReturnType.BOOL)
+        {
+        }
+
+        protected override IValue Evaluation(GlobalContext aContext)
+        {
+            return new ValueBool(mLeft.Evaluate(aContext).IsEquals(mRight.Evaluate(aContext)));
+        }
+    }
+}

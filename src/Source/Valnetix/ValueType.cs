@@ -1,0 +1,13 @@
+namespace ValneTix
+{
+    public enum ValueType
+    {
+        VOID,
+        BOOL,
+        NUMBER,
+        STRING,
+        OBJECT,
+        CODE,
+        FUNCTION
+    }
+}
