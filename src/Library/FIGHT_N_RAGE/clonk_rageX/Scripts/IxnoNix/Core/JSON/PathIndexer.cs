@@ -33,22 +33,18 @@ namespace IxnoNix.Core
         }
 
         /// <summary>
-        /// The real path of a logical one. With an index, a path it lacks resolves to the plain file when
-        /// aAllowPlainFile is set (files the game writes itself), else to null.
+        /// The real path of a logical one: its packed file when the index holds it, else the plain file
+        /// (files the game writes itself are never packed); made absolute when aFullPath is set.
         /// </summary>
-        public static string GetPath(string aPath, bool aAllowPlainFile = false)
+        public static string GetPath(string aPath, bool aFullPath = false)
         {
             string realPath;
-            if (mIndex == null)
+            if (mIndex == null || !mIndex.TryGetValue(aPath, out realPath))
             {
-                return aPath;
-            }
-            if (mIndex.TryGetValue(aPath, out realPath))
-            {
-                return realPath;
+                realPath = aPath;
             }
 
-            return aAllowPlainFile ? aPath : null;
+            return aFullPath ? Path.GetFullPath(realPath) : realPath;
         }
 
         public static bool IsCompressed(string aRealPath)
