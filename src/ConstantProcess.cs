@@ -24,19 +24,19 @@ namespace BeatEmUpGame
 
         static void Inst_OnReleaseDebugKey(int key)
         {
-            if (key == (int)Keys.KEY_CTRLLEFT || key == (int)Keys.KEY_CTRLRIGHT)
+            if (key == (int)Key.LControl || key == (int)Key.RControl)
             {
                 CtrlDown = false;
             }
-            else if (key == (int)Keys.KEY_SHIFTLEFT || key == (int)Keys.KEY_SHIFTRIGHT)
+            else if (key == (int)Key.LShift || key == (int)Key.RShift)
             {
                 ShiftDown = false;
             }
-            else if (key == (int)Keys.KEY_ALTLEFT || key == (int)Keys.KEY_ALTRIGHT)
+            else if (key == (int)Key.LAlt || key == (int)Key.RAlt)
             {
                 AltDown = false;
             }
-            else if (key == (int)IxnoNix.Framework.Keys.KEY_s)
+            else if (key == (int)Key.S)
             {
                 SaveKeyDown = false;
             }
@@ -56,22 +56,22 @@ namespace BeatEmUpGame
                 return;
             }
 
-            if (key == (int)Keys.KEY_CTRLLEFT || key == (int)Keys.KEY_CTRLRIGHT)
+            if (key == (int)Key.LControl || key == (int)Key.RControl)
             {
                 CtrlDown = true;
                 return;
             }
-            else if (key == (int)Keys.KEY_SHIFTLEFT || key == (int)Keys.KEY_SHIFTRIGHT)
+            else if (key == (int)Key.LShift || key == (int)Key.RShift)
             {
                 ShiftDown = true;
                 return;
             }
-            else if (key == (int)Keys.KEY_ALTLEFT || key == (int)Keys.KEY_ALTRIGHT)
+            else if (key == (int)Key.LAlt || key == (int)Key.RAlt)
             {
                 AltDown = true;
                 return;
             }
-            else if (key == (int)IxnoNix.Framework.Keys.KEY_s)
+            else if (key == (int)Key.S)
             {
                 SaveKeyDown = true;
                 return;
@@ -79,25 +79,25 @@ namespace BeatEmUpGame
 
             if (AltDown)
             {
-                if (key == (int)Keys.KEY_RETURN)
+                if (key == (int)Key.Enter)
                 {
                     App.Inst.CallEvent((int)EventType.SWITCH_FULLSCREEN);
                     InfoLayer.Inst.ShowInfoNow("SWITCH FULLSCREEN");
                 }
 
-                if (key == (int)Keys.KEY_F3)
+                if (key == (int)Key.F3)
                 {
                     App.Inst.CallEvent((int)EventType.SWITCH_WINDOW_SIZE);
                 }
 
-                if (key == (int)Keys.KEY_F4)
+                if (key == (int)Key.F4)
                 {
                     App.Close();
                     return;
                 }
             }
 
-            if (key == (int)Keys.KEY_m)
+            if (key == (int)Key.M)
             {
                 Muted = !Muted;
 
@@ -111,7 +111,7 @@ namespace BeatEmUpGame
                 }
             }
 
-            if (key == (int)Keys.KEY_b)
+            if (key == (int)Key.B)
             {
                 Debugging.MutedBgm = !Debugging.MutedBgm;
                 if (Debugging.MutedBgm)
@@ -124,7 +124,7 @@ namespace BeatEmUpGame
                 }
             }
 
-            if (key == (int)Keys.KEY_e)
+            if (key == (int)Key.E)
             {
                 Debugging.DisableShaders = !Debugging.DisableShaders;
                 if (Debugging.DisableShaders)
@@ -140,7 +140,7 @@ namespace BeatEmUpGame
             if (CtrlDown)
             {
                 bool show = false;
-                if (key == (int)Keys.KEY_LEFT)
+                if (key == (int)Key.Left)
                 {
                     if (Debugging.FastForwardLevel > 0)
                     {
@@ -148,7 +148,7 @@ namespace BeatEmUpGame
                     }
                     show = true;
                 }
-                else if (key == (int)Keys.KEY_RIGHT)
+                else if (key == (int)Key.Right)
                 {
                     Debugging.FastForwardLevel++;
                     show = true;
@@ -159,7 +159,7 @@ namespace BeatEmUpGame
                 }
 
                 show = false;
-                if (key == (int)Keys.KEY_DOWN)
+                if (key == (int)Key.Down)
                 {
                     if (Debugging.MasterVolume > 0)
                     {
@@ -167,7 +167,7 @@ namespace BeatEmUpGame
                     }
                     show = true;
                 }
-                else if (key == (int)Keys.KEY_UP)
+                else if (key == (int)Key.Up)
                 {
                     if (Debugging.MasterVolume < 10)
                     {
@@ -181,32 +181,32 @@ namespace BeatEmUpGame
                 }
             }
 
-            if (key == (int)Keys.KEY_COMMA)
+            if (key == (int)Key.Comma)
             {
                 Debugging.ShowKeyboardInput = !Debugging.ShowKeyboardInput;
             }
 
-            if (key == (int)Keys.KEY_c)
+            if (key == (int)Key.C)
             {
                 Debugging.ShowGameControls = !Debugging.ShowGameControls;
             }
 
-            if (key == (int)Keys.KEY_d)
+            if (key == (int)Key.D)
             {
                 Debugging.ShowStadistics = !Debugging.ShowStadistics;
             }
 
-            if (key == (int)Keys.KEY_f)
+            if (key == (int)Key.F)
             {
                 Program.DISPLAY_FPS = !Program.DISPLAY_FPS;
             }
 
-            if (key == (int)Keys.KEY_PAGEDOWN)
+            if (key == (int)Key.PageDown)
             {
                 App.Inst.SkipToNextReplayInput();
             }
 
-            if (key == (int)Keys.KEY_F1)
+            if (key == (int)Key.F1)
             {
                 Debugging.ShowReplayCommands = !Debugging.ShowReplayCommands;
             }
@@ -216,13 +216,13 @@ namespace BeatEmUpGame
                 return;
             }
 
-            if (key == (int)Keys.KEY_F8)
+            if (key == (int)Key.F8)
             {
                 Globals.ApplyCheatFile();
                 CheatsUsed = true;
             }
 
-            if (key == (int)Keys.KEY_F12)
+            if (key == (int)Key.F12)
             {
                 string nameOfTheFile = Program.GetDateString();
 
@@ -240,7 +240,7 @@ namespace BeatEmUpGame
                 InfoLayer.Inst.ShowInfoNow("SCREENSHOT TAKEN AT: \"" + nameOfTheFile + "\"");
             }
 
-            if (key == (int)Keys.KEY_F5)
+            if (key == (int)Key.F5)
             {
                 App.Inst.StopReplayPlayer();
                 App.Inst.DebugPause = false;

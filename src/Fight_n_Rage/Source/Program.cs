@@ -297,7 +297,7 @@ namespace BeatEmUpGame
                 
                 lLoadSaveData = true;
             }
-            else if(lGameDesc.Mode == GFW.AppDescriptor.MODE.INTERACTIVE)
+            else if(lGameDesc.Mode == GFW.AppDescriptor.MODE.NORMAL)
             {
                 lLoadSaveData = true;
             }

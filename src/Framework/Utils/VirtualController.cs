@@ -806,7 +806,7 @@ namespace IxnoNix.Framework.Utils.Input
         #endregion
 
         #region Vector Value Input
-        public int GetDir(string aStick, bool aHorizontal)
+        public int GetDir(string aStick, bool aHorizontal = true)
         {
             int sId = mSticks[aStick].id;
 

@@ -667,7 +667,7 @@ namespace IxnoNix.Framework.Utils
             mBlendModeChanges.Add(new ChangeBlend(aBlendMode, mDrawInstructions.Count));
         }
 
-        public void AddShaderModeChange(Shader aShader, params Shader.Params[] aParams)
+        public void AddShaderModeChange(Shader aShader = null, params Shader.Params[] aParams)
         {
             if (mShaderChanges.Count > 0)
             {
@@ -782,7 +782,7 @@ namespace IxnoNix.Framework.Utils
             this.mDrawInstructions.Add(new SpriteDrawInstruction(aImage, new Vector2D(aX,aY), 0, Vector2D.One, this.Color, this.Alpha));
         }
 
-        public void DrawImage(Image aImage, float aX, float aY, float aScaleX, float aScaleY, float aRotation)
+        public void DrawImage(Image aImage, float aX, float aY, float aScaleX, float aScaleY, float aRotation = 0)
         {
             this.mDrawInstructions.Add(new SpriteDrawInstruction(aImage, new Vector2D(aX,aY), aRotation, new Vector2D(aScaleX, aScaleY), this.Color, this.Alpha));
         }
