@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Text;
-using System.Threading;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using OpenTK;
@@ -25,7 +23,6 @@ namespace OpenTK_Implementation
         private OTKDisplayEngine mDisplayEngine;
         private OTKFrameBuffer mBackBuffer;
         private OTKAudioEngine mAudioEngine;
-        private readonly Stopwatch mFrameTimer = new Stopwatch();
 
         private KeyboardState mKeyboardState;
         private readonly StringBuilder mTypedChars = new StringBuilder();
@@ -110,8 +107,6 @@ namespace OpenTK_Implementation
             {
                 mJoypadStates[i] = JoypadState.Empty;
             }
-
-            mFrameTimer.Restart();
         }
 
         public void ProcessEvents()
@@ -167,17 +162,6 @@ namespace OpenTK_Implementation
                 Vector2D.Zero);
 
             mWindow.SwapBuffers();
-
-            // Frame limit
-            if (mDescriptor.MaxFps > 0)
-            {
-                double lFrameTime = 1000.0 / mDescriptor.MaxFps;
-                while (mFrameTimer.Elapsed.TotalMilliseconds < lFrameTime)
-                {
-                    Thread.Sleep(1);
-                }
-            }
-            mFrameTimer.Restart();
         }
 
         public void Close()
