@@ -1,8 +1,6 @@
 using DorteRia;
 using IxnoNix.Framework.Utils.Gameplay;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.StageData;
-using BeatEmUpGame.Data.Details;
 using IxnoNix.Framework.Utils;
 
 namespace BeatEmUpGame.Scripts

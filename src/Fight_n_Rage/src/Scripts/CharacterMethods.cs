@@ -1,9 +1,9 @@
 using BeatEmUpGame.Data;
 using DorteRia;
-using DorteRia.Actions.Aesthetics;
-using DorteRia.Actions.Animation;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Physic;
+using static DorteRia.Actions.Aesthetics;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Physic;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils.Gameplay;
 
@@ -507,7 +507,7 @@ namespace BeatEmUpGame.Scripts
 				var forceY = 0f;
 
 				var frontForce = toAir ? hit.AirPushForce : hit.GroundPushForce;
-				if (hit.DisplaceType == DisplaceType.X_BACK)
+				if (hit.DisplaceType == DisplaceType.X)
 				{
 					forceX = opposite ? frontForce * victimHDirection : frontForce * -victimHDirection;
 					forceX *= victim.DirectionValue;
@@ -1466,6 +1466,21 @@ namespace BeatEmUpGame.Scripts
 					breakable.RequestStateWithActions("broken", new SetPauseTime(hit.PauseTime));	
 				}
 			}
+		}
+
+		static bool ConditionHasLife(this GameCharacter o)
+		{
+			return CharacterStateDefinitions.COND_HAS_LIFE.IsTrue(o);
+		}
+
+		static bool ConditionIsPhysicAir(this GameCharacter o)
+		{
+			return CharacterStateDefinitions.COND_IS_PHYSIC_AIR.IsTrue(o);
+		}
+
+		static bool ConditionIsPhysicStand(this GameCharacter o)
+		{
+			return CharacterStateDefinitions.COND_IS_PHYSIC_STAND.IsTrue(o);
 		}
 	}
 }

@@ -2,14 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using IxnoNix.Core;
-using IxnoNix.Utils;
-using IxnoNix.Utils.Painter;
-using IxnoNix.Utils.Input;
-using IxnoNix.Utils .Animation.SPA;
-using IxnoNix.DataTreatment;
-using IxnoNix.Utils.Animation;
-using IxnoNix.UI.Components;
-using IxnoNix.Debug;
 using IxnoNix.Framework.Utils;
 
 namespace DorteRia{

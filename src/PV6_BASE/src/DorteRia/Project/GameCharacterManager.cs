@@ -2,21 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using IxnoNix.Core;
-using IxnoNix.Utils;
-using IxnoNix.Utils.Painter;
-using IxnoNix.Utils.Input;
-using IxnoNix.Utils .Animation.SPA;
-using IxnoNix.DataTreatment;
-using IxnoNix.Utils.Animation;
-using IxnoNix.UI.Components;
-using IxnoNix.Debug;
-using IxnoNix.Utils.Effects;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;
-using IxnoNix.Framework.Utils.Painter;
+using static IxnoNix.Framework.Utils.Painter;
 using IxnoNix.Framework.Utils.Effects;
 using IxnoNix.Framework.Utils.Gameplay;
-using IxnoNix.Framework.Utils.Debug;
 
 namespace DorteRia{
     public class GameCharacterManager : GameCharacter.IDataProvider, IGameCharacterManager, IUpdateable {

@@ -262,7 +262,7 @@ namespace DorteRia
 
                 public void Apply(GameCharacter aObject)
                 {
-                    aObject.ChangeInteractionRequest(aObject);
+                    aObject.ChangeInteractionRequest(mInteractionRequest);
                 }
 
                 public override string ToString()

@@ -1,0 +1,8 @@
+namespace DorteRia
+{
+    public enum FacingDirection
+    {
+        RIGHT,
+        LEFT
+    }
+}
