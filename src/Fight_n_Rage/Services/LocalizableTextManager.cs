@@ -93,7 +93,7 @@ namespace IxnoNix.Services
                 return lTexts;
 
             string lPath = PathIndexer.GetPath(TEXTS_FOLDER + "/" + aLang + ".txt");
-            if (lPath == null || !File.Exists(lPath))
+            if (!File.Exists(lPath))
                 return null;
 
             lTexts = new Dictionary<string, string>();
