@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -150,7 +151,7 @@ namespace IxnoNix.Framework
         {
             Log(aText);
             if (mSavingReplay)
-                mReplay.mLog.Add(new System.Collections.Generic.KeyValuePair<ulong, string>(mUpdateCount, aText));
+                mReplay.mLog.Add(new KeyValuePair<ulong, string>(mUpdateCount, aText));
         }
 
         public object CallEvent(object aEvent)

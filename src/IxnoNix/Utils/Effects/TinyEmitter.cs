@@ -51,11 +51,6 @@ namespace IxnoNix.Framework.Utils.Effects
             }
         }
 
-        public string Name
-        {
-            get { return mDesc.Name; }
-        }
-
         public bool IsEnd
         {
             get { return mTime >= mDesc.LifeTime; }
