@@ -6,6 +6,7 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;
 using IxnoNix.Framework.Utils.Effects;
+using IxnoNix.Framework.Utils.Physic;
 
 namespace DorteRia
 {
@@ -16,9 +17,6 @@ namespace DorteRia
         {
             public string Identifier;
             public TinyEmitter Emitter;
-            public int OffsetX;
-            public int OffsetY;
-            public bool UseCharacterFacing;
             public bool SingleStateMode;
         }
         #endregion
@@ -80,12 +78,12 @@ namespace DorteRia
             return new Coord3D(RoundedX, RoundedY, RoundedZ);
         }
 
-        public Coord2D GetDrawPos(Coord2D aOffset, Perspective.Function aPerspective)
+        public Coord2D GetDrawPos(Coord2D aOffset, IxnoNix.Core.Perspective.Function aPerspective)
         {
             return GetDrawPos(GetVisualWorldPosition(), aOffset, aPerspective);
         }
 
-        public Coord2D GetDrawPos(Coord3D aWorldPosition, Coord2D aOffset, Perspective.Function aPerspective)
+        public Coord2D GetDrawPos(Coord3D aWorldPosition, Coord2D aOffset, IxnoNix.Core.Perspective.Function aPerspective)
         {
             Coord2D lPos = aPerspective == null ? aWorldPosition.Get2D() : aPerspective(aWorldPosition);
             return new Coord2D(lPos.X + aOffset.X, lPos.Y + aOffset.Y);
@@ -97,7 +95,7 @@ namespace DorteRia
         /// Draws the drawable components and the current frame's "Character" sprites at the perspective of the
         /// visual position (shake included), plus aPosition.
         /// </summary>
-        public void Draw(Painter aPainter, Coord2D aPosition, Vector2D aScale, float aRotation, Color aTintColor, float aAlpha, BLEND_MODE? aBlendMode, Perspective.Function aPerspective)
+        public void Draw(Painter aPainter, Coord2D aPosition, Vector2D aScale, float aRotation, Color aTintColor, float aAlpha, BLEND_MODE? aBlendMode, IxnoNix.Core.Perspective.Function aPerspective)
         {
             Coord3D lWorld = GetVisualWorldPosition();
             lWorld.X += DrawOffsetX;
@@ -154,7 +152,7 @@ namespace DorteRia
         public Color ColorPassiveColliderLine { get; set; }
 
         /// <summary>Draws the passive and the active colliders where the character is drawn.</summary>
-        public void DrawRectangles(Painter aPainter, Coord2D aOffset, float aAlpha, BLEND_MODE aBlendMode, Perspective.Function aPerspective)
+        public void DrawRectangles(Painter aPainter, Coord2D aOffset, float aAlpha, BLEND_MODE aBlendMode, IxnoNix.Core.Perspective.Function aPerspective)
         {
             Coord2D lOrigin = GetDrawPos(new Coord3D(0, 0, RoundedZ), aOffset, aPerspective);
             BLEND_MODE lPreviousBlend = aPainter.GetLastAddedBlendMode();
@@ -260,9 +258,9 @@ namespace DorteRia
 
         #region Emitters
         /// <summary>
-        /// Adds a particle emitter that follows the character at (aX, aY) (aX mirrored with the facing if
-        /// aUseCharacterFacing). An identified emitter replaces the one with its identifier; a single state one
-        /// ends with the state.
+        /// Throws the emitter's particles from (aX, aY) of the character (aX forward and the particles thrown
+        /// forward if aUseCharacterFacing). An identified emitter replaces the one with its identifier; a single
+        /// state one ends with the state.
         /// </summary>
         public void AddEmitter(string aIdentifier, TinyEmitter.Desc aDesc, int aX, int aY, bool aUseCharacterFacing, bool aSingleStateMode, int aDepth)
         {
@@ -272,16 +270,15 @@ namespace DorteRia
             }
             if (aUseCharacterFacing)
             {
+                aX *= DirectionValue;
                 aDesc.Facing = DirectionValue;
             }
 
             EmitterEntry lEntry = new EmitterEntry();
             lEntry.Identifier = aIdentifier;
-            lEntry.OffsetX = aX;
-            lEntry.OffsetY = aY;
-            lEntry.UseCharacterFacing = aUseCharacterFacing;
             lEntry.SingleStateMode = aSingleStateMode;
-            lEntry.Emitter = new TinyEmitter(aDesc, GetEmitterPosition(lEntry), Depth + aDepth, null, null);
+            lEntry.Emitter = new TinyEmitter(aDesc, new Vector3D(mPosition.X + aX, mPosition.Y + aY, mPosition.Z),
+                Depth + aDepth, mField as ISolidableAtPoint, mDataContainer.Rnd);
             mEmitters.Add(lEntry);
         }
 
@@ -295,12 +292,6 @@ namespace DorteRia
             return mEmitters[aIndex].Emitter;
         }
 
-        private Vector3D GetEmitterPosition(EmitterEntry aEntry)
-        {
-            float lOffsetX = aEntry.UseCharacterFacing ? aEntry.OffsetX * DirectionValue : aEntry.OffsetX;
-            return new Vector3D(mPosition.X + lOffsetX, mPosition.Y + aEntry.OffsetY, mPosition.Z);
-        }
-
         private void UpdateEmitters(float aDelta)
         {
             for (int lIt1 = mEmitters.Count - 1; lIt1 >= 0; --lIt1)
@@ -311,7 +302,6 @@ namespace DorteRia
                     mEmitters.RemoveAt(lIt1);
                     continue;
                 }
-                lEntry.Emitter.Position = GetEmitterPosition(lEntry);
                 lEntry.Emitter.Update(aDelta);
             }
         }

@@ -353,7 +353,7 @@ namespace DorteRia
             {
                 return true;
             }
-            return mCurrent != null && mCurrent.Descriptor.IsPermittedCategory(aCategory);
+            return mCurrent != null && mCurrent.Descriptor.PermittedCategories.Contains(aCategory);
         }
 
         /// <summary>Whether the current state lets the character go to the state of that key.</summary>
@@ -415,7 +415,7 @@ namespace DorteRia
 
         public bool IsStateFlagEnabled(string aFlag)
         {
-            return mCurrent != null && mCurrent.Descriptor.HasFlags(aFlag);
+            return mCurrent != null && mCurrent.Descriptor.HasFlag(aFlag);
         }
         #endregion
 

@@ -77,7 +77,7 @@ namespace DorteRia
             get { return mUnderDepth; }
         }
 
-        public void Draw(Painter aPainter, Coord2D aPosition, Vector2D aScale, float aRotation, Color aTintColor, float aAlpha, BLEND_MODE? aBlendMode, Perspective.Function aPerspective)
+        public void Draw(Painter aPainter, Coord2D aPosition, Vector2D aScale, float aRotation, Color aTintColor, float aAlpha, BLEND_MODE? aBlendMode, IxnoNix.Core.Perspective.Function aPerspective)
         {
             if (mFrame == null || IsEnd)
             {

@@ -1,4 +1,3 @@
-using IxnoNix.Core;
 using IxnoNix.PlatformGame;
 
 namespace DorteRia
@@ -6,10 +5,7 @@ namespace DorteRia
     /// <summary>
     /// The room the characters live in: it checks their moves and answers their questions.
     /// </summary>
-    public interface IGameCharactersRoom
+    public interface IGameCharactersRoom : IPhysicRoom<GameCharacter, object>, IInteractiveRoom<GameCharacter>
     {
-        PhysicCollisionResult<object> SupposeMove(GameCharacter aObj, Vector3D aFrom, Vector3D aTo);
-
-        bool RequestAnswer(GameCharacter aSender, object aQuestion);
     }
 }
