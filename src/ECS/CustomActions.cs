@@ -505,7 +505,7 @@ namespace BeatEmUpGame.Scripts
 
             public void Apply(GameCharacter aObject)
             {
-                StagePlayer.Inst.Talk(aObject, mText, mOffsetX, mOffsetY, mDirection);
+                StagePlayer.Inst.ShowTalk(aObject, mText, mOffsetX, mOffsetY, mDirection);
             }
 
             public override string ToString()

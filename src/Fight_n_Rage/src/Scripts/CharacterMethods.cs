@@ -1467,20 +1467,5 @@ namespace BeatEmUpGame.Scripts
 				}
 			}
 		}
-
-		static bool ConditionHasLife(this GameCharacter o)
-		{
-			return CharacterStateDefinitions.COND_HAS_LIFE.IsTrue(o);
-		}
-
-		static bool ConditionIsPhysicAir(this GameCharacter o)
-		{
-			return CharacterStateDefinitions.COND_IS_PHYSIC_AIR.IsTrue(o);
-		}
-
-		static bool ConditionIsPhysicStand(this GameCharacter o)
-		{
-			return CharacterStateDefinitions.COND_IS_PHYSIC_STAND.IsTrue(o);
-		}
 	}
 }

@@ -44,20 +44,25 @@ namespace DorteRia
                 && aOther.ControlMode != CONTROL_MODE.NONE;
         }
 
-        /// <summary>The id of the enemy the CPU aims at (0 for none yet).</summary>
+        /// <summary>The id of the character the CPU aims at (0 for none).</summary>
         public uint CpuEnemyId
         {
             get { return mCpuEnemyId; }
         }
 
-        /// <summary>The enemy the CPU aims at; the nearest one when the previous target is gone.</summary>
+        /// <summary>Makes the CPU aim at that character (0 for none).</summary>
+        public void SetCpuEnemy(uint aId)
+        {
+            mCpuEnemyId = aId;
+        }
+
+        /// <summary>The living character the CPU aims at, if any.</summary>
         public IGameCharacter GetCpuEnemy()
         {
             GameCharacter lEnemy = GetCharacterById(mCpuEnemyId);
-            if (!IsEnemy(lEnemy))
+            if (lEnemy == null || lEnemy.IsDead)
             {
-                lEnemy = GetNearestEnemy(null);
-                mCpuEnemyId = lEnemy == null ? 0 : lEnemy.Id;
+                return null;
             }
             return lEnemy;
         }

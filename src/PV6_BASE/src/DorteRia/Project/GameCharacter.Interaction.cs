@@ -151,7 +151,7 @@ namespace DorteRia
         /// Lets the held character go at aOffset from this one (X forward), facing aDirection (relative to this
         /// one's facing unless aAbsoluteDirection), in the state of key aState, then applies aActions to it.
         /// </summary>
-        public void ReleaseCharacter(string aSlot, string aState, Vector3D aOffset, int aDirection, bool aAbsoluteDirection, IAction<GameCharacter>[] aActions)
+        public void ReleaseCharacter(string aSlot, string aState, Vector3D aOffset, int aDirection, bool aAbsoluteDirection, params IAction<GameCharacter>[] aActions)
         {
             GameCharacter lBound = GetBindingCharacter(aSlot);
             mBindings.Remove(aSlot);
@@ -163,7 +163,7 @@ namespace DorteRia
             lBound.Position = mPosition;
             lBound.MoveToRelativeWithoutDirection(aOffset.X * DirectionValue, aOffset.Y, aOffset.Z);
             lBound.SetDirectionByValue(aAbsoluteDirection ? aDirection : aDirection * DirectionValue);
-            lBound.ForceRequestStateWithActions(aState, aActions ?? new IAction<GameCharacter>[0]);
+            lBound.ForceRequestStateWithActions(aState, aActions);
         }
 
         public void WithBindingCharacterAction(string aSlot, IAction<GameCharacter> aAction)

@@ -13,7 +13,7 @@ namespace DorteRia
 
         string Team { get; }
 
-        float X { get; }
+        float X { get; set; }
 
         float Y { get; }
 
