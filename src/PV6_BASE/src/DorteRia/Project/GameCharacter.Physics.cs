@@ -274,7 +274,7 @@ namespace DorteRia
                 mPosition.Z + mVel.Z * lDelta);
             mPushVel = ApplyFriction(mPushVel, mPushFriction * lDelta);
 
-            bool lFalling = mVel.Y > 0f;
+            bool lFalling = mVel.Y > 0f && !IsSupportedByFloor();
             PhysicCollisionResult<object> lResult = MoveTo(lDestination);
             Coord3D lCollision = lResult.CollisionDetected ? lResult.CollisionDirection : new Coord3D(0, 0, 0);
 
@@ -337,7 +337,7 @@ namespace DorteRia
             return lProbe.CollisionDetected && lProbe.CollisionDirection.Y > 0;
         }
 
-        /// <summary>True on the update the character fell onto the floor.</summary>
+        /// <summary>True on the update the character, falling through the air, reached the floor.</summary>
         public bool IsFallingToFloor()
         {
             return mLandedNow;
