@@ -12,7 +12,7 @@ using Xunit;
 
 namespace FightNRage.Tests
 {
-    public class GameCharacterTests
+    public partial class GameCharacterTests
     {
         const float DT = 1f / 60f;
 
@@ -73,6 +73,10 @@ namespace FightNRage.Tests
             "<Frame duration=\"3\" priority=\"0\" xDisplacement=\"0\" yDisplacement=\"0\">" +
             "<RectElements type=\"PassiveCollisions\"><Rect x=\"-8\" y=\"-40\" width=\"16\" height=\"40\" /></RectElements></Frame>" +
             "</Animation>" +
+            "<Animation name=\"dmg_ground_high_front\" fps=\"60\" loopIndex=\"-1\">" +
+            "<Frame duration=\"10\" priority=\"0\" xDisplacement=\"0\" yDisplacement=\"0\">" +
+            "<RectElements type=\"PassiveCollisions\"><Rect x=\"-8\" y=\"-40\" width=\"16\" height=\"40\" /></RectElements></Frame>" +
+            "</Animation>" +
             "</Animations>";
 
         static CharAnimationLibrary LoadAnimations()
@@ -86,7 +90,8 @@ namespace FightNRage.Tests
 
         /// <summary>
         /// States: STAND (basic), WALK (action; logs its start and two triggers), ATTACK (attack; plays "attack",
-        /// hits with its HitRefresh frames), HELD (grab victims), THROWN (what a released victim starts).
+        /// hits with its HitRefresh frames), HELD (grab victims), THROWN (what a released victim starts), DAMAGE, and the
+        /// persistent and control states.
         /// </summary>
         class States : GameCharacterStateComposer
         {
@@ -135,6 +140,9 @@ namespace FightNRage.Tests
                 ComposeState("THROWN", "basic", GameCharacter.StateDef.Default);
                 AddStartAction(Write("thrown start"));
 
+                ComposeState("DAMAGE", "basic", GameCharacter.StateDef.Default);
+                AddStartAction(Write("damaged"));
+
                 ComposeState("PERSISTENT", "", GameCharacter.StateDef.Default);
                 AddTriggerInfinite("count");
                 AddCondition(Always);
@@ -166,6 +174,7 @@ namespace FightNRage.Tests
                 var lDictionary = new Dictionary<string, string>
                 {
                     { "stand", "STAND" }, { "walk", "WALK" }, { "attack", "ATTACK" }, { "held", "HELD" }, { "thrown", "THROWN" },
+                    { "damage_stand", "DAMAGE" }, { "damage_air", "DAMAGE" },
                     { "persistent_state", "PERSISTENT" }, { "human_control", "HUMAN_CONTROL" }, { "cpu_control", "CPU_CONTROL" }
                 };
 
