@@ -207,7 +207,7 @@ namespace FightNRage.Tests
                     aKey => lDictionary,
                     aKey => null,
                     aKey => lAnimations,
-                    States.GetDefinedState,
+                    aName => States.DefinedStates.ContainsKey(aName) ? States.DefinedStates[aName] : null,
                     new Room(),
                     lFactory,
                     7);

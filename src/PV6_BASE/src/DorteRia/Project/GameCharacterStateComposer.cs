@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 using IxnoNix.Framework.Utils.Gameplay;
 
 namespace DorteRia
@@ -91,19 +88,6 @@ namespace DorteRia
         public static IAction<GameCharacter> TurnFacing
         {
             get { return new Actions.Physic.TurnFacing(); }
-        }
-        #endregion
-
-        #region States
-        /// <summary>The state of that name, for the characters' managers.</summary>
-        public StateDescriptor<GameCharacter, GameCharacter.StateDef> GetDefinedState(string aStateName)
-        {
-            StateDescriptor<GameCharacter, GameCharacter.StateDef> lState;
-            if (!DefinedStates.TryGetValue(aStateName, out lState))
-            {
-                throw new KeyNotFoundException("There is no state defined as \"" + aStateName + "\".");
-            }
-            return lState;
         }
         #endregion
     }
