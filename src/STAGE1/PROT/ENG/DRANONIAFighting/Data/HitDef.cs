@@ -93,7 +93,7 @@ namespace BeatEmUpGame.Data
             string lPrefix = "hitdef_" + aKey + "_";
             HitDef lHit = aFallback;
 
-            lHit.Name = Globals.GetGlobalString(lPrefix + "name", aFallback.Name ?? aKey);
+            lHit.Name = Globals.GetGlobalString(lPrefix + "name", aKey);
             lHit.Damage = (int)Globals.GetGlobalFloat(lPrefix + "damage", aFallback.Damage);
             lHit.DamageVs = lHit.Damage;
             lHit.DamageAsEnemy = lHit.Damage;
