@@ -1,5 +1,3 @@
-using System;
-
 namespace DorteRia
 {
     public partial class GameCharacter
