@@ -1,0 +1,7 @@
+uniform sampler2D tex;
+
+void main()
+{
+    vec4 t = texture2D(tex, gl_TexCoord[0].st);
+    gl_FragColor = vec4(t.ggb, t.a) * gl_Color;
+}
