@@ -1,0 +1,144 @@
+using System.IO;
+using System.Linq;
+using IxnoNix.Framework.Utils.Animation;
+using IxnoNix.Services;
+using Xunit;
+
+namespace FightNRage.Tests
+{
+    public class AssetsTests
+    {
+        #region Animation libraries
+        [Theory]
+        [InlineData("assets/anims/characters/fighter.xml")]
+        [InlineData("assets/anims/characters/weapon.xml")]
+        [InlineData("assets/anims/items.xml")]
+        [InlineData("assets/anims/breakables.xml")]
+        [InlineData("assets/anims/effects.xml")]
+        [InlineData("assets/anims/hud_props.xml")]
+        [InlineData("assets/anims/bg_elements.xml")]
+        public void AnimationLibraryLoadsAndEveryFrameDrawsAndLasts(string aPath)
+        {
+            var library = new CharAnimationLibrary(aPath);
+            library.Load();
+
+            Assert.NotEmpty(library.GetAnims());
+            foreach (var anim in library.GetAnims())
+            {
+                Assert.NotEmpty(anim.Value.Frames);
+                Assert.All(anim.Value.Frames, frame =>
+                {
+                    Assert.True(frame.Duration > 0, anim.Key);
+                    Assert.Single(frame.Sprites, sprite => sprite.Type == "Character");
+                });
+            }
+        }
+
+        [Theory]
+        [InlineData("stand")]
+        [InlineData("walk")]
+        [InlineData("run")]
+        [InlineData("pre_jump")]
+        [InlineData("jump_up")]
+        [InlineData("jump_forward")]
+        [InlineData("jump_backwards")]
+        [InlineData("fall")]
+        [InlineData("land")]
+        [InlineData("take")]
+        [InlineData("grab")]
+        [InlineData("grab_fail")]
+        [InlineData("grab_fail_air")]
+        [InlineData("grab_escape")]
+        [InlineData("grab_final_attack_end")]
+        [InlineData("dmg_ground_high_front")]
+        [InlineData("dmg_air_high_front")]
+        [InlineData("lying_front")]
+        [InlineData("lying_back")]
+        [InlineData("rise")]
+        [InlineData("evade_up")]
+        [InlineData("evade_down")]
+        [InlineData("taunt")]
+        [InlineData("afraid")]
+        [InlineData("escaping")]
+        [InlineData("escaping_2")]
+        [InlineData("act_caught")]
+        [InlineData("sit_down_waiting")]
+        public void FighterLibraryHoldsTheStatesAnimationsWithABody(string aAnim)
+        {
+            var anim = LoadFighter().GetAnim(aAnim);
+
+            Assert.All(anim.Frames, frame => Assert.NotNull(frame.GetRectangles("PassiveCollisions")));
+        }
+
+        [Theory]
+        [InlineData("attack_1")]
+        [InlineData("attack_3")]
+        [InlineData("attack_5")]
+        [InlineData("run_attack")]
+        [InlineData("air_attack")]
+        [InlineData("air_attack_down")]
+        [InlineData("anti_air")]
+        [InlineData("escape_attack")]
+        [InlineData("air_escape_attack")]
+        [InlineData("super_combo")]
+        [InlineData("weapon_attack")]
+        [InlineData("weapon_throw")]
+        [InlineData("grab_attack")]
+        [InlineData("grab_final_attack")]
+        [InlineData("grab_throw")]
+        [InlineData("grab_throw_back")]
+        public void FighterAttacksHitOnTheHitRefreshFrameAndGiveControlBackAfter(string aAnim)
+        {
+            var frames = LoadFighter().GetAnim(aAnim).Frames;
+
+            int hit = frames.ToList().FindIndex(frame => frame.Flags.Contains("HitRefresh"));
+            int control = frames.ToList().FindIndex(frame => frame.Flags.Contains("RegainControl"));
+            Assert.True(hit >= 0);
+            Assert.NotEmpty(frames[hit].GetRectangles("ActiveCollisions"));
+            Assert.True(control > hit);
+            Assert.False(LoadFighter().GetAnim(aAnim).IsLoop);
+        }
+
+        [Fact]
+        public void WalkingReachesForAGrab()
+        {
+            Assert.All(LoadFighter().GetAnim("walk").Frames, frame => Assert.NotNull(frame.GetRectangles("ActiveCollisions")));
+        }
+
+        private static CharAnimationLibrary mFighter;
+
+        private static CharAnimationLibrary LoadFighter()
+        {
+            if (mFighter == null)
+            {
+                mFighter = new CharAnimationLibrary("assets/anims/characters/fighter.xml");
+                mFighter.Load();
+            }
+            return mFighter;
+        }
+        #endregion
+
+        #region Texts
+        [Fact]
+        public void EveryEnglishTextHasASpanishOne()
+        {
+            var keys = File.ReadAllLines("assets/texts/eng.txt").Select(line => line.Substring(0, line.IndexOf('='))).ToList();
+            var manager = LocalizableTextManager.Inst;
+
+            Assert.Contains("spa", manager.GetLanguages());
+            Assert.True(manager.TrySelectLanguage("spa"));
+            try
+            {
+                Assert.DoesNotContain(keys, key => !manager.HasText(key));
+                Assert.Equal("¡NUEVO!", manager.GetText("TXT_NEW"));
+                Assert.Equal("Modo Arcade", manager.GetText("#Arcade Mode"));
+            }
+            finally
+            {
+                manager.TrySelectLanguage("eng");
+            }
+            Assert.Equal("Buy it for 5 coins?", string.Format(manager.GetText("BUY_COSTUME_BY_{1}"), "", 5));
+        }
+        #endregion
+    }
+}
