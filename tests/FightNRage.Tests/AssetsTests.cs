@@ -10,7 +10,7 @@ namespace FightNRage.Tests
     {
         #region Animation libraries
         [Theory]
-        [InlineData("assets/anims/characters/fighter.xml")]
+        [InlineData("assets/anims/characters/girl.xml")]
         [InlineData("assets/anims/characters/weapon.xml")]
         [InlineData("assets/anims/items.xml")]
         [InlineData("assets/anims/breakables.xml")]
@@ -111,7 +111,7 @@ namespace FightNRage.Tests
         {
             if (mFighter == null)
             {
-                mFighter = new CharAnimationLibrary("assets/anims/characters/fighter.xml");
+                mFighter = new CharAnimationLibrary("assets/anims/characters/girl.xml");
                 mFighter.Load();
             }
             return mFighter;

@@ -60,8 +60,13 @@ namespace BeatEmUpGame.Scripts
 
         private void AddCharacterLibrary(string aName)
         {
-            // every character plays the same set of animations, drawn with its own image library
-            Add(aName, new CharAnimationLibrary("assets/anims/characters/fighter.xml", Assets.INDEX_SOURCE));
+            string anim = aName;
+            if (anim == "gal") anim = "girl";
+            if (anim == "leadgirl") anim = "lead_girl";
+            if (anim == "slavegirl") anim = "slave_girl";
+            if (anim == "generaltiger") anim = "general_tiger";
+
+            Add(aName, new CharAnimationLibrary("assets/anims/characters/" + anim + ".xml", Assets.INDEX_SOURCE));
         }
     }
 }
