@@ -192,6 +192,10 @@ namespace BeatEmUpGame.Data
             /// </summary>
             public string Category { get; set; }
             public string StartMode { get; set; }
+            /// <summary>
+            /// Effect names (as Code.Effects.MakeEffectsByName reads them) of the effect categories.
+            /// </summary>
+            public string EffectType { get; set; }
             public int X { get; set; }
             public int Y { get; set; }
             public int Z { get; set; }
@@ -212,6 +216,7 @@ namespace BeatEmUpGame.Data
                 Type = "";
                 Category = "DEFAULT";
                 StartMode = "";
+                EffectType = "";
                 DropItem = "";
                 PlayerRequeriment = 1;
                 WarpSizeX = 1;
@@ -223,6 +228,7 @@ namespace BeatEmUpGame.Data
                 Type = aOther.Type;
                 Category = aOther.Category;
                 StartMode = aOther.StartMode;
+                EffectType = aOther.EffectType;
                 X = aOther.X;
                 Y = aOther.Y;
                 Z = aOther.Z;
@@ -245,6 +251,7 @@ namespace BeatEmUpGame.Data
                 lElement.SetAttribute("type", Type);
                 lElement.SetAttribute("category", Category);
                 lElement.SetAttribute("start_mode", StartMode);
+                lElement.SetAttribute("effect_type", EffectType);
                 lElement.SetAttribute("x", X.ToString());
                 lElement.SetAttribute("y", Y.ToString());
                 lElement.SetAttribute("z", Z.ToString());
@@ -267,6 +274,7 @@ namespace BeatEmUpGame.Data
                 Type = GetString(aElement, "type");
                 Category = GetString(aElement, "category");
                 StartMode = GetString(aElement, "start_mode");
+                EffectType = GetString(aElement, "effect_type");
                 X = GetInt(aElement, "x");
                 Y = GetInt(aElement, "y");
                 Z = GetInt(aElement, "z");
