@@ -1549,7 +1549,7 @@ namespace BeatEmUpGame
             StartSelectionScreen(GameSession.GAME_MODE.VS, new Action(StartVsMode), 2, aHumanPlayers, true, true, false);
         }
 
-        public static void StartSelectionScreen(GameSession.GAME_MODE aMode, Action chooseEvent, int maxPlayers, int humanPlayers, bool allowSamePlayer, bool allowEnemies, bool solitaireMode = false)
+        public static void StartSelectionScreen(GameSession.GAME_MODE aMode, Action chooseEvent, int maxPlayers, int humanPlayers, bool allowSamePlayer = false, bool allowEnemies = false, bool solitaireMode = false)
         {
             SimpleGame.Inst.StateManager.SetNextState(new SelectionScreen(aMode, maxPlayers, humanPlayers, allowSamePlayer, allowEnemies, chooseEvent, solitaireMode));
         }
@@ -2130,7 +2130,7 @@ namespace BeatEmUpGame
             for (int i = 0; i < Constants.MAX_PLAYERS; i++)
             {
                 GameCharacter c = StagePlayer.Inst.GetPlayerByIndex(i);
-                if (c != null && c.ControlMode == GameCharacter.CONTROL_MODES.HUMAN)
+                if (c != null && c.ControlMode == GameCharacter.CONTROL_MODE.HUMAN)
                     aHumanPlayers++;
             }
             return aHumanPlayers;
@@ -2729,7 +2729,7 @@ namespace BeatEmUpGame
         private static float mJumpCoinValue = 0f;
         private static bool mMustCoinJump = false;
         private static int mCoinDisplayValue = -1;
-        internal static void DrawCoins(Painter g, float transition)
+        internal static void DrawCoins(Painter g, float transition = 1f)
         {
             if (mCoinAnimator == null)
                 return;

@@ -80,17 +80,17 @@ namespace BeatEmUpGame.GameUI
 
             if (Program.EVENT_DEMO == false)
             {
-                AddEntry("#Training", GoToTrainingMode, null, Commands.ConditionIsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.TRAINING), (int)INFO.BELTS);
+                AddEntry("#Training", GoToTrainingMode, null, Commands.ConditionIsSold(Constants.SHOP_ITEM.TRAINING), (int)INFO.BELTS);
             }            
 
             if (Program.EVENT_DEMO == false)
             {
-                AddEntry("#Battle", GoToVsMode, IsVsModeNew, Commands.ConditionIsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.VS_MODE), (int)INFO.BATTLE);
+                AddEntry("#Battle", GoToVsMode, IsVsModeNew, Commands.ConditionIsSold(Constants.SHOP_ITEM.VS_MODE), (int)INFO.BATTLE);
             }
 
             if (Program.EVENT_DEMO == false)
             {
-                AddEntry("#Score Attack", GoToScoreAttack, null, Commands.ConditionIsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.SCORE_ATTACK), (int)INFO.SCORE_ATTACK);
+                AddEntry("#Score Attack", GoToScoreAttack, null, Commands.ConditionIsSold(Constants.SHOP_ITEM.SCORE_ATTACK), (int)INFO.SCORE_ATTACK);
             }            
 
             if (Program.EVENT_DEMO == false)
@@ -107,11 +107,11 @@ namespace BeatEmUpGame.GameUI
             {
                 if (Program.EVENT_DEMO)
                 {
-                    Container.Push(new ConfirmationPopUp("TITLE_SURE_QUIT?", "MSG_SURE_QUIT?", false, Commands.BackToMainState, null, Program.GAME_WIDTH / 2, "", "", ""));
+                    Container.Push(new ConfirmationPopUp("TITLE_SURE_QUIT?", "MSG_SURE_QUIT?", false, Commands.BackToMainState, null, Constants.SCREEN_WIDTH / 2, "", "", ""));
                 }
                 else 
                 {
-                    Container.Push(new ConfirmationPopUp("TITLE_SURE_QUIT?", "MSG_SURE_QUIT?", false, Commands.EndGame, null, Program.GAME_WIDTH / 2, "", "", ""));
+                    Container.Push(new ConfirmationPopUp("TITLE_SURE_QUIT?", "MSG_SURE_QUIT?", false, Commands.EndGame, null, Constants.SCREEN_WIDTH / 2, "", "", ""));
                 }
             }, null, null, (int)INFO.LEAVE);
 
@@ -128,7 +128,7 @@ namespace BeatEmUpGame.GameUI
 
         bool IsVsModeNew()
         {
-            return BeatEmUpGame.Data.SaveData.Inst.IsNewItem(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.VS_MODE);
+            return BeatEmUpGame.Data.SaveData.Inst.IsNewItem(Constants.SHOP_ITEM.VS_MODE);
         }
 
         void GoToTimeAttack()
@@ -172,7 +172,7 @@ namespace BeatEmUpGame.GameUI
 
         void GoToTrainingMode()
         {
-            Commands.StartSelectionScreen(BeatEmUpGame.Data.GameSession.GAME_MODE.TRAINING, Commands.StartTrainingMode, 1, 1, aAllow1P: false, aAllow2P: false, aShowExtras: false);
+            Commands.StartSelectionScreen(BeatEmUpGame.Data.GameSession.GAME_MODE.TRAINING, Commands.StartTrainingMode, 1, 1);
         }
 
         void GoToLanguageMenu()
@@ -182,7 +182,7 @@ namespace BeatEmUpGame.GameUI
 
         void GoToVsMode()
         {
-            BeatEmUpGame.Data.SaveData.Inst.ViewItem(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.VS_MODE);
+            BeatEmUpGame.Data.SaveData.Inst.ViewItem(Constants.SHOP_ITEM.VS_MODE);
             Container.Push(new VsModeSelectionMenu());
         }
 
@@ -561,7 +561,7 @@ namespace BeatEmUpGame.GameUI
             //input help
             float showValue = MathBasics.GetValuePortion(FocusedValue, 0, 1);
             int showPosition = MathBasics.Round(MathBasics.Median(176 + 26, 176, Interpolation.EaseOutQuad(showValue)));
-            Commands.DrawInputHelpPanel(g, Program.GAME_WIDTH, showPosition, 1, mTime, "y", mTxtNavigateTip);
+            Commands.DrawInputHelpPanel(g, Constants.SCREEN_WIDTH, showPosition, 1, mTime, "y", mTxtNavigateTip, null, null);
 
             if (Program.EVENT_DEMO == true)
             {
@@ -946,7 +946,7 @@ namespace BeatEmUpGame.GameUI
 
         void DrawVsModeInfo(Painter g, float time, float focusValue)
         {
-            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.VS_MODE))
+            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(Constants.SHOP_ITEM.VS_MODE))
             {
                 DrawUnknow(g, time, focusValue);
                 return;
@@ -1042,7 +1042,7 @@ namespace BeatEmUpGame.GameUI
 
         void DrawBelts(Painter g, float time, float focusValue)
         {
-            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.TRAINING))
+            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(Constants.SHOP_ITEM.TRAINING))
             {
                 DrawUnknow(g, time, focusValue);
                 return;
@@ -1153,7 +1153,7 @@ namespace BeatEmUpGame.GameUI
 
         void DrawScoreAttackInfo(Painter g, float time, float focusValue)
         {
-            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(BeatEmUpGame.Data.GameSession.Constants.SHOP_ITEM.SCORE_ATTACK))
+            if (!BeatEmUpGame.Data.SaveData.Inst.IsSold(Constants.SHOP_ITEM.SCORE_ATTACK))
             {
                 DrawUnknow(g, time, focusValue);
                 return;
@@ -1645,7 +1645,7 @@ namespace BeatEmUpGame.GameUI
 
         void DrawPanel(Painter g, float time, int y, float focusValue, int height)
         {
-            Rectangle target = new Rectangle(0, y, Program.GAME_WIDTH, height);
+            Rectangle target = new Rectangle(0, y, Constants.SCREEN_WIDTH, height);
             float a = focusValue;
             if (focusValue < 0.5f)
             {
@@ -1696,7 +1696,7 @@ namespace BeatEmUpGame.GameUI
                         break;
                 }
 
-                target.X = MathBasics.Round(MathBasics.Median(Program.GAME_WIDTH, -target.Width * 2, Interpolation.EaseInOutQuad(speed)));
+                target.X = MathBasics.Round(MathBasics.Median(Constants.SCREEN_WIDTH, -target.Width * 2, Interpolation.EaseInOutQuad(speed)));
 
                 a *= Interpolation.Jump(speed) * focusValue;
                 g.AddBlendModeChange(BLEND_MODE.ADD);
@@ -1715,7 +1715,7 @@ target.Left - target.Height, target.Bottom,
     color, Palette.TRANSPARENT, Palette.TRANSPARENT, color, a);
 
                 int level = target.Left - target.Height;
-                float rescaleValue = Interpolation.EaseInQuad(Interpolation.Jump(Interpolation.EaseOutQuad(MathBasics.GetProportionAt(level, 64, Program.GAME_WIDTH))));
+                float rescaleValue = Interpolation.EaseInQuad(Interpolation.Jump(Interpolation.EaseOutQuad(MathBasics.GetProportionAt(level, 64, Constants.SCREEN_WIDTH))));
                 a *= rescaleValue;
 
                 color = Palette.WHITE;

@@ -14,6 +14,13 @@ namespace BeatEmUpGame.GameUI
 {
 	internal class InputConfigComponent : UIComponent
 	{
+		public enum ProfileInputDevices
+		{
+			KEYBOARD_1,
+			KEYBOARD_2,
+			KEYBOARD_3,
+		}
+
 		public static readonly string[] OriginalIndexNames = new string[]
 		{
 			"UP", "DOWN", "LEFT", "RIGHT",

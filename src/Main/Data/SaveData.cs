@@ -14,6 +14,7 @@ namespace BeatEmUpGame.Data
     {
         static int LAST_CONTENT_ID = 170715; // yyMMdd
         static int LAST_GAMEPLAY_ID = 170715; // yyMMdd
+        public const int VIRTUAL_PLAYERS = Constants.MAX_PLAYERS;
         static SaveData mInst = null;
         public static SaveData Inst
         {

@@ -38,7 +38,7 @@ namespace BeatEmUpGame.GameStates
 
 			if (!mPlayedMusic)
 			{
-				Commands.MusicStop(resetCurrent: false);
+				Commands.MusicStop(false);
 				Commands.MusicPlay("music_logo", false);
 				mPlayedMusic = true;
 			}

@@ -13,7 +13,7 @@ namespace BeatEmUpGame.GameUI
         {
             mMode = aMode;
 
-            if (aMode == GameSession.GAME_MODE.STORY_MODE)
+            if (aMode == GameSession.GAME_MODE.STORY)
             {
                 mPlayAction = Commands.StartStoryMode;
             }

@@ -190,13 +190,13 @@ namespace BeatEmUpGame.GameUI
             {
                 int counter = 0;
 
-                if (GameSession.Inst.IsDownAnyButton(InputProvider.BTN.DOWN))
+                if (GameSession.Inst.IsDownAnyDown())
                     counter++;
 
-                if (GameSession.Inst.IsDownAnyButton(InputProvider.BTN.ACCEPT))
+                if (GameSession.Inst.IsDownAnyStart())
                     counter++;
 
-                if (GameSession.Inst.IsDownAnyButton(InputProvider.BTN.CANCEL))
+                if (GameSession.Inst.IsDownAnyBack())
                     counter++;
 
                 if (counter > 0)

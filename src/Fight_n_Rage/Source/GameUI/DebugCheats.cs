@@ -78,7 +78,7 @@ namespace BeatEmUpGame.GameUI
 
                         if (SaveData.Inst.IsMeetsRequeriments(reqSnap))
                         {
-                            AddComponent(new TextItem(Skin, txt, true));
+                            AddComponent(new TextItem(Skin, txt, true, false, false));
                         }
                         else
                         {

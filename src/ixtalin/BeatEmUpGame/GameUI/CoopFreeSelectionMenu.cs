@@ -15,7 +15,7 @@ namespace BeatEmUpGame.GameUI
             mMode = aMode;
             switch (aMode)
             {
-                case GameSession.GAME_MODE.STORY_COOP:
+                case GameSession.GAME_MODE.STORY:
                     mPlayAction = Commands.StartStoryMode;
                     break;
             }

@@ -3,7 +3,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 
 namespace BeatEmUpGame.GameUI.Gadgets
 {

@@ -2,7 +2,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 
 namespace BeatEmUpGame.GameUI.Gadgets
 {
@@ -16,7 +16,7 @@ namespace BeatEmUpGame.GameUI.Gadgets
 
         private float mPassiveTime;
 
-        private string mStageClearText;
+        protected string mStageClearText;
 
         private int mPlayerAmount;
 
@@ -68,8 +68,8 @@ namespace BeatEmUpGame.GameUI.Gadgets
 							{
 								if(mFakeTime == 0)
 								{
-									Commands.PlaySound(Assets.SND_BONE_CRUSHED, volume:1);
-									Commands.PlayEchoSound(Assets.SND_FINAL_KICK_2, 4, combScale:0.5f, combPitch:0.1f, volume:1);		
+									Commands.PlaySound(Assets.SND_BONE_CRUSHED, vol:1);
+									Commands.PlayEchoSound(Assets.SND_FINAL_KICK_2, 4, gain:0.5f, distance:0.1f, vol:1);		
                                     GameField.Inst.MakeFlash(Palette.YELLOW, BLEND_MODE.ADD, 1, 16);
                                         Effects.ShakeScreenMaxPower();									
 								}
