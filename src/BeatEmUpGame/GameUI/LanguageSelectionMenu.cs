@@ -1,5 +1,3 @@
-using IxnoNix.GUI;
-using IxnoNix.Graphics;
 using BeatEmUpGame.Data;
 using IxnoNix.Services;
 

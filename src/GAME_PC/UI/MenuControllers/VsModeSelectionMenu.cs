@@ -1,11 +1,8 @@
 using IxnoNix.Core;
-using IxnoNix.Framework.Data;
 using IxnoNix.Framework.Utils;
-using BeatEmUpGame.Audio;
 using IxnoNix.Framework;
 using BeatEmUpGame.Data;
 using BeatEmUpGame.GameStates;
-using IxnoNix.Framework.Utils.Drawables;
 
 
 

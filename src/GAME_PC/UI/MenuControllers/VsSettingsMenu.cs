@@ -1,7 +1,5 @@
 using IxnoNix.Core;
-using IxnoNix.Framework.Data;
 using IxnoNix.Framework.Utils;
-using BeatEmUpGame.Audio;
 using IxnoNix.Framework;
 using BeatEmUpGame.Data;
 using BeatEmUpGame.GameStates;
