@@ -4,6 +4,7 @@ namespace BeatEmUpGame.GameUI
     using IxnoNix.Framework;
     using IxnoNix.Framework.Utils;
     using BeatEmUpGame.Scripts;
+    using BeatEmUpGame.UI;
     using IxnoNix.Services;
     using System;
     using System.Collections.Generic;
@@ -515,8 +516,8 @@ namespace BeatEmUpGame.GameUI
                 final.Width -= 2;
                 final.Y -= 2;
 
-                g.DrawRectangle(final, banner);
-                g.DrawImage(Assets.IMGLIB_HUD_PROPS.GetImage("dinamic_banner_end"), final.Width, final.Y, 1, 1, 0, banner);
+                g.DrawRectangle(final, banner, 1f);
+                g.DrawImage(Assets.IMGLIB_HUD_PROPS.GetImage("dinamic_banner_end"), final.Width, final.Y, 1, 1, 0, banner, 1f);
 
                 g.DrawVertexQuad(0, final.CenterY,
                                       final.Right + 2,

@@ -951,7 +951,7 @@ namespace BeatEmUpGame.GameUI
 				}
 				else s = " ((" + s + ")) ";
 				Commands.DrawTextOnPanel(P, s, Assets.FONT_SMALL, 177, (int)(40 - Interpolation.EaseInQuad(1 - mEnterValue) * 24),
-					Palette.VERY_DARK_GRAY, Palette.GRAY, Palette.GRAY.BlendTint(Palette.WHITE, Interpolation.Jump(tm)),
+					Palette.VERY_DARK_GRAY, Palette.GRAY, Color.BlendTint(Palette.GRAY, Palette.WHITE, Interpolation.Jump(tm)),
 					0.5f * mEV, 1f * mEV);
 			}
 
