@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorteRia;
-using Coroutine = System.Collections.Generic.IEnumerator <IxnoNix.Framework.Utils.Coroutines.CoroutineAction>;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Core.Interpolation;
-using BeatEmUpGame.Utils;
+using static IxnoNix.Core.Interpolation;
 using BeatEmUpGame.Scripts;
 
 namespace BeatEmUpGame.Data {
@@ -352,7 +350,7 @@ namespace BeatEmUpGame.Data {
             }
         }
 
-        internal static bool ResistExplode(GameCharacter o) {
+        internal static bool ResistExplode(this GameCharacter o) {
             return IsPlayerTeam(o) || o.IsFlagEnabled(FLAG_UNBREAKABLE_BODY)
                                    || o.IsFlagEnabled(AI_FLAG_TOUGH, GameCharacter.FlagType.CHARACTER);
         }
@@ -583,11 +581,11 @@ namespace BeatEmUpGame.Data {
             return o.CurrentState.GetCategory() == STATE_TYPE_SP_ATTACK || o.IsAnyFlagEnabled(FLAG_SP_LIKE);
         }
 
-        internal static bool IsArmorMode(GameCharacter o) {
+        internal static bool IsArmorMode(this GameCharacter o) {
             return o.IsAnyFlagEnabled(FLAG_ARMOR_MODE);
         }
 
-        internal static bool IsAlwaysArmorMode(GameCharacter o) {
+        internal static bool IsAlwaysArmorMode(this GameCharacter o) {
             return o.IsFlagEnabled(FLAG_ARMOR_MODE, GameCharacter.FlagType.CHARACTER);
         }
         

@@ -9,10 +9,9 @@ namespace BeatEmUpGame.Data
     using IxnoNix.Framework.Utils.Gameplay;
 
     using DorteRia;
-    using DorteRia.Actions;
-    using DorteRia.Actions.Timer;
-    using DorteRia.Actions.Physic;
-    using DorteRia.Actions.Animation;
+    using static DorteRia.Actions;
+    using static DorteRia.Actions.Physic;
+    using static DorteRia.Actions.Animation;
 
     using BeatEmUpGame.Scripts;
 
@@ -311,7 +310,7 @@ namespace BeatEmUpGame.Data
 			}
         }
 
-        internal static bool IsPerformParry(GameCharacter victim)
+        internal static bool IsPerformParry(this GameCharacter victim)
 		{
             if (victim.IsAnyFlagEnabled(FLAG_DISABLE_PARRY)) return false;
 
@@ -364,7 +363,7 @@ namespace BeatEmUpGame.Data
         #endregion
 
         #region HYPER MODE
-        internal static bool IsHyperMode(GameCharacter o)
+        internal static bool IsHyperMode(this GameCharacter o)
         {
             return o.IsFlagEnabled(FLAG_HYPER_MODE);
         }
@@ -514,12 +513,12 @@ namespace BeatEmUpGame.Data
         #endregion
 
         #region PLAYER AND VS FLAG
-        internal static bool IsPlayerTeam(GameCharacter o)
+        internal static bool IsPlayerTeam(this GameCharacter o)
         {
             return BelongsToPlayerTeam(o) || GameSession.Inst.IsVsMode;
         }
 
-        internal static bool IsPlayer(GameCharacter o)
+        internal static bool IsPlayer(this GameCharacter o)
         {
             return o != null
                 && (StagePlayer.Inst.IsPlayer(o, 0) || StagePlayer.Inst.IsPlayer(o, 1) || StagePlayer.Inst.IsPlayer(o, 2));
@@ -547,7 +546,7 @@ namespace BeatEmUpGame.Data
             return false;
         }
 
-        internal static bool IsStoryProtagonist(GameCharacter o)
+        internal static bool IsStoryProtagonist(this GameCharacter o)
         {
             if (o == null) return false;
 

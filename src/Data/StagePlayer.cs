@@ -6,6 +6,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
+using IxnoNix.Framework.Utils.Input;
 using BeatEmUpGame.Scripts;
 
 namespace BeatEmUpGame.Data

@@ -1,5 +1,5 @@
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.StageData;
+using static BeatEmUpGame.Data.StageData;
 using System;
 using IxnoNix.Framework.Utils.Gameplay;
 

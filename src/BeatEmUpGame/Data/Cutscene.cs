@@ -469,7 +469,7 @@ namespace BeatEmUpGame.Data
                 ActorWarpToCustomSpot(GetPlayerActorId(aCharacter), aSpotId, aOffsetX, aOffsetZ, aDirection);
             }
 
-            public void PlayerWalkRelative(GameCharacter aCharacter, int aDisplacementX, int aDisplacementZ, int aEndDirection = 0, bool aTryRun = false)
+            public void PlayerWalkRelative(GameCharacter aCharacter, int aDisplacementX, int aDisplacementZ = 0, int aEndDirection = 0, bool aTryRun = false)
             {
                 if (aCharacter == null)
                     return;
@@ -534,7 +534,7 @@ namespace BeatEmUpGame.Data
             /// <param name="aDisplacementX"></param>
             /// <param name="aDisplacementZ"></param>
             /// <param name="aDisplacementY"></param>
-            public void PlayerDisplace(GameCharacter aPlayer, int aDisplacementX, int aDisplacementZ, int aDisplacementY = 0)
+            public void PlayerDisplace(GameCharacter aPlayer, int aDisplacementX, int aDisplacementZ = 0, int aDisplacementY = 0)
             {
                 if (aPlayer == null)
                     return;
@@ -1149,7 +1149,7 @@ namespace BeatEmUpGame.Data
                 ActorDoSomething(aActor, new BeatEmUpGame.Scripts.CustomActions.SetCustomSpeed(aSpeed, false, true));
             }
 
-            public void ActorSetFlag(String aActor, String aFlag, bool aEnabled)
+            public void ActorSetFlag(String aActor, String aFlag, bool aEnabled = true)
             {
                 ActorDoSomething(aActor, new DorteRia.Actions.Gameplay.SetFlag(aFlag, aEnabled));
             }
@@ -1336,7 +1336,7 @@ namespace BeatEmUpGame.Data
                 }
             }
 
-            public void ActorLeaveScreen(String aActor, bool aForward, bool aTryRun = false)
+            public void ActorLeaveScreen(String aActor, bool aForward = true, bool aTryRun = false)
             {
                 ActorDoSomething(aActor, new BeatEmUpGame.Scripts.CustomActions.ActingLeaveScreen(aForward, aTryRun));
             }
@@ -1373,7 +1373,7 @@ namespace BeatEmUpGame.Data
                 ActorSetEndDirection(aActor, aEndDirection);
             }
 
-            public void ActorWarpToScreenZone(String aActor, float aZoneX, float aZoneZ, int aDirection)
+            public void ActorWarpToScreenZone(String aActor, float aZoneX, float aZoneZ, int aDirection = 0)
             {
                 ActorDoSomething(aActor, new BeatEmUpGame.Scripts.CustomActions.ActingWarpToScreenZone(aZoneX, aZoneZ));
                 if (aDirection == 0)
@@ -1416,7 +1416,7 @@ namespace BeatEmUpGame.Data
                 }
             }
 
-            public void ActorDisplace(String aActor, int aDisplacementX, int aDisplacementZ, int aDisplacementY = 0)
+            public void ActorDisplace(String aActor, int aDisplacementX, int aDisplacementZ = 0, int aDisplacementY = 0)
             {
                 ActorDoSomething(aActor, new DorteRia.Actions.Physic.DisplaceTo(aDisplacementX, aDisplacementY, aDisplacementZ));
             }
@@ -1526,7 +1526,7 @@ namespace BeatEmUpGame.Data
                 Wait(0);
             }
 
-            public void CameraOffsetDisplace(int x, int y, float duration, bool wait = true, Interpolation.Function interpolation = null)
+            public void CameraOffsetDisplace(int x, int y, float duration = 0, bool wait = true, Interpolation.Function interpolation = null)
             {
                 if (interpolation == null)
                     interpolation = Interpolation.EaseInOutQuad;
@@ -1688,6 +1688,11 @@ namespace BeatEmUpGame.Data
                 CreateCorpse(characterType, aSkinIndex, spot, facingLeft, "lying_front", Constants.CORPSE_COLOR);
             }
 
+            public void CreateCorpse(Constants.CHARACTER_TYPE characterType, int aSkinIndex, StageData.CustomSpot spot, bool facingLeft, String customAnim)
+            {
+                CreateCorpse(characterType, aSkinIndex, spot, facingLeft, customAnim, Constants.CORPSE_COLOR);
+            }
+
             public void CreateCorpse(Constants.CHARACTER_TYPE characterType, int aSkinIndex, StageData.CustomSpot spot, bool facingLeft, String customAnim, Color customColor)
             {
                 EffectCreateSingleFrame(characterType, aSkinIndex, customAnim, 999, spot, facingLeft, customColor);
@@ -1730,6 +1735,11 @@ namespace BeatEmUpGame.Data
                 });
             }
 
+            public void EffectCreateAnimEffect(String anim, StageData.CustomSpot spot, int offsetX, int offsetY, int offsetZ, bool facingLeft, bool additive)
+            {
+                EffectCreateAnimEffect(anim, spot, offsetX, offsetY, offsetZ, facingLeft, additive, Palette.WHITE, 1f);
+            }
+
             public void EffectCreateAnimEffect(String anim, StageData.CustomSpot spot, int offsetX, int offsetY, int offsetZ, bool facingLeft, bool additive, Color tint, float alpha)
             {
                 int x = spot.X + offsetX;
@@ -1739,7 +1749,7 @@ namespace BeatEmUpGame.Data
                 EffectCreateAnimEffect(anim, x, y, z, facingLeft, additive, tint, alpha);
             }
 
-            public void EffectCreateSingleImageByScreenProportion(string aImgSource, float aScreenX, float aAltitude, float aScreenZ, bool facingRight, String aImglibSource = null)
+            public void EffectCreateSingleImageByScreenProportion(string aImgSource, float aScreenX, float aAltitude, float aScreenZ, bool facingRight = true, String aImglibSource = null)
             {
                 Do(delegate
                     {
@@ -1779,7 +1789,7 @@ namespace BeatEmUpGame.Data
 
             private Dictionary<String, StagePlayer.Gadget> mMemorizedGadjets;
 
-            public void ShowStageTitle(bool aWait)
+            public void ShowStageTitle(bool aWait = false)
             {
                 AddGadjet(new BeatEmUpGame.GameUI.Gadgets.StageNameGadget(Globals.GetGlobalString(Constants.V_AUTO_LOAD_ACCESS, "") + "-stage_name"));
 
@@ -1886,7 +1896,7 @@ namespace BeatEmUpGame.Data
             // Cutscene Actions
             //
 
-            internal void MakePlayersEnterFromSide(bool reversed, bool tryRun, float waitTime, Action midEvent = null)
+            internal void MakePlayersEnterFromSide(bool reversed, bool tryRun, float waitTime = 0, Action midEvent = null)
             {
                 const int WIDTH = 177;
                 int relativeX = -(WIDTH * 2);
@@ -1928,7 +1938,7 @@ namespace BeatEmUpGame.Data
                 PlayerActiveLimits(P3);
             }
 
-            internal void MakePlayersLeaveScreen(bool reversed, bool tryRun)
+            internal void MakePlayersLeaveScreen(bool reversed = false, bool tryRun = false)
             {
                 PlayerLeaveScreen(P1, !reversed, tryRun);
                 PlayerLeaveScreen(P2, !reversed, tryRun);
@@ -2071,7 +2081,7 @@ namespace BeatEmUpGame.Data
                 Do(StagePlayer.Inst.StopDebugSkipping);
             }
 
-            internal void RehubicateStartPositions(GameCharacter aOnPlayer1Position, GameCharacter aOnPlayer2Position, GameCharacter aOnPlayer3Position)
+            internal void RehubicateStartPositions(GameCharacter aOnPlayer1Position, GameCharacter aOnPlayer2Position, GameCharacter aOnPlayer3Position = null)
             {
                 if (aOnPlayer1Position != null)
                 {

@@ -1,15 +1,9 @@
 using DorteRia;
 using IxnoNix.Core;
-using IxnoNix.Core.Script;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Audio;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Input;
 using IxnoNix.Framework.Utils.Physic;
-using IxnoNix.Framework.Visual.Bobs;
-using IxnoNix.Framework.Visual.Effects;
-using IxnoNix.Framework.Visual.Effects.Camera;
-using IxnoNix.Framework.Visual.Physics;
 using ValneTix;
 using BeatEmUpGame.Scripts;
 using BeatEmUpGame.Tools;
@@ -88,7 +82,7 @@ namespace BeatEmUpGame.Data
             s.PlayerTypes[2] = Globals.GetGlobalString("player3", "gal");
 
             StageData stageData = null;
-            if (s.Round==0 && s.GameMode == GameSession.GAME_MODE.GAME_OVER)
+            if (s.Round==0 && s.GameMode == GameSession.GAME_MODE.STORY)
             {
                 s.ResetGameValues();
             }

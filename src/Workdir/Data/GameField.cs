@@ -4,7 +4,6 @@ using DorteRia;
 using IxnoNix;
 using IxnoNix.Core;
 using IxnoNix.Core.Perspective;
-using IxnoNix.Core.Timing;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;

@@ -1,7 +1,6 @@
 using System;
 using DorteRia;
 using IxnoNix;
-using IxnoNix.Audio;
 using IxnoNix.Core;
 
 namespace BeatEmUpGame.Data

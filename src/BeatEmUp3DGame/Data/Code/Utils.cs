@@ -1,10 +1,8 @@
 using System;
 using DorteRia;
 using IxnoNix;
-using IxnoNix.Audio;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Resources;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;

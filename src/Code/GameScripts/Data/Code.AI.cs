@@ -1,9 +1,6 @@
 using DorteRia;
-using IxnoNix.Framework.Guf;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
-using IxnoNix.XNA;
-using IxnoNix.Data;
 using BeatEmUpGame.Scripts;
 
 namespace BeatEmUpGame.Data
@@ -12,9 +9,9 @@ namespace BeatEmUpGame.Data
     {
         public static partial class AI
         {
-            public static bool PerformDecision(GameCharacter c, DECISION_TYPE aType, DISTANCE_TYPE aDistance)
+            public static bool PerformDecision(GameCharacter c, DECISION_TYPE aType, DISTANCE_TYPE aDistance = DISTANCE_TYPE.ANY)
             {
-                if(Code.IsPlayerTeam(c) && StagePlayer.Inst.State != StagePlayer.STATE_GAMEPLAY) return false;
+                if(Code.IsPlayerTeam(c) && StagePlayer.Inst.State != StagePlayer.STATE.PLAY) return false;
                 if(StagePlayer.Inst.PassiveMode) return false;
                 if(c.IsFlagEnabled(FLAG_TRYING_TO_REACH_PLACE)) return false;
                 if(!c.IsAnyFlagEnabled(AI_FLAG_OVERRIDE_FREQUENCY_DECISIONS) && c.IsStateEquals("walk") && aDistance == DISTANCE_TYPE.ANY) return false;  //Evita que un enemigo este cambiando de estados constantemente mientras camina.

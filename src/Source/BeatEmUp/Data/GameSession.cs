@@ -19,7 +19,8 @@ namespace BeatEmUpGame.Data
             TRAINING,
             VS,
             SCORE_ATTACK,
-            TIME_ATTACK
+            TIME_ATTACK,
+            SURVIVAL
         }
 
         public static readonly int[] InputIndexsToCheck = { GameDevice.KEY_ATTACK, GameDevice.KEY_JUMP, GameDevice.KEY_SPECIAL, GameDevice.KEY_START };

@@ -1,10 +1,7 @@
 namespace BeatEmUpGame.Scripts.StageListeners.Utils
 {
     using BeatEmUpGame.Data;
-    using BeatEmUpGame.Scripts.Data;
     using IxnoNix.Core;
-    using IxnoNix.Framework.Utils.GameSystem;
-    using IxnoNix.Framework.Utils.GameSystem.Modules;
     internal class CameraDisplaceGadget : BeatEmUpGame.Data.StagePlayer.Gadget
     {
         private int mDestinationX;

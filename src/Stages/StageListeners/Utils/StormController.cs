@@ -2,7 +2,6 @@ namespace BeatEmUpGame.Scripts.StageListeners.Utils
 {
     using System;
     using BeatEmUpGame.Data;
-    using BeatEmUpGame.Scripts.Data;
     using IxnoNix.Core;
     using IxnoNix.Framework.Utils;
     internal class StormController

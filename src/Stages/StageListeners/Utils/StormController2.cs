@@ -2,7 +2,6 @@ namespace BeatEmUpGame.Scripts.StageListeners.Utils
 {
     using BeatEmUpGame;
     using BeatEmUpGame.Data;
-    using BeatEmUpGame.Scripts.Data;
     using IxnoNix.Core;
     internal class StormController2
     {

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
 using DorteRia;
-using BeatEmUpGame.Data.StageData;
-using BeatEmUpGame.Data.Code.Logic;
-using BeatEmUpGame.Data.Code.AI;
+using static BeatEmUpGame.Data.StageData;
+using static BeatEmUpGame.Data.Code.AI;
 
 namespace BeatEmUpGame.Scripts
 {

@@ -4,7 +4,6 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
 using DorteRia;
-using BeatEmUpGame.SA;
 
 namespace BeatEmUpGame.Data
 {
@@ -177,7 +176,7 @@ namespace BeatEmUpGame.Data
 
             }
             //ExtraCommon
-            internal static void CreateMessageEffect(string msg, GameCharacter o, bool good)
+            internal static void CreateMessageEffect(string msg, GameCharacter o, bool good = false)
             {
                 CreateMessageEffect(msg, o.IntX, o.IntY + (good ? -o.Tallness : (int)(-o.Tallness * 0.75f)), o.IntZ + 4, good);
             }

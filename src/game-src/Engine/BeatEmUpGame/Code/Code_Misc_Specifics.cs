@@ -3,8 +3,8 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
 using DorteRia;
-using DorteRia.Actions.Physic;
-using DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Physic;
+using static DorteRia.Actions.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
 

@@ -1,5 +1,4 @@
 using IxnoNix.Core;
-using IxnoNix.Core.Geometry;
 using IxnoNix.Core.Perspective;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
