@@ -29,7 +29,7 @@ namespace BeatEmUpGame
             }
         }
 
-        public static bool GetGlobalBool(string aValueName, bool aDefaultValue)
+        public static bool GetGlobalBool(string aValueName, bool aDefaultValue = false)
         {
             IValue val;
             if (GlobalVariables.TryGetValue(aValueName, out val))
