@@ -59,7 +59,7 @@ namespace BeatEmUpGame.Data {
         //create blink
         private static void MakeSpAttackBlink(GameCharacter o)
         {
-            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_SKYBLUE, DorteRia.Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
+            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_SKYBLUE, Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
             o.SetBlinkTime(250f / 1000f);
             StagePlayer.Inst.BlinkHud(o, IxnoNix.Core.Palette.Nes.SKY_BLUE_LV2, 250f / 1000f, 15);
         }
@@ -99,7 +99,7 @@ namespace BeatEmUpGame.Data {
         }
 
         internal static void MakeTinyBlink(GameCharacter o) {
-            SetBlinkValues(o, IxnoNix.Core.Palette.Nes.ORANGE_LV1, DorteRia.Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
+            SetBlinkValues(o, IxnoNix.Core.Palette.Nes.ORANGE_LV1, Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
             o.SetBlinkTime(2f / 30f);
         }
 
@@ -107,19 +107,19 @@ namespace BeatEmUpGame.Data {
         {
             o.SetNum(NUM_LIFE_RECOVERY_MARK, 0);
             o.SetBlinkTime(6f / 30f);
-            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_GREEN, DorteRia.Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
+            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_GREEN, Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
         }
 
         internal static void MakeLightingBlink(GameCharacter o) {
             o.SetBlinkTime(8f / 30f);
-            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_SKYBLUE, DorteRia.Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
+            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_SKYBLUE, Assets.SHADER_ADDITIVE_TINT, 1f / 30f);
         }
 
         internal static void MakeInvincibleBlink(GameCharacter o) {
             float time_left = o.TryGetTimerLeftNum(TIMER_INVENCIBLE);
             time_left = System.Math.Max(4 / 30f, time_left);
             o.SetBlinkTime(time_left);
-            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_GREEN, DorteRia.Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
+            SetBlinkValues(o, IxnoNix.Core.Palette.DARK_GREEN, Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
         }
 
         internal static void MakeExtraDamageBlink(GameCharacter o) {
@@ -297,7 +297,7 @@ namespace BeatEmUpGame.Data {
         internal static void InitializeHuman(GameCharacter o) {
             string text = o.GetProperty(PROPERTY_DISPLAY_NAME, "");
             if (text.StartsWith("CH_NAME")) {
-                text = DorteRia.Assets.TEXT_MANAGER.GetText(text);
+                text = Assets.TEXT_MANAGER.GetText(text);
             }
             o.SetProperty(PROPERTY_DISPLAY_NAME, text);
             o.SetProperty(PROPERTY_DISPLAY_NAME_UPPER, text.ToUpperInvariant());
@@ -322,7 +322,7 @@ namespace BeatEmUpGame.Data {
                 StagePlayer.Inst.FocusOnCharacter(o);
             }
             if (o.IsTimerRunning(TIMER_INVENCIBLE)) {
-                SetBlinkValues(o, Palette.Nes.GREEN_LV1, DorteRia.Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
+                SetBlinkValues(o, Palette.Nes.GREEN_LV1, Assets.SHADER_ADDITIVE_TINT, 2f / 30f);
                 o.SetBlinkTime(2f / 30f);
             }
             if (o.PauseTime <= 0 && o.IsFlagEnabled(FLAG_MUST_RELEASE_WEAPON, GameCharacter.FlagType.CHARACTER)) {

@@ -71,7 +71,7 @@ namespace BeatEmUpGame.Data
             BLEND_MODE aBlend,
             int aDepth,
             float aFrequency,
-            Interpolation.Function aAlphaFunction,
+            Interpolation.Function aAlphaFunction = null,
             Shader aShader = null
         ) {
             o.MakeAfterImage(

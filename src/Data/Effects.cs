@@ -407,7 +407,7 @@ namespace BeatEmUpGame.Data
             g.DrawRectangleOutlinePointless(rect, ColorBorderShadow, auxAlpha);
             if (mLifeValue > 1)
             {
-                Commands.DrawFlashLight(g, lifeRect.Right, rect.CenterY, 4, rect.Height + 4, Palette.WHITE, ((.5f + (MathBasics.Sin(((aTimeValue % 1.0f) * Mathf.PI * 2) * 4) * .5f))) * auxAlpha);
+                Commands.DrawFlashLight(g, lifeRect.Right, rect.CenterY, 4, rect.Height + 4, Palette.WHITE, ((.5f + (MathBasics.Sin(((aTimeValue % 1.0f) * MathBasics.PI * 2) * 4) * .5f))) * auxAlpha);
             }
 
             if (Font != null)
@@ -452,7 +452,7 @@ namespace BeatEmUpGame.Data
             }
             if (mMarkValue > 0)
             {
-                float auxMarkAlpha = 0.75f + (MathBasics.Sin(aTimeValue * Mathf.PI * 2) * 0.25f);
+                float auxMarkAlpha = 0.75f + (MathBasics.Sin(aTimeValue * MathBasics.PI * 2) * 0.25f);
                 int auxMarkExtraSize = (int)(auxMarkAlpha * 4.0f);
                 g.DrawVLine(rect.X + (int)(mMarkValue * rect.Width - 1.0f), rect.Top - auxMarkExtraSize, rect.Height + (auxMarkExtraSize * 2), Palette.WHITE, aAlpha * auxMarkAlpha);
             }

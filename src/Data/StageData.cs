@@ -135,7 +135,7 @@ namespace BeatEmUpGame.Data
             /// <summary>
             /// How many entries of this wave may be active at once for a player amount and a difficulty value (0 easy, 0.5 normal, 1 hard).
             /// </summary>
-            public int GetMaxActiveEntries(int aPlayerAmount, float aDifficultyValue)
+            public int GetFinalActiveEnemies(int aPlayerAmount, float aDifficultyValue = 0.5f)
             {
                 int lMax = MaxActiveEntries + ActiveEntriesIncrementByPlayer * Math.Max(0, aPlayerAmount - 1);
                 if (aDifficultyValue < 0.5f)
@@ -565,7 +565,7 @@ namespace BeatEmUpGame.Data
                             aRecoveryItemsTotal++;
                         }
                     }
-                    aMaxEnemiesAtSameTime = Math.Max(aMaxEnemiesAtSameTime, Math.Min(lWaveEnemies, lWave.GetMaxActiveEntries(lPlayers, 0.5f)));
+                    aMaxEnemiesAtSameTime = Math.Max(aMaxEnemiesAtSameTime, Math.Min(lWaveEnemies, lWave.GetFinalActiveEnemies(lPlayers)));
                 }
             }
         }

@@ -665,7 +665,7 @@ namespace BeatEmUpGame.Data
             }
 
             StageData.Wave lWave = mCurrentSector.Waves[mWaveIndex];
-            int lMaxActive = lWave.GetMaxActiveEntries(GameSession.Inst.GetPlayerAmount(), GameSession.Inst.DifficultyValue);
+            int lMaxActive = lWave.GetFinalActiveEnemies(GameSession.Inst.GetPlayerAmount(), GameSession.Inst.DifficultyValue);
             while (mPendingEntries.Count > 0 && mActiveEntries.Count < lMaxActive)
             {
                 PendingEntry lPending = mPendingEntries[0];
@@ -1272,7 +1272,12 @@ namespace BeatEmUpGame.Data
         /// <summary>
         /// Kills every enemy; with the effect they fly away as beaten, otherwise they just vanish.
         /// </summary>
-        public void KillAllEnemies(bool aWithEffect = true)
+        public void KillAllEnemies()
+        {
+            KillAllEnemies(true);
+        }
+
+        public void KillAllEnemies(bool aWithEffect)
         {
             foreach (GameCharacter lEnemy in Manager.GetGameCharactersByTeam(Code.TEAM_ENEMIES).OfType<GameCharacter>().ToArray())
             {
@@ -1684,7 +1689,7 @@ namespace BeatEmUpGame.Data
             mNotifications.Add(new Notification { PlayerIndex = aPlayerIndex, Text = aText, Color = aColor });
         }
 
-        public void BlinkHud(GameCharacter aCharacter, Color aColor, float aTime, int aFrequency)
+        public void BlinkHud(GameCharacter aCharacter, Color aColor, float aTime, float aFrequency)
         {
             int lIndex = GetPlayerIndex(aCharacter);
             if (lIndex != -1)

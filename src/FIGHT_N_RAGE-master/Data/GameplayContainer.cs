@@ -557,7 +557,7 @@ namespace BeatEmUpGame.Data
                     {
                         if (aTempSelected == 0 || character.Id == aTempSelected)
                         {
-                            if (character.ControlMode != CONTROL_MODE.NONE && !character.IsLinkedToOther)
+                            if (character.ControlMode != GameCharacter.CONTROL_MODE.NONE && !character.IsLinkedToOther)
                             {
                                 bool isEnemy = character.HasAlias("enemy");
                                 bool isPlayer = character.HasAlias("player");

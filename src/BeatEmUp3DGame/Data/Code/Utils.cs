@@ -175,6 +175,7 @@ namespace BeatEmUpGame.Data
 					}
 				});
 			}
+			private static ActionCode<GameCharacter>.code qc;
 			internal static ActionCode<GameCharacter>.code Trace(string str)
 			{
 				if (qc == null)
