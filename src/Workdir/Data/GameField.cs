@@ -2117,7 +2117,7 @@ namespace BeatEmUpGame.Data {
             return this.mCollisionMap.GetCellAt(aX).GetValidZFromCenter(aZ);
         }
 
-        public int GetFloorAt(uint id, int x, int z, bool aIgnoreTempPlatforms)
+        public int GetFloorAt(uint id, int x, int z, bool aIgnoreTempPlatforms = false)
         {
             int tempFloorHeight = this.mCollisionMap.GetFloorAt(x, z);
 
