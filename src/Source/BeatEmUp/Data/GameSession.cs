@@ -836,6 +836,14 @@ namespace BeatEmUpGame.Data
         {
             return this.mStoryEvents.Contains(aEvent) || this.mTempStoryEvents.Contains(aEvent);
         }
+        internal IEnumerable<Constants.STORY_EVENT> GetStoryEventsCollection()
+        {
+            return this.mStoryEvents;
+        }
+        internal IEnumerable<Constants.STORY_EVENT> GetTempStoryEventsCollection()
+        {
+            return this.mTempStoryEvents;
+        }
         internal void ActivateStoryEvent(Constants.STORY_EVENT aEvent)
         {
             if (StagePlayer.Inst.GameOver)
