@@ -1,0 +1,367 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using BeatEmUpGame;
+using BeatEmUpGame.Data;
+using BeatEmUpGame.Scripts;
+using BeatEmUpGame.Tools;
+using DorteRia;
+using IxnoNix.Core;
+using IxnoNix.Framework;
+using IxnoNix.Framework.Utils;
+using Xunit;
+
+namespace FightNRage.Tests
+{
+    public class StageTests
+    {
+        const float DT = 1f / 60f;
+        const string STAGE_KEY = "stage_tests";
+
+        #region Fake back end: blank bitmaps and surfaces, no audio, no input
+
+        class FakeBitmap : IBitmap
+        {
+            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
+            public int Width { get; }
+            public int Height { get; }
+            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
+            public Color GetPixel(Coord2D aPos) { return Color.White; }
+            public void SetPixel(Coord2D aPos, Color aColor) { }
+            public void SetPixels(byte[] aPixels) { }
+            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
+            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
+            public void Save(string aFileName) { }
+            public IBitmap GetBaseBitmap() { return this; }
+            public void Dispose() { }
+        }
+
+        class FakeSurface : IDrawableSurface
+        {
+            public int Width { get { return 354; } }
+            public int Height { get { return 200; } }
+            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
+            public Rectangle ClipRect { get; set; }
+            public void Clear(Color aColor) { }
+            public void ResetMatrix() { }
+            public object GetMatrix() { return null; }
+            public void SetMatrix(object aMatrixObj) { }
+            public void ApplyMatrixTransformation(Transformation aTransformation) { }
+            public Color Color { get; set; }
+            public BLEND_MODE BlendMode { get; set; }
+            public bool Smoothing { get; set; }
+            public IShader Shader { get; set; }
+            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
+            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
+            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
+            public void Renderize() { }
+            public IDrawableSurface GetBaseSurface() { return this; }
+            public int LastDrawCallsCount { get { return 0; } }
+            public void Dispose() { }
+        }
+
+        class FakeDisplay : IDisplayEngine
+        {
+            public IDrawableSurface MainSurface { get; } = new FakeSurface();
+            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
+            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
+            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(256, 256); }
+            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(256, 256); }
+            public bool IsShaderAvailable() { return false; }
+            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
+        }
+
+        class FakeAudio : IAudioEngine
+        {
+            public float MasterVolume { get; set; }
+            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
+            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
+            public void Update() { }
+        }
+
+        class FakeCore : ICoreEngine
+        {
+            private bool mClosing;
+            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
+            public IAudioEngine AudioEngine { get; } = new FakeAudio();
+            public bool Focused { get { return true; } }
+            public bool IsClosing { get { return mClosing; } }
+            public void Initialize(AppDescriptor aDescriptor) { }
+            public void ProcessEvents() { }
+            public KeyboardState GetKeyboardState() { return KeyboardState.Empty; }
+            public MouseState GetMouseState() { return MouseState.Empty; }
+            public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
+            public void Present() { }
+            public void Close() { mClosing = true; }
+            public void Dispose() { }
+        }
+
+        class Listener : IAppListener
+        {
+            public void Initialize() { }
+            public void Update(float aDeltaTime) { App.Close(); }
+            public void Render(float aDeltaTime) { }
+            public void Deinitialize() { }
+        }
+
+        static bool mGameLoaded;
+
+        /// <summary>
+        /// Starts the app on the fake core and loads the game's scripts and assets as the program does.
+        /// </summary>
+        static void LoadGame()
+        {
+            AppDescriptor lDesc = AppDescriptor.Default;
+            lDesc.Listener = new Listener();
+            lDesc.PauseWhenLosesFocus = false;
+            App.Run(lDesc, new FakeCore(), null);
+            if (mGameLoaded)
+                return;
+            Program.LoadScripts();
+            Program.LoadFinalAssets();
+            mGameLoaded = true;
+        }
+
+        #endregion
+
+        #region A stage played as GameplayContainer plays it
+
+        /// <summary>
+        /// A stage with one human player (gal) played update by update in GameplayContainer's order.
+        /// </summary>
+        class Stage
+        {
+            public readonly GameField Field;
+            public readonly GameCharacterManager Manager;
+            public readonly StagePlayer Player;
+
+            public Stage(StageData aData, int aLives = 0)
+            {
+                LoadGame();
+                Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, STAGE_KEY);
+                Globals.SetGlobalBool("player1_cpu", false);
+                GameSession lSession = GameSession.Inst;
+                lSession.ActivePlayers[0] = true;
+                lSession.ActivePlayers[1] = false;
+                lSession.ActivePlayers[2] = false;
+                lSession.PlayerTypes[0] = "gal";
+                lSession.Lives[0] = aLives;
+                lSession.ResetValuesForPlayer(0);
+
+                Field = new GameField(new GameField.CollisionMap(), Commands.CreateEmptyBackground(), Assets.SURFACE_INGAME_BG, Assets.SURFACE_INGAME_ALT);
+                Manager = new GameCharacterManager(CharacterDescriptors.Inst.GetDesc, CharacterStateDictionaries.Inst.GetDictionary,
+                    ImageLibraryCollections.Inst.Get, AnimLibraryCollections.Inst.Get, CharacterStateDefinitions.Inst.GetDefinedState,
+                    Field, new ComponentFactory(), 1);
+                Player = new StagePlayer();
+                Player.Start(Manager, aData);
+            }
+
+            public GameCharacter Gal
+            {
+                get { return Player.GetPlayerByIndex(0); }
+            }
+
+            public void Step(int aUpdates = 1)
+            {
+                for (int i = 0; i < aUpdates; i++)
+                {
+                    Player.PreUpdate(DT);
+                    Field.Update(DT);
+                    Manager.Update(DT * Field.SpeedScale * Player.SpeedScale);
+                    Player.PostUpdate(DT);
+                    Field.Update(0f);
+                }
+            }
+
+            /// <summary>
+            /// Takes the player to the right a bit each update (the camera follows it) until the camera's center gets to aCameraPos.
+            /// </summary>
+            public void WalkUntilCamera(float aCameraPos)
+            {
+                for (int i = 0; i < 600 && Player.CurrentCameraPos < aCameraPos; i++)
+                {
+                    GameCharacter lGal = Gal;
+                    int lX = Math.Min(lGal.IntX + 4, GameField.Inst.Camera.Right - 32);
+                    lGal.WarpTo(lX, GameField.Inst.GetFloorAtWithoutWalls(lX, lGal.IntZ), lGal.IntZ);
+                    Step();
+                }
+            }
+        }
+
+        static StageData EmptyStage(int aRightWall)
+        {
+            StageData lData = Commands.CreateEmptyStageData();
+            lData.RightWall = aRightWall;
+            return lData;
+        }
+
+        #endregion
+
+        [Fact]
+        public void StageDataWrittenAndReadBackIsTheSame()
+        {
+            StageData lData = new StageData { LeftWall = 16, RightWall = 2048, ReverseDirection = true };
+            lData.StartSpot2.X = 64;
+            lData.StartSpot2.Z = -16;
+            lData.StartSpot2.Mode = "entry:jump_on";
+            lData.EndSpot3.X = 430;
+            lData.EndSpot3.Mode = "end:wait_orders";
+            lData.CustomSpots.Add(new StageData.CustomSpot { Id = 4, X = 900, Z = 12, Altitude = -20 });
+            StageData.Sector lSector = new StageData.Sector { Position = 600, TrimLeft = 8, TrimRight = 120 };
+            StageData.Wave lWave = new StageData.Wave
+            {
+                MaxActiveEntries = 3, MinActiveRequerimentToClear = 1,
+                ActiveEntriesDecrementOnEasy = 1, ActiveEntriesIncrementOnHard = 2, ActiveEntriesIncrementByPlayer = 1
+            };
+            lWave.ObjectEntries.Add(new StageData.ObjectEntry
+            {
+                Type = "RAT_NORMAL", StartMode = "entry:stand", X = 150, Y = -8, Z = 10, Flip = true, DropItem = "ITEM_FOOD_BIG_NORMAL",
+                PlayerRequeriment = 2, WaitFrames = 30, InitialVelX = 1.5f, InitialVelY = -60.25f, InitialVelZ = 3f
+            });
+            lWave.ObjectEntries.Add(new StageData.ObjectEntry { Category = "WARP", WarpDestination = 4, WarpSizeX = 12, WarpSizeZ = 6 });
+            lWave.ObjectEntries.Add(new StageData.ObjectEntry { Category = "LOCAL_EFFECT", EffectType = "*explotion,blow_circle", EventIndex = 2 });
+            lSector.Waves.Add(lWave);
+            lSector.Waves.Add(new StageData.Wave());
+            lData.Sectors.Add(lSector);
+
+            XmlDocument lXml = new XmlDocument();
+            lXml.LoadXml(lData.CreateXML().OuterXml);
+            StageData lRead = Commands.CreateEmptyStageData();
+            lRead.Sectors.Add(new StageData.Sector());
+            lRead.LoadFromXml(lXml);
+
+            Assert.Equal(lData.CreateXML().OuterXml, lRead.CreateXML().OuterXml);
+            Assert.True(lRead.ReverseDirection);
+            Assert.Equal("entry:jump_on", lRead.GetStartSpot(1).Mode);
+            Assert.Equal(-20, lRead.CustomSpots.Single().Altitude);
+            StageData.Sector lReadSector = lRead.Sectors.Single();
+            Assert.Equal(2, lReadSector.Waves.Count);
+            StageData.ObjectEntry lEntry = lReadSector.Waves[0].ObjectEntries[0];
+            Assert.True(lEntry.Flip);
+            Assert.Equal(-60.25f, lEntry.InitialVelY);
+            Assert.Equal("DEFAULT", lEntry.Category);
+            Assert.Equal("*explotion,blow_circle", lReadSector.Waves[0].ObjectEntries[2].EffectType);
+            Assert.Equal(4, lReadSector.Waves[0].GetFinalActiveEnemies(2));
+        }
+
+        [Fact]
+        public void WaveEntriesSpawnWhenThePlayersReachTheirSectorAndTheWaveClearsWhenTheyDie()
+        {
+            StageData lData = EmptyStage(1600);
+            StageData.Sector lSector = new StageData.Sector { Position = 600 };
+            StageData.Wave lWave = new StageData.Wave();
+            lWave.ObjectEntries.Add(new StageData.ObjectEntry { Type = "RAT_NORMAL", StartMode = "default", X = 100 });
+            lSector.Waves.Add(lWave);
+            lSector.Waves.Add(new StageData.Wave());
+            lData.Sectors.Add(lSector);
+
+            Stage lStage = new Stage(lData);
+            lStage.Step(30);
+            Assert.Equal(0, lStage.Player.GetEnemyCount());
+
+            lStage.WalkUntilCamera(600);
+            lStage.Step(2);
+            GameCharacter lRat = lStage.Player.TryGetCharacter("rat", Code.TEAM_ENEMIES, true, 0);
+            Assert.NotNull(lRat);
+            Assert.InRange(lRat.IntX, 684, 716);
+
+            // the sector holds the camera until its waves are over
+            lStage.WalkUntilCamera(700);
+            Assert.Equal(600f, lStage.Player.CurrentCameraPos);
+            Assert.Equal(0, lStage.Player.GetWaveIndex());
+
+            Code.Suicide(lRat);
+            lStage.Step(5);
+            Assert.Equal(2, lStage.Player.GetWaveIndex());
+            lStage.WalkUntilCamera(700);
+            Assert.True(lStage.Player.CurrentCameraPos > 600f);
+        }
+
+        [Fact]
+        public void AWarpTakesThePlayerToItsDestination()
+        {
+            StageData lData = EmptyStage(1600);
+            lData.CustomSpots.Add(new StageData.CustomSpot { Id = 3, X = 300, Z = 8 });
+            StageData.Sector lSector = new StageData.Sector { Position = 177, TrimRight = 400 };
+            StageData.Wave lWave = new StageData.Wave();
+            lWave.ObjectEntries.Add(new StageData.ObjectEntry { Category = "WARP", X = 100, Z = 0, WarpDestination = 3, WarpSizeX = 8, WarpSizeZ = 8 });
+            lSector.Waves.Add(lWave);
+            lData.Sectors.Add(lSector);
+
+            Stage lStage = new Stage(lData);
+            lStage.Step(2);
+            Assert.Equal(new Coord2D(277, 0), lStage.Player.GetFirstWarpPos(3));
+
+            GameCharacter lGal = lStage.Gal;
+            lGal.WarpTo(277, GameField.Inst.GetFloorAtWithoutWalls(277, 0), 0);
+            lStage.Step(2);
+            Assert.Equal(300, lStage.Gal.IntX);
+            Assert.Equal(8, lStage.Gal.IntZ);
+
+            // a disabled warp does nothing
+            lStage.Player.WarpDisable(3);
+            lStage.Gal.WarpTo(277, GameField.Inst.GetFloorAtWithoutWalls(277, 0), 0);
+            lStage.Step(2);
+            Assert.Equal(277, lStage.Gal.IntX);
+        }
+
+        [Fact]
+        public void TheStageIsLostWhenEveryPlayerIsDeadAndWonAtItsEnd()
+        {
+            Stage lLost = new Stage(EmptyStage(1600), 1);
+            Code.Suicide(lLost.Gal);
+            lLost.Step(2);
+            Assert.NotNull(lLost.Gal);
+            Assert.Equal(0, GameSession.Inst.Lives[0]);
+            Assert.Equal(StagePlayer.STATE.PLAY, lLost.Player.State);
+
+            Code.Suicide(lLost.Gal);
+            lLost.Step(2);
+            Assert.Null(lLost.Gal);
+            Assert.Equal(StagePlayer.STATE.LOSE, lLost.Player.State);
+            Assert.True(lLost.Player.GameOver);
+
+            Stage lWon = new Stage(EmptyStage(900));
+            lWon.WalkUntilCamera(600);
+            Assert.Equal(StagePlayer.STATE.PLAY, lWon.Player.State);
+            lWon.WalkUntilCamera(900 - 177);
+            lWon.Step(2);
+            Assert.Equal(StagePlayer.STATE.WIN, lWon.Player.State);
+        }
+
+        [Fact]
+        public void BackgroundAndPhysicsFilesLoadIntoTheBackgroundAndTheCollisionMap()
+        {
+            LoadGame();
+            Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, STAGE_KEY);
+            Directory.CreateDirectory(Path.GetDirectoryName(PathIndexer.GetPath("assets/stages/" + STAGE_KEY + "[bg].xml", true)));
+
+            CollageBackground lWritten = Commands.CreateEmptyBackground();
+            lWritten.GetLayer(3).InsertInstance(0, "CUSTOM_PAINT").Offset = new Coord2D(120, 40);
+            lWritten.CreateXML().Save(Commands.GetAutoFileName("bg"));
+            GameField.CollisionMap lWrittenMap = new GameField.CollisionMap();
+            lWrittenMap.SectorInsert(1, new GameField.CollisionMap.Sector { Length = 64, TopLine = -24, BottomLine = 24, AltitudeOffset = 16 });
+            lWrittenMap.CreateXML().Save(Commands.GetAutoFileName("ps"));
+
+            CollageBackground lBackground = Commands.CreateEmptyBackground();
+            new BackgroundEditor(lBackground, Assets.FONT_DEFAULT, Assets.FONT_DEFAULT, Assets.FONT_SMALL, true);
+            Assert.Equal(lWritten.LayerCount, lBackground.LayerCount);
+            CollageBackground.ObjectInstance lInstance = lBackground.GetLayer(3).GetInstances().Single();
+            Assert.Equal("CUSTOM_PAINT", lInstance.Sample.Name);
+            Assert.Equal(new Coord2D(120, 40), lInstance.Offset);
+
+            GameField.CollisionMap lMap = new GameField.CollisionMap();
+            int lFloorBefore = lMap.GetFloorAt(40, 0);
+            new StagePhysicsEditor(lMap, true);
+            Assert.Equal(2, lMap.SectorCount);
+            Assert.Equal(64, lMap.GetSector(1).Length);
+            Assert.Equal(lFloorBefore + 16, lMap.GetFloorAt(40, 0));
+
+            // without the automatic load nothing is read
+            GameField.CollisionMap lUntouched = new GameField.CollisionMap();
+            new StagePhysicsEditor(lUntouched, false);
+            Assert.Equal(1, lUntouched.SectorCount);
+        }
+    }
+}
