@@ -7,7 +7,9 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Input;
+using BeatEmUpGame.GameUI;
 using BeatEmUpGame.Scripts;
+using BeatEmUpGame.UI;
 
 namespace BeatEmUpGame.Data
 {
@@ -235,7 +237,6 @@ namespace BeatEmUpGame.Data
 
         private float mTimer;
         private string mFinalDestination;
-        private Action mCreditsEnd;
         #endregion
 
         #region Properties
@@ -493,7 +494,6 @@ namespace BeatEmUpGame.Data
 
             mTimer = Globals.GetGlobalFloat("stage_timer_minutes", DEFAULT_TIMER_MINUTES) * 60f;
             mFinalDestination = null;
-            mCreditsEnd = null;
         }
 
         private GameCharacter SpawnPlayer(int aIndex, int aX, int aZ, string aMode)
@@ -807,50 +807,35 @@ namespace BeatEmUpGame.Data
 
         public void ShowCredits(Action aOnEnd)
         {
-            mCreditsEnd = aOnEnd;
-            AddGadjet(new CreditsGadget());
+            AddGadjet(new CreditsGadget(aOnEnd));
         }
 
         /// <summary>
-        /// Rolls the credits text of the game over the stage, then calls the credits' end action.
+        /// Rolls the game's credits over the stage; the credits call their end action when they are over.
         /// </summary>
         private class CreditsGadget : Gadget
         {
-            private const float SCROLL_SPEED = 24f;
-            private string[] mLines;
+            private readonly ComponentLayerGroup mLayer;
+            private readonly InputProvider mInput = new InputProvider();
 
-            public CreditsGadget()
+            public CreditsGadget(Action aOnEnd)
             {
                 TopMost = true;
-                mLines = Assets.TEXT_MANAGER.GetText("CREDITS").Split('\n');
+                mLayer = GameUICommands.CreateComponentLayer(new CreditsComponent(true, aOnEnd));
             }
 
             public override void Update(float aDelta)
             {
                 base.Update(aDelta);
-                if (LifeTime * SCROLL_SPEED > SCREEN_HEIGHT + mLines.Length * Assets.FONT_DEFAULT.CharSize.Y && !Done)
-                {
-                    Done = true;
-                    Action lEnd = StagePlayer.Inst.mCreditsEnd;
-                    StagePlayer.Inst.mCreditsEnd = null;
-                    if (lEnd != null)
-                    {
-                        lEnd();
-                    }
-                }
+                mInput.ProcessInput(aDelta);
+                mLayer.Update(aDelta);
+                mLayer.Process(mInput, aDelta);
+                Done = mLayer.TopComponent == null;
             }
 
             public override void Paint(Painter g)
             {
-                int lY = SCREEN_HEIGHT - (int)(LifeTime * SCROLL_SPEED);
-                foreach (string lLine in mLines)
-                {
-                    if (lY > -Assets.FONT_DEFAULT.CharSize.Y && lY < SCREEN_HEIGHT)
-                    {
-                        DrawAlignedText(g, lLine, Assets.FONT_DEFAULT, HALF_SCREEN_WIDTH, lY, Palette.WHITE, 1f, 0);
-                    }
-                    lY += Assets.FONT_DEFAULT.CharSize.Y;
-                }
+                mLayer.Draw(g, LifeTime);
             }
         }
         #endregion
