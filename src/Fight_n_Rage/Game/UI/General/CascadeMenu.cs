@@ -110,7 +110,7 @@ namespace BeatEmUpGame.UI
         }
         #endregion
 
-        public UIComponent SelectedComponent
+        private UIComponent SelectedComponent
         {
             get { return mSelectedIndex >= 0 ? mComponents[mSelectedIndex] : null; }
         }

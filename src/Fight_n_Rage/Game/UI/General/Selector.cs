@@ -49,11 +49,6 @@ namespace BeatEmUpGame.UI
             Height = Skin.Font.Height;
         }
 
-        public string SelectedValue
-        {
-            get { return mValues[mSelectedIndex]; }
-        }
-
         public bool TrySelect(string aValue)
         {
             int lIndex = Array.IndexOf(mValues, aValue);
