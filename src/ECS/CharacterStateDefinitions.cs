@@ -1,18 +1,9 @@
-using DorteRia.Components;
 using DorteRia;
 using IxnoNix.Framework.Utils.Gameplay;
 
-using BeatEmUpGame.Scripts.Kit;
-using BeatEmUpGame.Sounds;
-using AttackData = DorteRia.GameCharacterState.Patterns.AttackVariable;
-using AttackVariable = DorteRia.GameCharacterState.Patterns.AttackVariable;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Libraries;
-using BeatEmUpGame.Data.Animations;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
-using BeatEmUpGame.Scripts.Components;
-using BeatEmUpGame.Data.Details;
 
 namespace BeatEmUpGame.Scripts
 {

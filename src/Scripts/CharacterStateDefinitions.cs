@@ -3,29 +3,19 @@ using System;
 using IxnoNix.Framework.Utils.Gameplay;
 
 using DorteRia;
-using DorteRia.Conditions.Animation;
-using DorteRia.Conditions.AnimationTimer;
-using DorteRia.Conditions.Animator;
-using DorteRia.Conditions.Audio;
-using DorteRia.Conditions.Gamelifetime;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Conditions.Input;
-using DorteRia.Conditions.Physics;
-using DorteRia.Conditions.Timing;
+using static DorteRia.Conditions.Animation;
+using static DorteRia.Conditions.Gameplay;
+using static DorteRia.Conditions.Input;
+using static DorteRia.Conditions.Physics;
+using static DorteRia.Conditions.Timing;
 
-using DorteRia.Actions.Animation;
-using DorteRia.Actions.Animator;
-using DorteRia.Actions.AnimationTimer;
-using DorteRia.Actions.Audio;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Gamelifetime;
-using DorteRia.Actions.Physics;
-using DorteRia.Actions.Timing;
-using DorteRia.Actions.Cameras;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Physic;
+using static DorteRia.Actions.Timing;
 
 using BeatEmUpGame.Data;
 
-using HashtableScript = DorteRia.GameCharacter.HashtableScript;
 
 namespace BeatEmUpGame.Scripts
 {
@@ -37,7 +27,7 @@ namespace BeatEmUpGame.Scripts
         {
             string animName;
             bool faceup;
-            if (aAnim == THROW_RELEASE_ANIM.NO_HP)
+            if (aAnim == THROW_RELEASE_ANIM.HEAD_PAIN)
             {
                 animName = "dmg_air_high_front";
                 faceup = true;
@@ -79,7 +69,7 @@ namespace BeatEmUpGame.Scripts
                 _tempList.Add(ACT_ENABLE_TEMP_FLAG("_ground_shake"));
             }
 
-            return ActionGroup(new CustomActions.ApplyDamageToBindingEnemy(aDamage), new CustomActions.SetGuiltyValueToBindingEnemy(), new DorteRia.Actions.Gameplay.ReleaseBindingCharacter("Enemy", "damage_air", aX, aY, aBehind ? -1 : 1, aReverseDirection? FacingDirection.Normal: FacingDirection.Reversed, _tempList.ToArray()));
+            return ActionGroup(new CustomActions.ApplyDamageToBindingEnemy(aDamage), new CustomActions.SetGuiltyValueToBindingEnemy(), new DorteRia.Actions.Gameplay.ReleaseBindingCharacter("Enemy", "damage_air", aX, aY, aBehind ? -1 : 1, aReverseDirection? FacingDirection.RIGHT: FacingDirection.LEFT, _tempList.ToArray()));
         }
 
         public static IAction<GameCharacter> ACT_WRITELINE(string aTxt)

@@ -1,23 +1,16 @@
 using System;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Framework.Data;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
 using DorteRia;
 using BeatEmUpGame.Data;
 using CustomActions = BeatEmUpGame.CustomActions;
-using DorteRia.Conditions.Animations;
-using DorteRia.Conditions.Entities;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Conditions.Input;
-using DorteRia.Actions.Audio;
-using DorteRia.Actions.Entity;
-using DorteRia.Actions.Animation;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Graphic;
-using Microsoft.Xna.Framework;
+using static DorteRia.Conditions.Gameplay;
+using static DorteRia.Conditions.Input;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Actions.Gameplay;
 
 namespace BeatEmUpGame.Scripts
 {

@@ -2,10 +2,10 @@ using System;
 using DorteRia;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Timing;
-using DorteRia.Actions.Animation;
-using DorteRia.Conditions.Gameplay;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Timing;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Conditions.Gameplay;
 using BeatEmUpGame.Data;
 
 namespace BeatEmUpGame.Scripts

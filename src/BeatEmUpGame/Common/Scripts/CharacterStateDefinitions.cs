@@ -1,17 +1,13 @@
-using System.Windows.Forms;
 using DorteRia;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Conditions.Input;
-using DorteRia.Conditions.Physics;
-using DorteRia.Actions.Appearance;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Animation;
-using DorteRia.Actions.Physics;
-using DorteRia.Actions.Sound;
+using static DorteRia.Conditions.Gameplay;
+using static DorteRia.Conditions.Input;
+using static DorteRia.Conditions.Physics;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Actions.Physic;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
-using XnaMath;
 
 #pragma warning disable 0108
 
@@ -19,7 +15,6 @@ namespace BeatEmUpGame.Scripts
 {
     using TState = GameCharacter.StateDef;
     using StateScriptField = IxnoNix.Framework.Utils.Gameplay.StateScriptField<GameCharacter,GameCharacter.StateDef>;
-    using TrigInputVar = IxnoNix.Utils.OwnedVariable<GameCharacter,object>;
 
     public partial class CharacterStateDefinitions : GameCharacterStateComposer
     {

@@ -3,15 +3,10 @@ using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
 using DorteRia;
-using DorteRia.Actions.Animation;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Trigger;
-using DorteRia.Conditions.Animation;
-using DorteRia.Conditions.Battle;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Conditions.Triggers;
-using DorteRia.Triggers;
-using IxnoNix.Framework.Utils.Gameplay.Triggers;
+using static DorteRia.Actions.Animation;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Conditions.Animation;
+using static DorteRia.Conditions.Gameplay;
 using BeatEmUpGame.Data;
 
 namespace BeatEmUpGame.Scripts

@@ -5,14 +5,14 @@ using IxnoNix.Core;
 using BeatEmUpGame.Data;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils.Gameplay;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Actions.Physic;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Conditions.Timing;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Actions.Physic;
+using static DorteRia.Conditions.Gameplay;
+using static DorteRia.Conditions.Timing;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
-using DorteRia.Actions.Timing;
-using DorteRia.Conditions.Physic;
+using static DorteRia.Actions.Timing;
+using static DorteRia.Conditions.Physics;
 
 namespace BeatEmUpGame.Scripts
 {
@@ -79,7 +79,7 @@ namespace BeatEmUpGame.Scripts
         }
         public static IAction<GameCharacter> ACT_SET_VEL_AGAINST_ENEMY_BY_TIME(float aValue, float aMaxVel = 300f)
         {
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(BeatEmUpGame.Data.Code.Utils.SetVelAgainstEnemyByTime(aValue, aMaxVel));
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(BeatEmUpGame.Data.Code.Utils.SetVelAgainstEnemyByTime(aValue, aMaxVel));
         }
         public static IAction<GameCharacter> ACT_SET_GRAVITY(float aValue)
         {
@@ -91,14 +91,14 @@ namespace BeatEmUpGame.Scripts
         }
         public static IAction<GameCharacter> ACT_SPEED_SCALE_BY_DIFFICULTY(float low, float mid, float high)
         {
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o => BeatEmUpGame.Data.Code.Utils.SpeedScaleByDifficulty(o, low, mid, high));
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o => BeatEmUpGame.Data.Code.Utils.SpeedScaleByDifficulty(o, low, mid, high));
         }
         public static IAction<GameCharacter> ACT_SET_INVINCIBLE_TIME(float aInvTime)
         {
             _tempList.Clear();
             _tempList.Add(new AddTimer("_inv_time", aInvTime, false));
-            _tempList.Add(new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(Code.MakeInvincibleBlink));
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionGroup(_tempList.ToArray());
+            _tempList.Add(StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(Code.MakeInvincibleBlink));
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionGroup(_tempList.ToArray());
         }
         public static IAction<GameCharacter> ACT_SET_GRAVITY(ITriggerVariable<float> aValue)
         {
@@ -107,28 +107,28 @@ namespace BeatEmUpGame.Scripts
         public static IAction<GameCharacter> ACT_SPEECH_DIRECT(Sound aSound, bool aOnlyIfHasLife = true)
         {
             if (aOnlyIfHasLife)
-                return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, new CustomActions.PlayTaggedSound(aSound, "voice", true, 0.95f, 1.05f, 1f));
+                return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, new CustomActions.PlayTaggedSound(aSound, "voice", true, 0.95f, 1.05f, 1f));
             else
                 return new CustomActions.PlayTaggedSound(aSound, "voice", true, 0.95f, 1.05f, 1f);
         }
         public static IAction<GameCharacter> ACT_SPEECH_DIRECT(Sound aSound, float aCustomVolume, float aCustomMinPitch, float aCustomMaxPitch, bool aOnlyIfHasLife = true)
         {
             if (aOnlyIfHasLife)
-                return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, new CustomActions.PlayTaggedSound(aSound, "voice", true, aCustomMinPitch, aCustomMaxPitch, aCustomVolume));
+                return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, new CustomActions.PlayTaggedSound(aSound, "voice", true, aCustomMinPitch, aCustomMaxPitch, aCustomVolume));
             else
                 return new CustomActions.PlayTaggedSound(aSound, "voice", true, aCustomMinPitch, aCustomMaxPitch, aCustomVolume);
         }
         public static IAction<GameCharacter> ACT_SPEECH(string aGlobalAccess, string aDefault = "", bool aOnlyIfHasLife = true)
         {
             if (aOnlyIfHasLife)
-                return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, ACT_SPEECH(aGlobalAccess, aDefault, false));
+                return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, ACT_SPEECH(aGlobalAccess, aDefault, false));
             else
                 return new CustomActions.PlayTaggedSound(Voice(aGlobalAccess, aDefault), "voice", true, 0.95f, 1.05f, 1f, false);
         }
         public static IAction<GameCharacter> ACT_SPEECH_WITH_WEAPON(string aGlobalAccess, string aDefault = "", bool aOnlyIfHasLife = true)
         {
             if (aOnlyIfHasLife)
-                return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, ACT_SPEECH_WITH_WEAPON(aGlobalAccess, aDefault, false));
+                return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionIf(COND_HAS_LIFE, ACT_SPEECH_WITH_WEAPON(aGlobalAccess, aDefault, false));
             else
                 return new CustomActions.PlayTaggedSound(VoiceWithWeapon(aGlobalAccess, aDefault), "voice", true, 0.95f, 1.05f, 1f, false);
         }
@@ -142,7 +142,7 @@ namespace BeatEmUpGame.Scripts
         }
         public static IAction<GameCharacter> ACT_MAKE_FLOOR_EFFECT(GameField.GROUND_EFFECT_TYPE effect, int x = 0, int y = 0, int z = 0, int direction = 1)
         {
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
             {
                 int floory;
                 if (effect == GameField.GROUND_EFFECT_TYPE.BODY_WALL)
@@ -187,7 +187,7 @@ namespace BeatEmUpGame.Scripts
         }
         public static IAction<GameCharacter> ACT_CREATE_EFFECT_IN_RECTANGLE(string aEffect, bool aSameDirection)
         {
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
                 {
                     Rectangle[] rs = o.CurrentFrame.GetRectangles("MiscEffects");
                     foreach (Rectangle r in rs)
@@ -200,7 +200,7 @@ namespace BeatEmUpGame.Scripts
         }
         public static IAction<GameCharacter> ACT_CREATE_EFFECT_IN_ACTIVE_RECTANGLE(string aEffect, bool aSameDirection)
         {
-            return new StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
+            return StateScriptField<GameCharacter, GameCharacter.StateDef>.ActionCode(o =>
             {
                 Rectangle[] rs = o.CurrentFrame.GetRectangles("ActiveCollisions");
                 foreach (Rectangle r in rs)
@@ -316,12 +316,5 @@ namespace BeatEmUpGame.Scripts
 
         //singleton
         private static CharacterStateDefinitions mInst;
-        public static CharacterStateDefinitions Inst
-        {
-            get
-            {
-                return mInst;
-            }
-        }
     }
 }
