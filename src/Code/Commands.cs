@@ -14,7 +14,7 @@ using BeatEmUpGame.Data;
 using BeatEmUpGame.GameUI;
 using BeatEmUpGame.UI;
 using BeatEmUpGame.GameStates;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 using BeatEmUpGame.Scripts.StageListeners;
 using BeatEmUpGame.Tests;
 

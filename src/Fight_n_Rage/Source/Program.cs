@@ -8,6 +8,7 @@ using BeatEmUpGame.GameStates;
 
 using IxnoNix.Framework;
 using GFW = IxnoNix.Framework;
+using Utils = IxnoNix.Framework.Utils;
 
 namespace BeatEmUpGame
 {

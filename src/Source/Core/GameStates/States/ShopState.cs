@@ -1,11 +1,8 @@
 using System;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Shader;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Module.State;
 using BeatEmUpGame.UI;
-using BeatEmUpGame.Gameplay;
 using BeatEmUpGame.Data;
 
 namespace BeatEmUpGame.GameStates
@@ -390,8 +387,8 @@ namespace BeatEmUpGame.GameStates
 					for (var i = 0; i < mGirlTextLines.Length; i++)
 					{
 						var lCurText = mGirlTextLines[i];
-						Commands.DrawTextLine(g, lCurText, lFont, lTextX + 1, lTextY + 1, Palette.BLACK, lTextOpacity, DRAW_TEXT_ALIGN.CENTER);
-						Commands.DrawTextLine(g, lCurText, lFont, lTextX, lTextY, Palette.WHITE, lTextOpacity, DRAW_TEXT_ALIGN.CENTER);
+						Commands.DrawTextLine(g, lCurText, lFont, lTextX + 1, lTextY + 1, Palette.BLACK, lTextOpacity, Alignment.CENTER);
+						Commands.DrawTextLine(g, lCurText, lFont, lTextX, lTextY, Palette.WHITE, lTextOpacity, Alignment.CENTER);
 
 						lTextY += lFont.Height;
 					}			
