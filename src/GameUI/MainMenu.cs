@@ -9,6 +9,7 @@ namespace BeatEmUpGame.GameUI
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using MathConstants = IxnoNix.Core.MathBasics;
 
     class MainMenuComponent : UI.UIComponent
     {

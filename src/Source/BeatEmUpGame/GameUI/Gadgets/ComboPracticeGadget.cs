@@ -262,7 +262,7 @@ namespace BeatEmUpGame.GameUI.Gadgets {
             int wz = optimizationMapCell.TopLimit + (optimizationMapCell.BottomLimit - optimizationMapCell.TopLimit) / 2;
 
             GameCharacter.InitializationParameters parameters = new GameCharacter.InitializationParameters(
-                    type, wx, 0, wz, xValue > .5f ? FacingDirection.Left : FacingDirection.Right,
+                    type, wx, 0, wz, xValue > .5f ? FacingDirection.LEFT : FacingDirection.RIGHT,
                     "default", null,
                     "items", "item");
 
@@ -277,7 +277,7 @@ namespace BeatEmUpGame.GameUI.Gadgets {
             int wz = optimizationMapCell.TopLimit + (optimizationMapCell.BottomLimit - optimizationMapCell.TopLimit) / 2;
 
             GameCharacter.InitializationParameters parameters = new GameCharacter.InitializationParameters(
-                    type, wx, 0, wz, xValue > .5f ? FacingDirection.Left : FacingDirection.Right,
+                    type, wx, 0, wz, xValue > .5f ? FacingDirection.LEFT : FacingDirection.RIGHT,
                     "damage_air", null,
                     "enemies", "enemy");
 

@@ -4,6 +4,7 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
 using static BeatEmUpGame.Data.Code;
+using TEXT_ALIGN = BeatEmUpGame.Alignment;
 
 namespace BeatEmUpGame.GameUI.Gadgets
 {
