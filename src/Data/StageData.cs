@@ -135,7 +135,7 @@ namespace BeatEmUpGame.Data
             /// <summary>
             /// How many entries of this wave may be active at once for a player amount and a difficulty value (0 easy, 0.5 normal, 1 hard).
             /// </summary>
-            public int GetMaxActiveEntries(int aPlayerAmount, float aDifficultyValue)
+            public int GetFinalActiveEnemies(int aPlayerAmount, float aDifficultyValue = 0.5f)
             {
                 int lMax = MaxActiveEntries + ActiveEntriesIncrementByPlayer * Math.Max(0, aPlayerAmount - 1);
                 if (aDifficultyValue < 0.5f)
@@ -192,6 +192,10 @@ namespace BeatEmUpGame.Data
             /// </summary>
             public string Category { get; set; }
             public string StartMode { get; set; }
+            /// <summary>
+            /// Effect names (as Code.Effects.MakeEffectsByName reads them) of the effect categories.
+            /// </summary>
+            public string EffectType { get; set; }
             public int X { get; set; }
             public int Y { get; set; }
             public int Z { get; set; }
@@ -212,6 +216,7 @@ namespace BeatEmUpGame.Data
                 Type = "";
                 Category = "DEFAULT";
                 StartMode = "";
+                EffectType = "";
                 DropItem = "";
                 PlayerRequeriment = 1;
                 WarpSizeX = 1;
@@ -223,6 +228,7 @@ namespace BeatEmUpGame.Data
                 Type = aOther.Type;
                 Category = aOther.Category;
                 StartMode = aOther.StartMode;
+                EffectType = aOther.EffectType;
                 X = aOther.X;
                 Y = aOther.Y;
                 Z = aOther.Z;
@@ -245,6 +251,7 @@ namespace BeatEmUpGame.Data
                 lElement.SetAttribute("type", Type);
                 lElement.SetAttribute("category", Category);
                 lElement.SetAttribute("start_mode", StartMode);
+                lElement.SetAttribute("effect_type", EffectType);
                 lElement.SetAttribute("x", X.ToString());
                 lElement.SetAttribute("y", Y.ToString());
                 lElement.SetAttribute("z", Z.ToString());
@@ -267,6 +274,7 @@ namespace BeatEmUpGame.Data
                 Type = GetString(aElement, "type");
                 Category = GetString(aElement, "category");
                 StartMode = GetString(aElement, "start_mode");
+                EffectType = GetString(aElement, "effect_type");
                 X = GetInt(aElement, "x");
                 Y = GetInt(aElement, "y");
                 Z = GetInt(aElement, "z");
@@ -557,7 +565,7 @@ namespace BeatEmUpGame.Data
                             aRecoveryItemsTotal++;
                         }
                     }
-                    aMaxEnemiesAtSameTime = Math.Max(aMaxEnemiesAtSameTime, Math.Min(lWaveEnemies, lWave.GetMaxActiveEntries(lPlayers, 0.5f)));
+                    aMaxEnemiesAtSameTime = Math.Max(aMaxEnemiesAtSameTime, Math.Min(lWaveEnemies, lWave.GetFinalActiveEnemies(lPlayers)));
                 }
             }
         }
