@@ -152,7 +152,7 @@ namespace BeatEmUpGame
 
         private static Painter p = new Painter();
 
-        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha, int aAlign = -1, Shader aTextShader = null)
+        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha = 1f, int aAlign = -1, Shader aTextShader = null)
         {
             string s = aText;
             Coord2D size = aFont.MeasureString(s);
@@ -2413,6 +2413,12 @@ namespace BeatEmUpGame
                 aMaxPitch,
                 aVolume,
                 o.Id);
+        }
+
+        internal static void Speech(GameCharacter o, string aVoice, float volume, float pitch, float chance)
+        {
+            if (GameRnd.GetBool(chance))
+                Speech(o, aVoice, pitch, pitch, volume);
         }
 
         internal static void RememberTranslationHelp()

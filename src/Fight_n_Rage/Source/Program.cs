@@ -9,6 +9,7 @@ using BeatEmUpGame.GameStates;
 using IxnoNix.Framework;
 using GFW = IxnoNix.Framework;
 using Utils = IxnoNix.Framework.Utils;
+using Effects = BeatEmUpGame.Data.Code.Effects;
 
 namespace BeatEmUpGame
 {

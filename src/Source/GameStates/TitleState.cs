@@ -951,7 +951,7 @@ namespace BeatEmUpGame.GameStates
 
 				tCanvas.Pos	= Vector2D.Median(	Vector2D.Zero, 
 												new Vector2D(SCREEN_WIDTH_OFFSET, SCREEN_HEIGHT_OFFSET),
-												Interpolation.EaseInOutQuad(offsetValue * offsetValue)).ToInteger();
+												Interpolation.EaseInOutQuad(offsetValue * offsetValue)).ToCoord2DRounded().ToVector2D();
 				tCanvas.SetScale(MathBasics.Median(1f, SCALE_VALUE, Interpolation.EaseInOutQuad(offsetValue)));
 
 				if (offsetValue > 0.5f) {
