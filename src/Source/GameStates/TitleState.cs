@@ -122,7 +122,7 @@ namespace BeatEmUpGame.GameStates
 			//New logo
 			{
 				string tID = "title_small";
-				if (Globals.GetGlobalBool("use_old_title", false)) {
+				if (Globals.GetGlobalBool("use_old_title")) {
 					tID = "old_" + tID;
 				}
 			}
