@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
@@ -31,16 +30,6 @@ namespace BeatEmUpGame.Scripts
             DefineHumanEntryStates();
             DefineFighterStates();
             DefineObjectStates();
-        }
-
-        /// <summary>
-        /// State provider of the character manager: the state defined by that literal name, or null.
-        /// </summary>
-        public StateDescriptor<GameCharacter, GameCharacter.StateDef> GetDefinedState(string aStateName)
-        {
-            StateDescriptor<GameCharacter, GameCharacter.StateDef> lState;
-            DefinedStates.TryGetValue(aStateName, out lState);
-            return lState;
         }
         #endregion
 
@@ -300,7 +289,7 @@ namespace BeatEmUpGame.Scripts
 
         private static bool TryTakeItem(GameCharacter o)
         {
-            return Code.TryTakeItem(o, false, true, false);
+            return Code.TryTakeItem(o, true, true, true);
         }
 
         /// <summary>
@@ -362,6 +351,7 @@ namespace BeatEmUpGame.Scripts
             AddStartAction(ActionCode(StopChase));
             AddTriggerInfinite("walk");
             AddCondition(IsHumanControlled);
+            AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack));
             AddAction(new RequestState("walk"));
             AddTriggerInfinite("face enemy");
@@ -371,7 +361,7 @@ namespace BeatEmUpGame.Scripts
             ComposeState("HUMAN_WALK", "basic", GetStateDef("walk"), PHYSIC_STAND);
             AddPermittedTypes(Code.PERMITTED_TYPES_FOR_BASIC);
             AddFlags(Code.STATE_FLAG_REQUEST_ATTACK_LICENCE);
-            AddStartAction(new CustomActions.CreateGrab("grab", false, false));
+            AddStartAction(ActionCode(CreateWalkGrab));
             AddStartAction(ActionIfElse(IsHumanControlled, ACT_DISABLE_TEMP_FLAG(Code.FLAG_DONT_FALL), ActionCode(StartChase)));
             AddTriggerInfinite("turn");
             AddCondition(IsHumanControlled);
@@ -400,10 +390,12 @@ namespace BeatEmUpGame.Scripts
             AddAction(ACT_STOP_VEL_Z);
             AddTriggerInfinite("stop");
             AddCondition(IsHumanControlled);
+            AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("cpu stop");
             AddCondition(Not(IsHumanControlled));
+            AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
@@ -523,6 +515,17 @@ namespace BeatEmUpGame.Scripts
             AddCondition(Or(COND_ANIM_END, COND_IS_STATETIME_GREATER_THAN(0.3f)));
             AddAction(ACT_STOP_WALK_VEL);
             AddAction(new RequestState("stand"));
+        }
+
+        /// <summary>
+        /// Walking into an enemy grabs it (the grab state of this character's dictionary).
+        /// </summary>
+        private static void CreateWalkGrab(GameCharacter o)
+        {
+            if (o.HasStateKey("grab"))
+            {
+                new CustomActions.CreateGrab(o.StateDictionary["grab"], false, false).Apply(o);
+            }
         }
 
         private static void StartChase(GameCharacter o)
