@@ -4,7 +4,6 @@ using DorteRia;
 using IxnoNix;
 using IxnoNix.Core;
 using IxnoNix.Core.Perspective;
-using IxnoNix.Core.Timing;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;
@@ -2118,7 +2117,7 @@ namespace BeatEmUpGame.Data {
             return this.mCollisionMap.GetCellAt(aX).GetValidZFromCenter(aZ);
         }
 
-        public int GetFloorAt(uint id, int x, int z, bool aIgnoreTempPlatforms)
+        public int GetFloorAt(uint id, int x, int z, bool aIgnoreTempPlatforms = false)
         {
             int tempFloorHeight = this.mCollisionMap.GetFloorAt(x, z);
 

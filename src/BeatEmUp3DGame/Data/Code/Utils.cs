@@ -1,10 +1,8 @@
 using System;
 using DorteRia;
 using IxnoNix;
-using IxnoNix.Audio;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Resources;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
@@ -177,6 +175,7 @@ namespace BeatEmUpGame.Data
 					}
 				});
 			}
+			private static ActionCode<GameCharacter>.code qc;
 			internal static ActionCode<GameCharacter>.code Trace(string str)
 			{
 				if (qc == null)
