@@ -14,7 +14,7 @@ using BeatEmUpGame.Data;
 using BeatEmUpGame.GameUI;
 using BeatEmUpGame.UI;
 using BeatEmUpGame.GameStates;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 using BeatEmUpGame.Scripts.StageListeners;
 using BeatEmUpGame.Tests;
 
@@ -152,7 +152,7 @@ namespace BeatEmUpGame
 
         private static Painter p = new Painter();
 
-        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha, int aAlign = -1, Shader aTextShader = null)
+        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha = 1f, int aAlign = -1, Shader aTextShader = null)
         {
             string s = aText;
             Coord2D size = aFont.MeasureString(s);
@@ -1549,7 +1549,7 @@ namespace BeatEmUpGame
             StartSelectionScreen(GameSession.GAME_MODE.VS, new Action(StartVsMode), 2, aHumanPlayers, true, true, false);
         }
 
-        public static void StartSelectionScreen(GameSession.GAME_MODE aMode, Action chooseEvent, int maxPlayers, int humanPlayers, bool allowSamePlayer, bool allowEnemies, bool solitaireMode = false)
+        public static void StartSelectionScreen(GameSession.GAME_MODE aMode, Action chooseEvent, int maxPlayers, int humanPlayers, bool allowSamePlayer = false, bool allowEnemies = false, bool solitaireMode = false)
         {
             SimpleGame.Inst.StateManager.SetNextState(new SelectionScreen(aMode, maxPlayers, humanPlayers, allowSamePlayer, allowEnemies, chooseEvent, solitaireMode));
         }
@@ -2130,7 +2130,7 @@ namespace BeatEmUpGame
             for (int i = 0; i < Constants.MAX_PLAYERS; i++)
             {
                 GameCharacter c = StagePlayer.Inst.GetPlayerByIndex(i);
-                if (c != null && c.ControlMode == GameCharacter.CONTROL_MODES.HUMAN)
+                if (c != null && c.ControlMode == GameCharacter.CONTROL_MODE.HUMAN)
                     aHumanPlayers++;
             }
             return aHumanPlayers;
@@ -2413,6 +2413,12 @@ namespace BeatEmUpGame
                 aMaxPitch,
                 aVolume,
                 o.Id);
+        }
+
+        internal static void Speech(GameCharacter o, string aVoice, float volume, float pitch, float chance)
+        {
+            if (GameRnd.GetBool(chance))
+                Speech(o, aVoice, pitch, pitch, volume);
         }
 
         internal static void RememberTranslationHelp()
@@ -2729,7 +2735,7 @@ namespace BeatEmUpGame
         private static float mJumpCoinValue = 0f;
         private static bool mMustCoinJump = false;
         private static int mCoinDisplayValue = -1;
-        internal static void DrawCoins(Painter g, float transition)
+        internal static void DrawCoins(Painter g, float transition = 1f)
         {
             if (mCoinAnimator == null)
                 return;

@@ -19,7 +19,8 @@ namespace BeatEmUpGame.Data
             TRAINING,
             VS,
             SCORE_ATTACK,
-            TIME_ATTACK
+            TIME_ATTACK,
+            SURVIVAL
         }
 
         public static readonly int[] InputIndexsToCheck = { GameDevice.KEY_ATTACK, GameDevice.KEY_JUMP, GameDevice.KEY_SPECIAL, GameDevice.KEY_START };
@@ -834,6 +835,14 @@ namespace BeatEmUpGame.Data
         internal bool IsStoryEventHappened(Constants.STORY_EVENT aEvent)
         {
             return this.mStoryEvents.Contains(aEvent) || this.mTempStoryEvents.Contains(aEvent);
+        }
+        internal IEnumerable<Constants.STORY_EVENT> GetStoryEventsCollection()
+        {
+            return this.mStoryEvents;
+        }
+        internal IEnumerable<Constants.STORY_EVENT> GetTempStoryEventsCollection()
+        {
+            return this.mTempStoryEvents;
         }
         internal void ActivateStoryEvent(Constants.STORY_EVENT aEvent)
         {
