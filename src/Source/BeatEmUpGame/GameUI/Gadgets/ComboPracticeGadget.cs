@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using BeatEmUpGame.Data;
 using DorteRia;
-using DorteRia.Actions.Gameplay;
-using DorteRia.Conditions.Gameplay;
+using static DorteRia.Actions.Gameplay;
+using static DorteRia.Conditions.Gameplay;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
@@ -262,7 +262,7 @@ namespace BeatEmUpGame.GameUI.Gadgets {
             int wz = optimizationMapCell.TopLimit + (optimizationMapCell.BottomLimit - optimizationMapCell.TopLimit) / 2;
 
             GameCharacter.InitializationParameters parameters = new GameCharacter.InitializationParameters(
-                    type, wx, 0, wz, xValue > .5f ? FacingDirection.Left : FacingDirection.Right,
+                    type, wx, 0, wz, xValue > .5f ? FacingDirection.LEFT : FacingDirection.RIGHT,
                     "default", null,
                     "items", "item");
 
@@ -277,7 +277,7 @@ namespace BeatEmUpGame.GameUI.Gadgets {
             int wz = optimizationMapCell.TopLimit + (optimizationMapCell.BottomLimit - optimizationMapCell.TopLimit) / 2;
 
             GameCharacter.InitializationParameters parameters = new GameCharacter.InitializationParameters(
-                    type, wx, 0, wz, xValue > .5f ? FacingDirection.Left : FacingDirection.Right,
+                    type, wx, 0, wz, xValue > .5f ? FacingDirection.LEFT : FacingDirection.RIGHT,
                     "damage_air", null,
                     "enemies", "enemy");
 

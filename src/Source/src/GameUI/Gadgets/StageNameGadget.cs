@@ -3,7 +3,8 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
+using TEXT_ALIGN = BeatEmUpGame.Alignment;
 
 namespace BeatEmUpGame.GameUI.Gadgets
 {
