@@ -12,7 +12,6 @@ namespace FightNRage.Tests
     /// <summary>
     /// The OpenTK back end under App.Run: a window on the X display (xvfb-run), sound on OpenAL (ALSOFT_DRIVERS=null).
     /// </summary>
-    [Collection("App")]
     public class OpenTKBackEndTests
     {
         private const int TIMEOUT_UPDATES = 600;
