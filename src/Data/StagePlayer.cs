@@ -750,7 +750,15 @@ namespace BeatEmUpGame.Data
             }
             if (IsStageEndReached() && GetLiveEnemyCount() == 0)
             {
+                // The end of the stage: the players walk to their end spots and wait there
                 MakeWin();
+                foreach (GameCharacter lPlayer in mPlayers)
+                {
+                    if (lPlayer != null && Code.ConditionHasLife(lPlayer))
+                    {
+                        lPlayer.RequestStateLiteral("HUMAN_COMMAND_WALK_TO_END_SPOT");
+                    }
+                }
             }
         }
         #endregion
