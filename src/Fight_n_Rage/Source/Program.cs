@@ -8,6 +8,8 @@ using BeatEmUpGame.GameStates;
 
 using IxnoNix.Framework;
 using GFW = IxnoNix.Framework;
+using Utils = IxnoNix.Framework.Utils;
+using Effects = BeatEmUpGame.Data.Code.Effects;
 
 namespace BeatEmUpGame
 {
