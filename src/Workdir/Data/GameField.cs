@@ -2294,7 +2294,7 @@ namespace BeatEmUpGame.Data {
             return somethingWasDestroyed;
         }
 
-        internal void SetBorderCut(int x, int z, int dir)
+        internal void SetBorderCut(int x, int z, int dir = 1)
         {
             this.mBorderCutX = x;
             this.mBorderCutZ = z;

@@ -62,7 +62,7 @@ namespace BeatEmUpGame.Data
 					}
 				}
 			}
-			internal static SimpleAnimEffect CreateAnimEffect(string aEffectName, int x, int y, int z, int depth, int direction)
+			internal static SimpleAnimEffect CreateAnimEffect(string aEffectName, int x, int y, int z, int depth = 0, int direction = 1)
 			{
 				return CreateAnimEffect(aEffectName, x, y, z, depth, direction, Palette.WHITE, 1f);
 			}
