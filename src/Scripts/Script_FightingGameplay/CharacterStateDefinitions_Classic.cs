@@ -6,7 +6,6 @@ using IxnoNix.Framework.Utils.Gameplay.Actions;
 using IxnoNix.Framework.Utils.Gameplay.Conditions;
 using DorteRia;
 using BeatEmUpGame.Data;
-using CustomActions = BeatEmUpGame.CustomActions;
 using static DorteRia.Conditions.Gameplay;
 using static DorteRia.Conditions.Input;
 using static DorteRia.Actions.Animation;

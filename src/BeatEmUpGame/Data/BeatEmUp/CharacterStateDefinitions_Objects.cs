@@ -5,6 +5,7 @@ using static DorteRia.Actions.Animation;
 using static DorteRia.Actions.Gameplay;
 using static DorteRia.Actions.Physic;
 using static DorteRia.Conditions.Gameplay;
+using static DorteRia.Conditions.Interaction;
 using static DorteRia.Conditions.Physics;
 using BeatEmUpGame.Data;
 

@@ -31,6 +31,16 @@ namespace BeatEmUpGame.Scripts
             DefineFighterStates();
             DefineObjectStates();
         }
+
+        /// <summary>
+        /// State provider of the character manager: the state defined by that literal name, or null.
+        /// </summary>
+        public StateDescriptor<GameCharacter, GameCharacter.StateDef> GetDefinedState(string aStateName)
+        {
+            StateDescriptor<GameCharacter, GameCharacter.StateDef> lState;
+            DefinedStates.TryGetValue(aStateName, out lState);
+            return lState;
+        }
         #endregion
 
         #region Common actions and conditions
