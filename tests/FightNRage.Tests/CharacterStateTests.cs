@@ -1,0 +1,437 @@
+using System;
+using System.IO;
+using System.Linq;
+using BeatEmUpGame;
+using BeatEmUpGame.Data;
+using BeatEmUpGame.Scripts;
+using DorteRia;
+using IxnoNix.Core;
+using IxnoNix.Framework;
+using IxnoNix.Framework.Utils;
+using Xunit;
+
+namespace FightNRage.Tests
+{
+    public class CharacterStateTests
+    {
+        const float DT = 1f / 60f;
+
+        #region Fake back end: blank bitmaps and surfaces, no audio, no input
+
+        class FakeBitmap : IBitmap
+        {
+            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
+            public int Width { get; }
+            public int Height { get; }
+            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
+            public Color GetPixel(Coord2D aPos) { return Color.White; }
+            public void SetPixel(Coord2D aPos, Color aColor) { }
+            public void SetPixels(byte[] aPixels) { }
+            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
+            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
+            public void Save(string aFileName) { }
+            public IBitmap GetBaseBitmap() { return this; }
+            public void Dispose() { }
+        }
+
+        class FakeSurface : IDrawableSurface
+        {
+            public int Width { get { return 354; } }
+            public int Height { get { return 200; } }
+            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
+            public Rectangle ClipRect { get; set; }
+            public void Clear(Color aColor) { }
+            public void ResetMatrix() { }
+            public object GetMatrix() { return null; }
+            public void SetMatrix(object aMatrixObj) { }
+            public void ApplyMatrixTransformation(Transformation aTransformation) { }
+            public Color Color { get; set; }
+            public BLEND_MODE BlendMode { get; set; }
+            public bool Smoothing { get; set; }
+            public IShader Shader { get; set; }
+            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
+            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
+            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
+            public void Renderize() { }
+            public IDrawableSurface GetBaseSurface() { return this; }
+            public int LastDrawCallsCount { get { return 0; } }
+            public void Dispose() { }
+        }
+
+        class FakeDisplay : IDisplayEngine
+        {
+            public IDrawableSurface MainSurface { get; } = new FakeSurface();
+            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
+            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
+            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(256, 256); }
+            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(256, 256); }
+            public bool IsShaderAvailable() { return false; }
+            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
+        }
+
+        class FakeAudio : IAudioEngine
+        {
+            public float MasterVolume { get; set; }
+            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
+            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
+            public void Update() { }
+        }
+
+        class FakeCore : ICoreEngine
+        {
+            private bool mClosing;
+            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
+            public IAudioEngine AudioEngine { get; } = new FakeAudio();
+            public bool Focused { get { return true; } }
+            public bool IsClosing { get { return mClosing; } }
+            public void Initialize(AppDescriptor aDescriptor) { }
+            public void ProcessEvents() { }
+            public KeyboardState GetKeyboardState() { return KeyboardState.Empty; }
+            public MouseState GetMouseState() { return MouseState.Empty; }
+            public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
+            public void Present() { }
+            public void Close() { mClosing = true; }
+            public void Dispose() { }
+        }
+
+        class Listener : IAppListener
+        {
+            public void Initialize() { }
+            public void Update(float aDeltaTime) { App.Close(); }
+            public void Render(float aDeltaTime) { }
+            public void Deinitialize() { }
+        }
+
+        static bool mGameLoaded;
+
+        /// <summary>
+        /// Starts the app on the fake core and loads the game's scripts and assets as the program does.
+        /// </summary>
+        static void LoadGame()
+        {
+            AppDescriptor lDesc = AppDescriptor.Default;
+            lDesc.Listener = new Listener();
+            lDesc.PauseWhenLosesFocus = false;
+            App.Run(lDesc, new FakeCore(), null);
+            if (mGameLoaded)
+                return;
+            Program.LoadScripts();
+            Program.LoadFinalAssets();
+            mGameLoaded = true;
+        }
+
+        #endregion
+
+        #region A stage with gal, played as GameplayContainer plays it
+
+        class Stage
+        {
+            public readonly GameCharacterManager Manager;
+            public readonly StagePlayer Player;
+
+            public Stage()
+            {
+                LoadGame();
+                Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, "character_state_tests");
+                Globals.SetGlobalBool("player1_cpu", false);
+                GameSession lSession = GameSession.Inst;
+                lSession.ActivePlayers[0] = true;
+                lSession.ActivePlayers[1] = false;
+                lSession.ActivePlayers[2] = false;
+                lSession.PlayerTypes[0] = "gal";
+                lSession.Lives[0] = 0;
+                lSession.ResetValuesForPlayer(0);
+
+                GameField lField = new GameField(new GameField.CollisionMap(), Commands.CreateEmptyBackground(), Assets.SURFACE_INGAME_BG, Assets.SURFACE_INGAME_ALT);
+                Manager = new GameCharacterManager(
+                    new GameCharacterManager.CharacterDescriptorProvider(CharacterDescriptors.Inst.GetDesc),
+                    new GameCharacterManager.StateDictionaryProvider(CharacterStateDictionaries.Inst.GetDictionary),
+                    new GameCharacterManager.ImageLibraryProvider(ImageLibraryCollections.Inst.Get),
+                    new GameCharacterManager.CharacterAnimationLibraryProvider(AnimLibraryCollections.Inst.Get),
+                    new GameCharacterManager.CharacterStateProvider(CharacterStateDefinitions.Inst.GetDefinedState),
+                    lField, new ComponentFactory(), 5);
+                StageData lData = Commands.CreateEmptyStageData();
+                lData.RightWall = 1600;
+                Player = new StagePlayer();
+                Player.Start(Manager, lData);
+                Step(2);
+            }
+
+            public GameCharacter Gal
+            {
+                get { return Player.GetPlayerByIndex(0); }
+            }
+
+            public VirtualController Pad
+            {
+                get { return Player.GetController(0); }
+            }
+
+            public GameCharacter Add(string aType, string aState, int aOffsetX, string aTeam, string aAlias)
+            {
+                GameCharacter lGal = Gal;
+                uint lId = Manager.AddGameCharacter(new GameCharacter.InitializationParameters(aType, lGal.IntX + aOffsetX, lGal.IntY, lGal.IntZ,
+                    aOffsetX > 0 ? FacingDirection.LEFT : FacingDirection.RIGHT, aState, null, aTeam, aAlias, null, null));
+                return (GameCharacter)Manager.GetGameCharacterById(lId);
+            }
+
+            /// <summary>An enemy that doesn't think unless asked to.</summary>
+            public GameCharacter AddEnemy(string aType, int aOffsetX, bool aThinking = false)
+            {
+                GameCharacter lEnemy = Add(aType, "stand", aOffsetX, Code.TEAM_ENEMIES, "enemy");
+                lEnemy.SetFlag(Code.FLAG_DISABLED_AI, !aThinking);
+                return lEnemy;
+            }
+
+            public void Press(string aButton)
+            {
+                Pad.SetPressed(aButton, true);
+                Step();
+                Pad.IgnoreDown(aButton);
+            }
+
+            public void Step(int aUpdates = 1)
+            {
+                for (int i = 0; i < aUpdates; i++)
+                {
+                    Player.PreUpdate(DT);
+                    GameField.Inst.Update(DT);
+                    Manager.Update(DT * GameField.Inst.SpeedScale * Player.SpeedScale);
+                    Player.PostUpdate(DT);
+                    GameField.Inst.Update(0f);
+                }
+            }
+
+            /// <summary>Steps until the condition holds (at most aMaxUpdates); whether it held.</summary>
+            public bool StepUntil(Func<bool> aCondition, int aMaxUpdates = 600)
+            {
+                for (int i = 0; i < aMaxUpdates; i++)
+                {
+                    if (aCondition())
+                    {
+                        return true;
+                    }
+                    Step();
+                }
+                return aCondition();
+            }
+        }
+
+        static string StateOf(GameCharacter aCharacter)
+        {
+            return aCharacter.CurrentState.Name;
+        }
+
+        #endregion
+
+        #region Definitions
+
+        [Fact]
+        public void EveryDescriptorsDictionaryNamesDefinedStatesAndItsControlKeys()
+        {
+            foreach (var lPair in CharacterDescriptors.Inst.GetAll())
+            {
+                GameCharacter.Descriptor lDesc = lPair.Value;
+                var lDictionary = CharacterStateDictionaries.Inst.GetDictionary(lDesc.StateDictionary);
+                foreach (var lEntry in lDictionary)
+                {
+                    Assert.True(CharacterStateDefinitions.Inst.GetDefinedState(lEntry.Value) != null, lDesc.Name + ": " + lEntry.Key + " -> " + lEntry.Value);
+                }
+                Assert.True(lDictionary.ContainsKey("default"), lDesc.Name);
+                foreach (string lKey in new[] { lDesc.PersistentState, lDesc.HumanControlState, lDesc.CpuControlState })
+                {
+                    Assert.True(lKey == null || lDictionary.ContainsKey(lKey), lDesc.Name + ": " + lKey);
+                }
+            }
+            Assert.Null(CharacterStateDefinitions.Inst.GetDefinedState("NO_SUCH_STATE"));
+            Assert.True(CharacterStateDefinitions.COND_HAS_LIFE != null && CharacterStateDefinitions.ACT_CREATE_CORPSE_AND_DIE != null);
+        }
+
+        [Fact]
+        public void EveryDescriptorStartsAndRunsInItsDefaultState()
+        {
+            Stage lStage = new Stage();
+            foreach (var lPair in CharacterDescriptors.Inst.GetAll())
+            {
+                GameCharacter lCharacter = lStage.Add(lPair.Key, "default", 80, Code.TEAM_NEUTRAL, "neutral");
+                lCharacter.SetFlag(Code.FLAG_DISABLED_AI, true);
+                lStage.Step(20);
+                Assert.True(lCharacter.IsDead || lCharacter.CurrentState != null, lPair.Key);
+                lCharacter.Kill();
+            }
+        }
+
+        #endregion
+
+        #region Human player
+
+        [Fact]
+        public void PressingAttackGoesIntoTheAttackAndBackToStand()
+        {
+            Stage lStage = new Stage();
+            Assert.Equal("HUMAN_STAND", StateOf(lStage.Gal));
+
+            lStage.Press("atk");
+            Assert.Equal("GAL_ATTACK", StateOf(lStage.Gal));
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 120));
+        }
+
+        [Fact]
+        public void HoldingTheDpadWalksAndLettingGoStands()
+        {
+            Stage lStage = new Stage();
+            float lX = lStage.Gal.X;
+            lStage.Pad.SetDir("dpad", 1, 0);
+            lStage.Step(20);
+            Assert.Equal("HUMAN_WALK", StateOf(lStage.Gal));
+            Assert.True(lStage.Gal.X > lX);
+
+            lStage.Pad.SetDir("dpad", 0, 0);
+            lStage.Step(2);
+            Assert.Equal("HUMAN_STAND", StateOf(lStage.Gal));
+        }
+
+        [Fact]
+        public void AJumpLeavesTheFloorAndLands()
+        {
+            Stage lStage = new Stage();
+            float lFloor = lStage.Gal.Y;
+
+            lStage.Press("jmp");
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_JUMP_UP", 20));
+            Assert.True(lStage.StepUntil(() => lStage.Gal.Y < lFloor - 16, 30));
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_LAND", 120));
+            Assert.Equal(lFloor, lStage.Gal.Y);
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 30));
+        }
+
+        #endregion
+
+        #region Hits
+
+        [Fact]
+        public void AHitPutsTheVictimIntoDamageAndTheComboGoesOn()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 20);
+            float lLife = lRat.GetNum(Code.NUM_LIFE);
+
+            lStage.Press("atk");
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_stand") || lRat.IsStateEqualsSafe("damage_air"), 30));
+            Assert.True(lRat.GetNum(Code.NUM_LIFE) < lLife);
+
+            lStage.Step(2);
+            lStage.Press("atk");
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_ATTACK_2", 30));
+        }
+
+        [Fact]
+        public void NoLifeLeftKnocksDownAndKillsTheVictim()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 20);
+            lRat.SetNum(Code.NUM_LIFE, 1f);
+
+            lStage.Press("atk");
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air"), 30));
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air_land"), 240));
+            Assert.Equal(Code.PHYSIC_FLOOR, lRat.GetProperty(Code.PROPERTY_PHYSIC));
+            Assert.True(lStage.StepUntil(() => lRat.IsDead, 240));
+            Assert.Null(lStage.Manager.GetGameCharacterById(lRat.Id));
+        }
+
+        [Fact]
+        public void WalkingIntoAnEnemyGrabsItAndAttackThrowsIt()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 30);
+
+            lStage.Pad.SetDir("dpad", 1, 0);
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            Assert.True(lStage.Gal.HasBindingCharacter("Enemy"));
+
+            lStage.Step(2);
+            lStage.Press("atk");
+            Assert.Equal("GAL_GRAB_THROW", StateOf(lStage.Gal));
+            lStage.Pad.SetDir("dpad", 0, 0);
+            Assert.True(lStage.StepUntil(() => !lStage.Gal.HasBindingCharacter("Enemy"), 120));
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air_land") || lRat.IsStateEqualsSafe("rise"), 240));
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 240));
+        }
+
+        #endregion
+
+        #region CPU
+
+        [Fact]
+        public void ACpuEnemyPicksADecisionAndMoves()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 120, true);
+            Vector3D lStart = lRat.Position;
+
+            Assert.True(lStage.StepUntil(() => lRat.GetProperty(Code.P_LAST_AI_DECISION, "---") != "---", 600));
+            Assert.True(lStage.StepUntil(() => lRat.Position.X != lStart.X || lRat.Position.Z != lStart.Z, 600));
+        }
+
+        #endregion
+
+        #region Items
+
+        [Fact]
+        public void FoodIsPickedUpAndHeals()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lGal = lStage.Gal;
+            lGal.SetNum(Code.NUM_LIFE, 10f);
+            GameCharacter lFood = lStage.Add("food_big", "default", 4, Code.TEAM_ITEMS, "item");
+            lStage.Step(10);
+            Assert.Equal("ITEM_NORMAL", StateOf(lFood));
+
+            lStage.Press("atk");
+            Assert.Equal("HUMAN_TAKING", StateOf(lGal));
+            Assert.True(lFood.IsDead);
+            Assert.True(lGal.GetNum(Code.NUM_LIFE) > 10f);
+        }
+
+        [Fact]
+        public void AWeaponIsTakenAttackedWithAndThrown()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lGal = lStage.Gal;
+            GameCharacter lSword = lStage.Add("sword", "default", 4, Code.TEAM_ITEMS, "item");
+            lStage.Step(10);
+
+            lStage.Press("atk");
+            Assert.True(lGal.HasBindingCharacter("Weapon"));
+            Assert.True(lStage.StepUntil(() => StateOf(lGal) == "HUMAN_STAND", 60));
+
+            lStage.Press("atk");
+            Assert.Equal("GAL_WEAPON_ATTACK", StateOf(lGal));
+            Assert.True(lStage.StepUntil(() => StateOf(lGal) == "HUMAN_STAND", 120));
+
+            lStage.Pad.SetPressed("atk", true);
+            lStage.Pad.SetPressed("jmp", true);
+            lStage.Step();
+            Assert.Equal("HUMAN_WEAPON_THROW", StateOf(lGal));
+            Assert.True(lStage.StepUntil(() => !lGal.HasBindingCharacter("Weapon"), 60));
+            Assert.Equal("WEAPON_THROWN", StateOf(lSword));
+            Assert.True(lStage.StepUntil(() => lSword.IsDead || StateOf(lSword) == "WEAPON_RELEASED", 240));
+        }
+
+        [Fact]
+        public void AHitBreaksABreakable()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lDrum = lStage.Add("drum", "default", 20, Code.TEAM_NEUTRAL, "breakable");
+            lStage.Step(5);
+            Assert.Equal("BREAKABLE_NORMAL", StateOf(lDrum));
+
+            lStage.Press("atk");
+            Assert.True(lStage.StepUntil(() => StateOf(lDrum) == "BREAKABLE_BROKEN", 30));
+            Assert.True(lStage.StepUntil(() => lDrum.IsDead, 240));
+        }
+
+        #endregion
+    }
+}
