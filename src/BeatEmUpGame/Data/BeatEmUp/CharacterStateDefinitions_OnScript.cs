@@ -291,6 +291,7 @@ namespace BeatEmUpGame.Scripts
 
         private void AddConditionsForCpuDecision()
         {
+            AddCondition(COND_CPU_AI_ACTIVE);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
             AddCondition(COND_IS_PHYSIC_STAND);
@@ -362,6 +363,7 @@ namespace BeatEmUpGame.Scripts
             AddTriggerInfinite("walk");
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack));
             AddAction(new RequestState("walk"));
             AddTriggerInfinite("face enemy");
@@ -401,11 +403,13 @@ namespace BeatEmUpGame.Scripts
             AddTriggerInfinite("stop");
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("cpu stop");
             AddCondition(Not(IsHumanControlled));
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
