@@ -2400,8 +2400,10 @@ namespace BeatEmUpGame
 
         internal static void Speech(GameCharacter o,
                                    string aVoice,
-                                   float aMinPitch = 0.95f, float aMaxPitch = 1.05f, float aVolume = 1)
+                                   float volume = 1, float pitch = 1, float chance = 1)
         {
+            if (!GameRnd.GetBool(chance))
+                return;
             string who = o.CurrentDescriptor.Name;
             string voiceAccess = o.GetProperty("_voice_access", "");
             if (voiceAccess != "")
@@ -2409,16 +2411,10 @@ namespace BeatEmUpGame
             PlayTaggedSoundFromString(
                 Globals.GetGlobalString("snd_" + who + "_voice_" + aVoice, "_"),
                 "voice",
-                aMinPitch,
-                aMaxPitch,
-                aVolume,
+                pitch,
+                pitch,
+                volume,
                 o.Id);
-        }
-
-        internal static void Speech(GameCharacter o, string aVoice, float volume, float pitch, float chance)
-        {
-            if (GameRnd.GetBool(chance))
-                Speech(o, aVoice, pitch, pitch, volume);
         }
 
         internal static void RememberTranslationHelp()
