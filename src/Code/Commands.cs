@@ -152,7 +152,7 @@ namespace BeatEmUpGame
 
         private static Painter p = new Painter();
 
-        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha, int aAlign = -1, Shader aTextShader = null)
+        public static Rectangle DrawTextOnPanel(Painter g, string aText, ImageFont aFont, int aX, int aY, Color aPanelColor, Color aPanelBorderColor, Color aTextColor, float aPanelAlpha, float aTextAlpha = 1f, int aAlign = -1, Shader aTextShader = null)
         {
             string s = aText;
             Coord2D size = aFont.MeasureString(s);
@@ -2400,8 +2400,10 @@ namespace BeatEmUpGame
 
         internal static void Speech(GameCharacter o,
                                    string aVoice,
-                                   float aMinPitch = 0.95f, float aMaxPitch = 1.05f, float aVolume = 1)
+                                   float volume = 1, float pitch = 1, float chance = 1)
         {
+            if (!GameRnd.GetBool(chance))
+                return;
             string who = o.CurrentDescriptor.Name;
             string voiceAccess = o.GetProperty("_voice_access", "");
             if (voiceAccess != "")
@@ -2409,9 +2411,9 @@ namespace BeatEmUpGame
             PlayTaggedSoundFromString(
                 Globals.GetGlobalString("snd_" + who + "_voice_" + aVoice, "_"),
                 "voice",
-                aMinPitch,
-                aMaxPitch,
-                aVolume,
+                pitch,
+                pitch,
+                volume,
                 o.Id);
         }
 
