@@ -369,6 +369,10 @@ namespace BeatEmUpGame.Scripts
             AddTriggerInfinite("face enemy");
             AddCondition(COND_CPU_AI_ACTIVE);
             AddAction(ACT_CPU_AUTO_FACE_ENEMY);
+            AddTriggerInfinite("back to stand animation");
+            AddCondition(COND_ANIM_END);
+            AddCondition(Not(COND_IS_ANIM_NAME_EQUALS("stand")));
+            AddAction(new SetAnim("stand"));
 
             ComposeState("HUMAN_WALK", "basic", GetStateDef("walk"), PHYSIC_STAND);
             AddPermittedTypes(Code.PERMITTED_TYPES_FOR_BASIC);
