@@ -31,6 +31,16 @@ namespace BeatEmUpGame.Scripts
             DefineFighterStates();
             DefineObjectStates();
         }
+
+        /// <summary>
+        /// State provider of the character manager: the state defined by that literal name, or null.
+        /// </summary>
+        public StateDescriptor<GameCharacter, GameCharacter.StateDef> GetDefinedState(string aStateName)
+        {
+            StateDescriptor<GameCharacter, GameCharacter.StateDef> lState;
+            DefinedStates.TryGetValue(aStateName, out lState);
+            return lState;
+        }
         #endregion
 
         #region Common actions and conditions
@@ -281,6 +291,7 @@ namespace BeatEmUpGame.Scripts
 
         private void AddConditionsForCpuDecision()
         {
+            AddCondition(COND_CPU_AI_ACTIVE);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
             AddCondition(COND_IS_PHYSIC_STAND);
@@ -352,11 +363,16 @@ namespace BeatEmUpGame.Scripts
             AddTriggerInfinite("walk");
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack));
             AddAction(new RequestState("walk"));
             AddTriggerInfinite("face enemy");
             AddCondition(COND_CPU_AI_ACTIVE);
             AddAction(ACT_CPU_AUTO_FACE_ENEMY);
+            AddTriggerInfinite("back to stand animation");
+            AddCondition(COND_ANIM_END);
+            AddCondition(Not(COND_IS_ANIM_NAME_EQUALS("stand")));
+            AddAction(new SetAnim("stand"));
 
             ComposeState("HUMAN_WALK", "basic", GetStateDef("walk"), PHYSIC_STAND);
             AddPermittedTypes(Code.PERMITTED_TYPES_FOR_BASIC);
@@ -391,11 +407,13 @@ namespace BeatEmUpGame.Scripts
             AddTriggerInfinite("stop");
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("cpu stop");
             AddCondition(Not(IsHumanControlled));
             AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
