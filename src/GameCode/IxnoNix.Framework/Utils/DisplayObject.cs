@@ -153,7 +153,7 @@ namespace IxnoNix.Framework.Utils
         /// <summary>
         /// Invoca OnDraw y dibuja los hijos.
         /// </summary>
-        public void Draw(IDrawableSurface aSurface, float aDt)
+        public void Draw(IDrawableSurface aSurface, float aDt = 0)
         {
             if (this.Visible)
             {

@@ -742,7 +742,12 @@ namespace IxnoNix.Framework.Utils
             mDrawInstructions.AddRange(aDrawInstruction);
         }
         
-        public void DrawBitmap(IBitmap aBmp, float aX, float aY, float aScaleX, float aScaleY, Color aColor, float aAlpha)
+        public void DrawBitmap(IBitmap aBmp, float aX, float aY)
+        {
+            DrawBitmap(aBmp, aX, aY, 1, 1, Color.White, 1);
+        }
+
+        public void DrawBitmap(IBitmap aBmp, float aX, float aY, float aScaleX, float aScaleY, Color aColor, float aAlpha = 1)
         {            
             
             this.mDrawInstructions.Add(
@@ -1097,7 +1102,7 @@ namespace IxnoNix.Framework.Utils
             this.AddDrawLine(a.X, a.Y, b.X, b.Y, Color.BlendTint(this.Color, aColor), aAlpha * Alpha);
         }
 
-        public void DrawLine(float aX1, float aY1, float aX2, float aY2, Color aColor, float aAlpha)
+        public void DrawLine(float aX1, float aY1, float aX2, float aY2, Color aColor, float aAlpha = 1)
         {
            this.AddDrawLine(aX1, aY1, aX2, aY2, Color.BlendTint(this.Color, aColor), aAlpha * Alpha);
         }
@@ -1138,7 +1143,7 @@ namespace IxnoNix.Framework.Utils
             AddDrawPixel(aX, aY,Color,Alpha);
         }
 
-        public void DrawPixel(float aX, float aY, Color aColor, float aAlpha)
+        public void DrawPixel(float aX, float aY, Color aColor, float aAlpha = 1)
         {
             AddDrawPixel(aX, aY,Color.BlendTint(this.Color, aColor),Alpha * aAlpha);
         }
@@ -1337,7 +1342,7 @@ namespace IxnoNix.Framework.Utils
         }
 
 
-        public void DrawHLine(int aLeft, int aWidth, int aY, Color aColor, float aAlpha)
+        public void DrawHLine(int aLeft, int aWidth, int aY, Color aColor, float aAlpha = 1)
         {
             AddDrawHline(aLeft, aWidth, aY, aColor, aAlpha);
         }
@@ -1407,18 +1412,18 @@ namespace IxnoNix.Framework.Utils
         }
         
 
-        public void DrawRectangle(Rectangle aRect, Color aColor, float aAlpha)
+        public void DrawRectangle(Rectangle aRect, Color aColor, float aAlpha = 1)
         {
             mDrawInstructions.Add(new SpriteDrawInstruction(DefaultAssets.Images.Pixel,new Vector2D(aRect.X, aRect.Y), 0, new Vector2D(aRect.Width,aRect.Height), Color.BlendTint(this.Color, aColor), Alpha * aAlpha));
         }
 
-        public void DrawRectangle(float aHalfWidth, float aHalfHeight, Vector2D aPos, Color aColor, float aAlpha)
+        public void DrawRectangle(float aHalfWidth, float aHalfHeight, Vector2D aPos, Color aColor, float aAlpha = 1)
         {
             mDrawInstructions.Add(new SpriteDrawInstruction(DefaultAssets.Images.Pixel, 
                 new Vector2D(aPos.X - aHalfWidth, aPos.Y - aHalfHeight), 0, new Vector2D(aHalfWidth * 2, aHalfHeight * 2), Color.BlendTint(this.Color, aColor), Alpha * aAlpha));
         }
 
-        public void DrawRectangleOutline(float aHalfWidth, float aHalfHeight, Vector2D aPos, Color aColor, float aAlpha)
+        public void DrawRectangleOutline(float aHalfWidth, float aHalfHeight, Vector2D aPos, Color aColor, float aAlpha = 1)
         {
             Color finalColor = Color.BlendTint(this.Color, aColor);
             Rectangle rect = new Rectangle((int)(aPos.X - aHalfWidth), (int)(aPos.Y - aHalfHeight),
@@ -1442,13 +1447,13 @@ namespace IxnoNix.Framework.Utils
             this.AddDrawVline(aRect.Right - 1, aRect.Top, aRect.Height, finalColor, finalAlpha);
         }
 
-        public void DrawRectangleWithOutline(Rectangle aRect, Color aFillColor, Color aOutlineColor, float aAlpha)
+        public void DrawRectangleWithOutline(Rectangle aRect, Color aFillColor, Color aOutlineColor, float aAlpha = 1)
         {
             DrawRectangle(aRect, aFillColor, aAlpha);
             DrawRectangleOutline(aRect, aOutlineColor, aAlpha);
         }
 
-        public void DrawRectangleOutlinePointless(Rectangle aRect, Color aColor, float aAlpha)
+        public void DrawRectangleOutlinePointless(Rectangle aRect, Color aColor, float aAlpha = 1)
         {
             Color finalColor = Color.BlendTint(this.Color, aColor);
             float finalAlpha = aAlpha * Alpha;
@@ -1512,7 +1517,7 @@ namespace IxnoNix.Framework.Utils
             this.AddDrawText( aText,  aImageFont,  aPos,  aMaxLenght, aColor, aAlpha, 0, 0, true,null, 0, 0, 0,null, 0, 0, 0,null, 0, 0, 0, 0,null, 0, 0, 0, 0,null, 0, 0, 0, 0,null, 0, 0, 0,false);
         }
         public void DrawText(string aText, ImageFont aImageFont, Vector2D aPos, int aMaxLenght,
-            Color aColor, float aAlpha)
+            Color aColor, float aAlpha = 1)
         {
             AddDrawText(aText,
                 aImageFont,
