@@ -72,11 +72,36 @@ namespace FightNRage.Tests
             public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
         }
 
+        class FakePlayback : IMusic, ISoundInstance
+        {
+            public void Play() { }
+            public void Stop() { }
+            public void Pause() { }
+            public void Resume() { }
+            public float Volume { get; set; }
+            public float Pitch { get; set; }
+            public float Pan { get; set; }
+            public bool Loop { get; set; }
+            public bool IsPlaying { get { return false; } }
+            public IMusic GetBaseMusic() { return this; }
+            public void Dispose() { }
+        }
+
+        class FakeSound : ISound
+        {
+            public ISoundInstance CreateInstance() { return new FakePlayback(); }
+            public void Play(float aVolume, float aPosition, float aPitch, bool aLoop) { }
+            public void Stop() { }
+            public ISound GetBaseSound() { return this; }
+            public IAudioPlayback Inst { get; } = new FakePlayback();
+            public void Dispose() { }
+        }
+
         class FakeAudio : IAudioEngine
         {
             public float MasterVolume { get; set; }
-            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
-            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
+            public IMusic CreateMusic(string aPath) { return new FakePlayback(); }
+            public ISound CreateSound(string aPath) { return new FakeSound(); }
             public void Update() { }
         }
 
@@ -118,6 +143,14 @@ namespace FightNRage.Tests
             App.Run(lDesc, new FakeCore(), null);
             if (mGameLoaded)
                 return;
+            if (SoundPlayer.Inst == null)
+                SoundPlayer.Initialize(64);
+            SoundPlayer.Inst.FakeMode = true;
+            if (MusicPlayer.Inst == null)
+                MusicPlayer.Initialize();
+            MusicPlayer.Inst.FakeMode = true;
+            Commands.InitialzeMainUISkin();
+            Assets.LoadAll();
             Program.LoadScripts();
             Program.LoadFinalAssets();
             mGameLoaded = true;
