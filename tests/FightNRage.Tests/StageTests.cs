@@ -385,6 +385,7 @@ namespace FightNRage.Tests
             Assert.Equal(new Coord2D(120, 40), lInstance.Offset);
 
             GameField.CollisionMap lMap = new GameField.CollisionMap();
+            lMap.Optimize();
             int lFloorBefore = lMap.GetFloorAt(40, 0);
             new StagePhysicsEditor(lMap, true);
             Assert.Equal(2, lMap.SectorCount);
