@@ -119,7 +119,7 @@ namespace FightNRage.Tests
         // for the confirmation, whose default is NO.
         static readonly Tap[] OpenQuitConfirmation =
         {
-            new Tap { State = "TitleState", AfterUpdates = 360, Key = Key.Enter },
+            new Tap { State = "TitleState", AfterUpdates = 420, Key = Key.Enter },
             new Tap { State = "TitleState", AfterUpdates = 60, Key = Key.Escape },
             new Tap { State = "TitleState", AfterUpdates = 30, Key = Key.Escape },
         };
