@@ -23,6 +23,11 @@ namespace IxnoNix.Framework.Utils
             return mAssets[aName];
         }
 
+        public IEnumerable<KeyValuePair<string, T>> GetAll()
+        {
+            return mAssets;
+        }
+
         public bool Contains(string aName)
         {
             return mAssets.ContainsKey(aName);
