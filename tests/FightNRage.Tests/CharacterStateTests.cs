@@ -8,6 +8,7 @@ using DorteRia;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
+using IxnoNix.Framework.Utils.Input;
 using Xunit;
 
 namespace FightNRage.Tests
@@ -69,11 +70,36 @@ namespace FightNRage.Tests
             public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
         }
 
+        class FakePlayback : IMusic, ISoundInstance
+        {
+            public void Play() { }
+            public void Stop() { }
+            public void Pause() { }
+            public void Resume() { }
+            public float Volume { get; set; }
+            public float Pitch { get; set; }
+            public float Pan { get; set; }
+            public bool Loop { get; set; }
+            public bool IsPlaying { get { return false; } }
+            public IMusic GetBaseMusic() { return this; }
+            public void Dispose() { }
+        }
+
+        class FakeSound : ISound
+        {
+            public ISoundInstance CreateInstance() { return new FakePlayback(); }
+            public void Play(float aVolume, float aPosition, float aPitch, bool aLoop) { }
+            public void Stop() { }
+            public ISound GetBaseSound() { return this; }
+            public IAudioPlayback Inst { get; } = new FakePlayback();
+            public void Dispose() { }
+        }
+
         class FakeAudio : IAudioEngine
         {
             public float MasterVolume { get; set; }
-            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
-            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
+            public IMusic CreateMusic(string aPath) { return new FakePlayback(); }
+            public ISound CreateSound(string aPath) { return new FakeSound(); }
             public void Update() { }
         }
 
@@ -113,8 +139,17 @@ namespace FightNRage.Tests
             lDesc.Listener = new Listener();
             lDesc.PauseWhenLosesFocus = false;
             App.Run(lDesc, new FakeCore(), null);
-            if (mGameLoaded)
+            // the index source closes when the game's assets are loaded (here or by another test class)
+            if (mGameLoaded || Assets.INDEX_SOURCE.IsClosed)
                 return;
+            if (SoundPlayer.Inst == null)
+                SoundPlayer.Initialize(64);
+            SoundPlayer.Inst.FakeMode = true;
+            if (MusicPlayer.Inst == null)
+                MusicPlayer.Initialize();
+            MusicPlayer.Inst.FakeMode = true;
+            Commands.InitialzeMainUISkin();
+            Assets.LoadAll();
             Program.LoadScripts();
             Program.LoadFinalAssets();
             mGameLoaded = true;
@@ -154,6 +189,11 @@ namespace FightNRage.Tests
                 lData.RightWall = 1600;
                 Player = new StagePlayer();
                 Player.Start(Manager, lData);
+                Pad.IgnoreDir("dpad");
+                foreach (string lButton in new[] { "atk", "jmp", "spc" })
+                {
+                    Pad.IgnoreDown(lButton);
+                }
                 Step(2);
             }
 
@@ -181,6 +221,14 @@ namespace FightNRage.Tests
                 GameCharacter lEnemy = Add(aType, "stand", aOffsetX, Code.TEAM_ENEMIES, "enemy");
                 lEnemy.SetFlag(Code.FLAG_DISABLED_AI, !aThinking);
                 return lEnemy;
+            }
+
+            /// <summary>Holds the pad in a direction (pressed on the next update, held after it).</summary>
+            public void HoldDir(int aX, int aY)
+            {
+                Pad.SetDir("dpad", aX, aY);
+                Step();
+                Pad.SetDir("dpad", aX, aY);
             }
 
             public void Press(string aButton)
@@ -281,13 +329,13 @@ namespace FightNRage.Tests
         {
             Stage lStage = new Stage();
             float lX = lStage.Gal.X;
-            lStage.Pad.SetDir("dpad", 1, 0);
+            lStage.HoldDir(1, 0);
             lStage.Step(20);
             Assert.Equal("HUMAN_WALK", StateOf(lStage.Gal));
             Assert.True(lStage.Gal.X > lX);
 
-            lStage.Pad.SetDir("dpad", 0, 0);
-            lStage.Step(2);
+            lStage.HoldDir(0, 0);
+            lStage.Step();
             Assert.Equal("HUMAN_STAND", StateOf(lStage.Gal));
         }
 
@@ -346,14 +394,14 @@ namespace FightNRage.Tests
             Stage lStage = new Stage();
             GameCharacter lRat = lStage.AddEnemy("rat", 30);
 
-            lStage.Pad.SetDir("dpad", 1, 0);
+            lStage.HoldDir(1, 0);
             Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
             Assert.True(lStage.Gal.HasBindingCharacter("Enemy"));
 
             lStage.Step(2);
             lStage.Press("atk");
             Assert.Equal("GAL_GRAB_THROW", StateOf(lStage.Gal));
-            lStage.Pad.SetDir("dpad", 0, 0);
+            lStage.HoldDir(0, 0);
             Assert.True(lStage.StepUntil(() => !lStage.Gal.HasBindingCharacter("Enemy"), 120));
             Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air_land") || lRat.IsStateEqualsSafe("rise"), 240));
             Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 240));
