@@ -536,13 +536,13 @@ namespace BeatEmUpGame.Scripts
         }
 
         /// <summary>
-        /// Walking into an enemy grabs it (the grab state of this character's dictionary).
+        /// Walking into an enemy standing on the floor grabs it (the grab state of this character's dictionary).
         /// </summary>
         private static void CreateWalkGrab(GameCharacter o)
         {
             if (o.HasStateKey("grab"))
             {
-                new CustomActions.CreateGrab(o.StateDictionary["grab"], false, false).Apply(o);
+                new CustomActions.CreateGrab(o.StateDictionary["grab"], true, false).Apply(o);
             }
         }
 
