@@ -289,13 +289,16 @@ namespace BeatEmUpGame.Scripts
             }
         }
 
+        /// <summary>
+        /// The CPU decides while free on the floor, or in the air while it can still attack (a jump).
+        /// </summary>
         private void AddConditionsForCpuDecision()
         {
             AddCondition(COND_CPU_AI_ACTIVE);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(COND_IS_PHYSIC_STAND);
-            AddCondition(new IsPermittedType("basic"));
+            AddCondition(Or(And(COND_IS_PHYSIC_STAND, new IsPermittedType("basic")),
+                            And(COND_IS_PHYSIC_AIR, COND_IS_ATTACK_PERMITTED)));
         }
 
         private static bool TryTakeItem(GameCharacter o)
@@ -425,6 +428,7 @@ namespace BeatEmUpGame.Scripts
 
             ComposeState("HUMAN_PRE_JUMP", "action", GetStateDef("pre_jump"), PHYSIC_STAND);
             AddStartAction(ACT_STOP_WALK_VEL);
+            AddStartAction(ACT_CPU_AUTO_FACE_ENEMY);
             AddStartAction(ActionIfElse(IsHumanControlled, new SetProperty(Code.P_NEXT_JUMP, "jump_up"), new SetProperty(Code.P_NEXT_JUMP, "jump_forward")));
             AddTriggerInfinite("select jump");
             AddCondition(IsHumanControlled);

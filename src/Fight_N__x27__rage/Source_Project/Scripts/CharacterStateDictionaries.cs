@@ -88,7 +88,7 @@ namespace BeatEmUpGame.Scripts
             Add("grab_escape", "HUMAN_GRAB_ESCAPE");
 
             Add("mid_attack", "HUMAN_RUN");
-            Add("far_attack", "HUMAN_RUN");
+            Add("far_attack", "HUMAN_PRE_JUMP");
 
             Add("entry:stand", "HUMAN_STAND");
             Add("entry:fast_walk", "HUMAN_ENTRY_FAST_WALK");
