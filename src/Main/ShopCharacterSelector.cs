@@ -9,6 +9,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;
+using ValueAlignment = BeatEmUpGame.Alignment;
 
 namespace BeatEmUpGame.GameUI.Shop
 {
@@ -138,7 +139,7 @@ namespace BeatEmUpGame.GameUI.Shop
 				{
 					if (SaveData.Inst.IsCharacterAvailable(character))
 					{
-						SaveData.TryBuyCharacter(character, Container);
+						SaveData.TryBuyCharacter(character, Container, null, null);
 					}
 					else
 					{

@@ -5,8 +5,6 @@ using BeatEmUpGame.Data;
 using BeatEmUpGame.GameStates;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Framework.Data;
-using IxnoNix.Framework.Utils.Drawables;
 
 namespace BeatEmUpGame.GameUI
 {

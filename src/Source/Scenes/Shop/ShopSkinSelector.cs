@@ -132,7 +132,7 @@ namespace BeatEmUpGame.GameUI.Shop
                 }
                 else if (BeatEmUpGame.Data.SaveData.Inst.IsCostumeAvailable(mCharacter, mSelectedIndex))
                 {
-                    BeatEmUpGame.Data.SaveData.TryBuyCostume(mCharacter, mSelectedIndex, Container);
+                    BeatEmUpGame.Data.SaveData.TryBuyCostume(mCharacter, mSelectedIndex, Container, null, null);
                 }
                 else
                 {
