@@ -6,8 +6,6 @@ using BeatEmUpGame.Tests;
 using BeatEmUpGame.Scripts;
 using BeatEmUpGame.GameStates;
 
-using BeatEmUpGame.RageEngine;
-using BeatEmUpGame.RageEngine.UI;
 
 namespace BeatEmUpGame
 {

@@ -1,9 +1,8 @@
 using IxnoNix.Framework.Utils;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Resources;
 using System.Windows.Forms;
-using BeatEmUpGame.Data.GameField;
+using static BeatEmUpGame.Data.GameField;
 
 
 namespace BeatEmUpGame.Tools

@@ -1,9 +1,7 @@
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Character;
 using IxnoNix.Framework;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Framework.Debugging;
 
 namespace BeatEmUpGame.Tools
 {

@@ -1,13 +1,10 @@
 using System;
 using IxnoNix.Core;
-using IxnoNix.Framework.Data;
 using IxnoNix.Framework.Utils;
-using BeatEmUpGame.Audio;
 using IxnoNix.Framework;
 using BeatEmUpGame.Data;
 using BeatEmUpGame.GameStates;
 using BeatEmUpGame.UI;
-using IxnoNix.Framework.Utils.Drawables;
 using System.IO;
 
 

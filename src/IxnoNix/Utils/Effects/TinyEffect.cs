@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IxnoNix.Core;
-using IxnoNix.Framework.Pooling;
 using IxnoNix.Framework.Utils.Physic;
 
 namespace IxnoNix.Framework.Utils.Effects

@@ -3,8 +3,6 @@ using BeatEmUpGame.Data;
 using BeatEmUpGame.UI;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Audio;
-using IxnoNix.Framework.Shader;
 using IxnoNix.Framework.Utils;
 
 namespace BeatEmUpGame.GameUI
@@ -337,7 +335,7 @@ namespace BeatEmUpGame.GameUI
 
             if (alpha <= 0f)
                 return;
-            g.DrawTextLine(text, font, x, y, col, alpha, -1);
+            Commands.DrawTextLine(g, text, font, x, y, col, alpha, -1);
         }
         private void DrawPhrase(Painter g)
         {
@@ -359,7 +357,7 @@ namespace BeatEmUpGame.GameUI
             var colA = Palette.Nes.RED_LV2;
             var colB = Palette.Nes.RED_LV4;
 
-            g.DrawTextOnPanel(text, font, x, y, Palette.BLACK, colA, colB, alpha * 0.5f, alpha, 0);
+            Commands.DrawTextOnPanel(g, text, font, x, y, Palette.BLACK, colA, colB, alpha * 0.5f, alpha, 0);
         }
         private void DrawLeader(Painter g)
         {
@@ -408,14 +406,14 @@ namespace BeatEmUpGame.GameUI
                 y = MathBasics.Round(MathBasics.Median(100, 100 + font.Height * 1f, time.EaseOutQuad()));
                 col = Palette.Nes.RED_LV3;
                 alpha = time.EaseInSin();
-                g.DrawTextLine(text, font, x, y, col, alpha, 0);
+                Commands.DrawTextLine(g, text, font, x, y, col, alpha, 0);
                 
                 //Glow
                 time = mGameOverTime.GetValuePortion(GAME_OVER_APPEARING_END, GAME_OVER_APPEARING_END + 0.5f);
                 alpha = time.Jump() * 1f;
                 col = Palette.RED;
                 g.AddShaderModeChange(Assets.SHADER_ADDITIVE_TINT);
-                g.DrawTextLine(text, font, x, y, col, alpha, 0);
+                Commands.DrawTextLine(g, text, font, x, y, col, alpha, 0);
                 g.AddShaderModeChange(null);
                 
             }

@@ -2,17 +2,10 @@ using System;
 using DorteRia;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Framework.Shader;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Anim;
-using IxnoNix.Framework.Platform;
-using IxnoNix.Form.UI;
-using IxnoNix.Core.UI;
-using IxnoNix.Core.Interpolation;
 
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.CutScene;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 using BeatEmUpGame.GameUI.Gadgets;
 
 

@@ -3,12 +3,10 @@ using IxnoNix.Core;
 using DorteRia;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using IxnoNix.Core.Interpolation;
-using DranoniaAdventureEngine.Maths;
+using static IxnoNix.Core.Interpolation;
+using Interpolations = IxnoNix.Core.Interpolation;
 using IxnoNix.Framework;
-using BeatEmUpGame.Data.Cutscene;
-using IxnoNix.LanreDor.CafeScript;
-using IxnoNix.Framework.Utils.Drawing;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using BeatEmUpGame.GameUI.Gadgets;
 
 namespace BeatEmUpGame.Scripts.ModeListeners
@@ -337,7 +335,7 @@ namespace BeatEmUpGame.Scripts.ModeListeners
                 string txt = mTxtNextGoal;
                 x -= 8;
                 y += 16;
-                Commands.DrawTextLine(g, txt, font, x, y, Palette.WHITE);
+                Commands.DrawTextLine(g, txt, font, x, y, Palette.WHITE, 1f);
                 x += 8;
                 y += font.Height;
 
@@ -357,7 +355,7 @@ namespace BeatEmUpGame.Scripts.ModeListeners
                 }
                 goalTime += 0.01f; // Tolerance
                 txt = Commands.GetTimeStringMSH(goalTime);
-                Commands.DrawTextLine(g, txt, font, x, y, Palette.ORANGE);
+                Commands.DrawTextLine(g, txt, font, x, y, Palette.ORANGE, 1f);
             }
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IxnoNix.UI;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.GameUI.Components;
 
 namespace BeatEmUpGame.GameUI {
 
