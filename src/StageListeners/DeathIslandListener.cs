@@ -1,9 +1,7 @@
-using IxnoNix.Framework.SceneManagement;
 using IxnoNix.Core;
 using BeatEmUpGame.Data;
 using DorteRia;
-using BeatEmUpGame.Data.Cutscene;
-using IxnoNix.Framework.Script;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
 

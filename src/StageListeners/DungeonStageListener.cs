@@ -1,13 +1,10 @@
 using System;
 using DorteRia;
-using IxnoNix.Framework.SceneManagement;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
-using IxnoNix.Framework.Script;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
-using DorteRia.Conditions.Char;
-using DorteRia.Conditions.Animation;
+using static DorteRia.Conditions.Animation;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {
@@ -92,7 +89,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
             String actor = "girl";
 
             // preguntar si el personaje girl está asignado
-            h.WaitUntilAssignNeutralByType(actor, "slavegirl", keepIfAssigned:true);
+            h.WaitUntilAssignNeutralByType(actor, "slavegirl");
 
 			if (0 == mRepeatCount)
 			{
@@ -133,7 +130,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
             String actor = "girl";
 
             // preguntar si el personaje girl está asignado
-            h.WaitUntilAssignNeutralByType(actor, "slavegirl", keepIfAssigned: true);
+            h.WaitUntilAssignNeutralByType(actor, "slavegirl");
 
             if (mFinalCutscene)
             {
@@ -229,10 +226,10 @@ namespace BeatEmUpGame.Scripts.StageListeners
                     actor,
                     "slavegirl",
                     "stand",
-                    blockTotally: true,
-                    aZPercent: 0.2f,
-                    aXDistanceFromCamara: spawmDistance,
-                    aXPercent: 0.1f);
+                    true,
+                    0.1f,
+                    0,
+                    0.2f);
 
                 h.MusicalEvent("start");
 
@@ -343,7 +340,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
 			String actor = "girl";
 
             h.ConsoleWriteLine("Waiting for girl actor assignation.");
-            h.WaitUntilAssignNeutralByType(actor, "slavegirl", keepIfAssigned: true);
+            h.WaitUntilAssignNeutralByType(actor, "slavegirl");
 
             h.WaitUntilNoEnemies();
 

@@ -565,7 +565,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
                     if (StagePlayer.Inst.GetPlayerByIndex(i) == null)
                     {
                         Image img = ImageLibraryCollections.Inst.Get("turtle" + (i != 0 ? "_c" + (i + 1) : "")).GetImage("surf_table");
-                        g.DrawImage(img, pos.X - i * 16, pos.Y, 1f, 1, -MathBasics.PI / 4f, Palette.WHITE);
+                        g.DrawImage(img, pos.X - i * 16, pos.Y, 1f, 1, -MathBasics.PI / 4f, Palette.WHITE, 1);
                     }
                 }
                 

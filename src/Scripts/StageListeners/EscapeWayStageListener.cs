@@ -1,8 +1,6 @@
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
-using BeatEmUpGame.Data.Code;
-using BeatEmUpGame.Scripts.GameComponents;
-using BeatEmUpGame.Data.Code.Actors;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
+using static BeatEmUpGame.Data.Code;
 
 using IxnoNix.Core;
 

@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 
 using BeatEmUpGame.Data;
 using IxnoNix.Core;

@@ -1,9 +1,9 @@
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using BeatEmUpGame.Scripts.StageListeners.Utils;
-using Constants = BeatEmUpGame.Data.Constants;
+using Constants = BeatEmUpGame.Constants;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

@@ -4,15 +4,12 @@ namespace BeatEmUpGame.Scripts.StageListeners
     using System.Collections.Generic;
     using BeatEmUpGame;
     using BeatEmUpGame.Data;
-    using BeatEmUpGame.Data.Cutscene;
-    using BeatEmUpGame.Scripts.Data;
+    using Helper = BeatEmUpGame.Data.Cutscene.Helper;
     using DorteRia;
-    using DorteRia.Actions.Physic;
+    using static DorteRia.Actions.Physic;
     using IxnoNix.Core;
     using IxnoNix.Framework.Utils;
     using IxnoNix.Framework.Utils.Gameplay;
-    using IxnoNix.Framework.Utils.GameSystem;
-    using IxnoNix.Framework.Utils.GameSystem.Modules;
     internal class TruckStageListener : BeatEmUpGame.Data.StagePlayer.Listener
     {
         #region Fields

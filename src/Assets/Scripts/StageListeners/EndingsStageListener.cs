@@ -1,6 +1,6 @@
 using System;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using BeatEmUpGame.Scripts.StageListeners.Utils;
 using DorteRia;
 using IxnoNix.Core;

@@ -1,10 +1,9 @@
 using System;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Shader;
+using static IxnoNix.Framework.Shader;
 using IxnoNix.Framework.Utils;
 using DorteRia;
-using BeatEmUpGame.Utils;
 using BeatEmUpGame.Data;
 
 namespace BeatEmUpGame.Scripts.StageListeners {
@@ -537,7 +536,7 @@ namespace BeatEmUpGame.Scripts.StageListeners {
 
                         for (int j = 0; j < wcount; ++j)
                         {
-                            g.DrawImage(q, rect.Left - 16 - j * q.Width, rect.Bottom + 20, 1, 1, 0, Palette.Nes.ORANGE_LV2);
+                            g.DrawImage(q, rect.Left - 16 - j * q.Width, rect.Bottom + 20, 1, 1, 0, Palette.Nes.ORANGE_LV2, 1);
                         }
                     }
                     else
@@ -556,7 +555,7 @@ namespace BeatEmUpGame.Scripts.StageListeners {
 
                         for (int j = 0; j < wcount; ++j)
                         {
-                            g.DrawImage(q, rect.Right + 6 + j * q.Width, rect.Bottom + 20, 1, 1, 0, Palette.Nes.ORANGE_LV2);
+                            g.DrawImage(q, rect.Right + 6 + j * q.Width, rect.Bottom + 20, 1, 1, 0, Palette.Nes.ORANGE_LV2, 1);
                         }
                     }
 

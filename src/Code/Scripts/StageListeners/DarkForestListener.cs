@@ -3,8 +3,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
-using BeatEmUpGame.Data.Code;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

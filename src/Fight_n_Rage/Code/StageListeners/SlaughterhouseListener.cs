@@ -1,13 +1,10 @@
 using BeatEmUpGame.Data;
 using IxnoNix.Core;
 using IxnoNix.Framework;
-using IxnoNix.Framework.Drawing;
 using DorteRia;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using IxnoNix.Framework.Utils.Gameplay.Actions;
-using BeatEmUpGame.Data.Code;
-using BeatEmUpGame.Data.AI;
-using IxnoNix.Framework.Input;
+using static BeatEmUpGame.Data.Code;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

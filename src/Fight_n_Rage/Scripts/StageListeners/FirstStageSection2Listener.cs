@@ -1,7 +1,6 @@
 using System;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
-using BeatEmUpGame.Data.Achievements;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

@@ -3,9 +3,6 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 
 using DorteRia;
-using DorteRia.AI;
-using DorteRia.Input;
-using DorteRia.Utilities;
 
 using BeatEmUpGame.Data;
 

@@ -5,9 +5,7 @@ using IxnoNix.Framework.Utils;
 using DorteRia;
 
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
-using BeatEmUpGame.Data.Cutscene;
-using BeatEmUpGame.Data.Code.Cinematic.Commands;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners {
 
@@ -34,7 +32,7 @@ namespace BeatEmUpGame.Scripts.StageListeners {
             //Establecemos algunos cortes de area que restringen el avance del jugador.
             StageData.CustomSpot spot = StagePlayer.Inst.GetFirstCustomSpot( 0 );
 
-            GameField.Inst.SetBorderCut( spot.X, spot.Z, GameField.EventType.LEFT );
+            GameField.Inst.SetBorderCut( spot.X, spot.Z, -1 );
 
             switch( mEvent ) {
             
@@ -709,7 +707,7 @@ namespace BeatEmUpGame.Scripts.StageListeners {
 
                         GameCharacter player = StagePlayer.Inst.GetPlayerByIndex( i );
 
-                        if ( player != null && player.ControlMode == GameCharacter.KindControl.PC ) {
+                        if ( player != null && player.ControlMode == GameCharacter.CONTROL_MODE.HUMAN ) {
 
                             if ( onlyMaster ) {
 

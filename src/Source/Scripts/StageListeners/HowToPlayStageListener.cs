@@ -1,6 +1,6 @@
 using System;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Gameplay;
@@ -498,9 +498,9 @@ namespace BeatEmUpGame.Scripts.StageListeners
                         SegmentV lineLeft = new SegmentV(lineDown.XL, mPointingZone.Y + currentPointingSize.Y, lineDown.Y);
                         SegmentV lineRight = new SegmentV(lineDown.XR - 1, textPanel.Bottom - 1, lineDown.Y);
 
-                        lineDown.StartPoint += new Coord2D(i, i);
-                        lineLeft.StartPoint += new Coord2D(i, i);
-                        lineRight.StartPoint += new Coord2D(i, i);
+                        lineDown = new SegmentH(lineDown.XL + i, lineDown.XR + i, lineDown.Y + i);
+                        lineLeft = new SegmentV(lineLeft.X + i, lineLeft.YT + i, lineLeft.YB + i);
+                        lineRight = new SegmentV(lineRight.X + i, lineRight.YT + i, lineRight.YB + i);
 
                         g.DrawHLine(lineDown, borderOutlineColor, portion);
                         g.DrawVLine(lineLeft, borderOutlineColor, portion);
@@ -527,7 +527,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
             if (id >= mBannerTxts.Length)
                 return;
 
-            Commands.DrawTextBanner(g, Assets.FONT_SMALL_PLAIN, mBannerTxts[id], -MathBasics.Round(mTime * (id == 0? 30f : 60f) - pos.X) + 50, MathBasics.Round(pos.Y), aInstance.Color, aInstance.Alpha.GetValueFromByte(), Palette.TRANSPARENT, 0f, aInstance.ScaleX.GetProportionAt(0f, 100f), aInstance.ScaleY.GetProportionAt(0f, 100f));
+            Commands.DrawTextBanner(g, Assets.FONT_SMALL_PLAIN, mBannerTxts[id], -MathBasics.Round(mTime * (id == 0? 30f : 60f) - pos.X) + 50, MathBasics.Round(pos.Y), aInstance.Color, aInstance.Alpha.GetValueFromByte(), Palette.TRANSPARENT, 0f, MathBasics.GetProportionAt(aInstance.ScaleX, 0f, 100f), MathBasics.GetProportionAt(aInstance.ScaleY, 0f, 100f));
         }
     }
 }

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
-using IxnoNix.Framework.Utils.Kind;
 using IxnoNix.Framework.Utils.Gameplay;
 using DorteRia;
-using DorteRia.Actions;
-using DorteRia.BehaviorModels;
-using DorteRia.Conditions;
-using DorteRia.Conditions.Gameplay;
-using DorteRia.Controllers;
-using DorteRia.Special;
+using static DorteRia.Actions;
+using static DorteRia.Conditions;
+using static DorteRia.Conditions.Gameplay;
 
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

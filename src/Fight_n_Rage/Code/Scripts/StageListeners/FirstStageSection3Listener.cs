@@ -1,5 +1,5 @@
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
+using static BeatEmUpGame.Data.Code;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;

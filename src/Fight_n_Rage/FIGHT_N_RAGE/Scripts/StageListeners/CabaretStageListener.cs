@@ -3,7 +3,6 @@ using IxnoNix.Framework.Utils;
 using IxnoNix.Framework.Utils.Animation;
 using DorteRia;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Inputs;
 using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners

@@ -5,10 +5,10 @@ using DorteRia;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Code;
-using BeatEmUpGame.Data.Cutscene;
+using static BeatEmUpGame.Data.Code;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 using BeatEmUpGame.Scripts.StageListeners.Utils;
-using BeatEmUpGame.Data.CollageBackground;
+using static BeatEmUpGame.Data.CollageBackground;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {

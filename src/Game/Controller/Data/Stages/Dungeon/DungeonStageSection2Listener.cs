@@ -1,14 +1,12 @@
 using System;
 
 using DorteRia;
-using DorteRia.Entities;
 using IxnoNix.Core;
 using IxnoNix.Framework.Utils;
 
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Core;
-using BeatEmUpGame.Data.Cutscene;
-using BeatEmUpGame.Data.Code;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
+using static BeatEmUpGame.Data.Code;
 
 namespace BeatEmUpGame.Scripts.StageListeners {
   class DungeonStageSection2Listener : StagePlayer.Listener {

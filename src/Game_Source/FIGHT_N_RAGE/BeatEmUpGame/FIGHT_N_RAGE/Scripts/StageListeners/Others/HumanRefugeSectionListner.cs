@@ -2,7 +2,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {
@@ -120,7 +120,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
 
             string npc = "man";
             h.SpawnActorNonParticipative(npc, "man", "stand", true, -0.1f, 0, 0.5f, "c4");
-            h.ActorWalkToScreenZone(npc, 0.5f, 0.25f, dirs: 1);
+            h.ActorWalkToScreenZone(npc, 0.5f, 0.25f, aEndDirection: 1);
             h.Wait(0.25f);
             h.ActorTalk(npc, "^!");
             h.ActorTalk(npc, "^¡El camión!", true, false);
@@ -131,7 +131,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
 
             string npc2 = "elder";
             h.SpawnActorNonParticipative(npc2, "elder", "stand", true, -0.1f, 0, 0.5f);
-            h.ActorWalkToScreenZone(npc2, 0.1f, 0.5f, dirs: 1, wait: false);
+            h.ActorWalkToScreenZone(npc2, 0.1f, 0.5f, aEndDirection: 1);
             h.WaitUntilActorReady(npc2);
             h.Wait(0.5f);
             h.ActorAct(npc2, Constants.ACT_ANIM.TIRED);
@@ -272,9 +272,9 @@ namespace BeatEmUpGame.Scripts.StageListeners
             h.MusicalEvent("pre_boss_walk");
 
             h.CameraModeSetLead();
-            h.PlayerAdvanceToNextLimit(h.P1, portion1: 0.5f, portion2: 0.5f);
-            h.PlayerAdvanceToNextLimit(h.P2, portion1: 0.25f, portion2: 0.25f);
-            h.PlayerAdvanceToNextLimit(h.P3, portion1: 0.37f, portion2: 0.75f);
+            h.PlayerAdvanceToNextLimit(h.P1, aScreenSectorX: 0.5f, aScreenSectorZ: 0.5f);
+            h.PlayerAdvanceToNextLimit(h.P2, aScreenSectorX: 0.25f, aScreenSectorZ: 0.25f);
+            h.PlayerAdvanceToNextLimit(h.P3, aScreenSectorX: 0.37f, aScreenSectorZ: 0.75f);
 
             string boss1 = "boss1";
             string boss2 = "boss2";
@@ -314,9 +314,9 @@ namespace BeatEmUpGame.Scripts.StageListeners
             h.SetFinalDestination("human_refuge_elder_way_2", Commands.TransitionNone, Commands.TransitionPixelated);
             h.MusicalEvent("fade_out");
             h.PassiveModeEnable();
-            h.PlayerLeaveScreen(h.P1, fast: false);
-            h.PlayerLeaveScreen(h.P2, fast: false);
-            h.PlayerLeaveScreen(h.P3, fast: false);
+            h.PlayerLeaveScreen(h.P1, aTryRun: false);
+            h.PlayerLeaveScreen(h.P2, aTryRun: false);
+            h.PlayerLeaveScreen(h.P3, aTryRun: false);
             h.FadeOut();
             h.EndStage();
         }

@@ -3,7 +3,7 @@ using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using System;
 using BeatEmUpGame.Data;
-using BeatEmUpGame.Data.Cutscene;
+using Helper = BeatEmUpGame.Data.Cutscene.Helper;
 
 namespace BeatEmUpGame.Scripts.StageListeners
 {
@@ -224,7 +224,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
             for (int i = 1; i < mDescriptionText.Length; i++)
             {
                 y += font.Height;
-                g.DrawText(mDescriptionText[i], font, new Vector2D(MathBasics.Round(x + tempX), MathBasics.Round(y + tempY)), Painter.Align.LEFT, mainColor, a);
+                g.DrawText(mDescriptionText[i], font, new Vector2D(MathBasics.Round(x + tempX), MathBasics.Round(y + tempY)), Alignment.LEFT, mainColor, a);
             }
         }
     }
