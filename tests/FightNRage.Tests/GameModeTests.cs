@@ -205,6 +205,7 @@ namespace FightNRage.Tests
             RunUntil(lGame, () => false, 60 * 5);
             GameCharacter lLoser = StagePlayer.Inst.GetPlayerByIndex(1);
             Assert.True(Code.ConditionHasLife(lLoser));
+            Assert.Equal(StagePlayer.STATE.PLAY, StagePlayer.Inst.State);
             Assert.Same(lFirstRound, SimpleGame.Inst.StateManager.CurrentState);
 
             // its life runs out as a hit takes the last of it
@@ -233,6 +234,7 @@ namespace FightNRage.Tests
             // the first challenge (three jabs) brings its dummy
             Assert.True(RunUntil(lGame, () => StagePlayer.Inst.TryGetCharacter("rat", Code.TEAM_ENEMIES, true, 0) != null, 120));
             GameCharacter lGal = StagePlayer.Inst.GetPlayerByIndex(0);
+            Assert.Equal(StagePlayer.STATE.PLAY, StagePlayer.Inst.State);
 
             StagePlayer.Inst.AddComboLog(lGal, "JAB", false);
             RunUntil(lGame, () => false, 10);

@@ -25,6 +25,8 @@ namespace BeatEmUpGame.Scripts.StageListeners
 
             mComboPracticeGadget = new ComboPracticeGadget();
             StagePlayer.Inst.AddGadjet(mComboPracticeGadget);
+
+            StagePlayer.Inst.DisablePassiveMode();
         }
     }
 }

@@ -25,6 +25,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
 
             Helper h = new Helper();
             h.MusicalEvent("start");
+            h.PassiveModeDisable();
             h.End();
         }
 
