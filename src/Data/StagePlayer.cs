@@ -465,7 +465,7 @@ namespace BeatEmUpGame.Data
             mGoArrowTime = 0f;
             HudEnterValue = 0f;
 
-            mPassiveMode = false;
+            mPassiveMode = true;
             mSkipRequested = false;
             mDebugSkipping = false;
             AllowDamageOnPassiveMode = false;
@@ -744,7 +744,8 @@ namespace BeatEmUpGame.Data
 
         private void UpdateStageEnd()
         {
-            if (State != STATE.PLAY || PassiveMode || mActiveCutscenes.Count > 0)
+            if (State != STATE.PLAY || PassiveMode || mActiveCutscenes.Count > 0
+                || GameSession.Inst.GameMode != GameSession.GAME_MODE.STORY || HowToPlayMode)
             {
                 return;
             }
@@ -975,7 +976,7 @@ namespace BeatEmUpGame.Data
                 return;
             }
             StorePlayerValues();
-            Commands.EndGame();
+            Commands.GoToEnding();
         }
 
         private void StorePlayerValues()

@@ -7,6 +7,8 @@ using IxnoNix.Framework.Utils.Physic;
 using ValneTix;
 using BeatEmUpGame.Scripts;
 using BeatEmUpGame.Tools;
+using BeatEmUpGame.GameUI;
+using BeatEmUpGame.UI;
 using System;
 using System.Linq;
 
@@ -50,6 +52,9 @@ namespace BeatEmUpGame.Data
         private int mInfoEnemiesTotalLife = 0;
         private int mInfoBreakableCount = 0;
         private int mInfoRecoveryItemsTotal = 0;
+
+        private ComponentLayerGroup mMenuLayer = null;
+        private InputProvider mMenuInput = new InputProvider();
 
         
         public void Initialize()
@@ -120,6 +125,7 @@ namespace BeatEmUpGame.Data
             s.PlayerTypes[2] = Globals.GetGlobalString("player3", "gal");
 
             //Play Again
+            mMenuLayer = null;
             mStagePlayer.Start(mManager, mStagePlayer.Data);
             mTestField.Update(0f);
         }
@@ -136,6 +142,17 @@ namespace BeatEmUpGame.Data
 
             //Remove the Delta Changes
             aDelta = 0.0166666666f;
+
+            if (mMenuLayer == null && StagePlayer.Inst.GameOver)
+            {
+                mMenuLayer = GameUICommands.CreateComponentLayer(Commands.GetCurrentGameOverMenu());
+            }
+            if (mMenuLayer != null)
+            {
+                mMenuInput.ProcessInput(aDelta);
+                mMenuLayer.Update(aDelta);
+                mMenuLayer.Process(mMenuInput, aDelta);
+            }
 
             mTime += aDelta;
             mEnableSprites = true;
@@ -461,6 +478,10 @@ namespace BeatEmUpGame.Data
             }
 
             StagePlayer.Inst.Draw(mTestPainter, mTime);
+            if (mMenuLayer != null)
+            {
+                mMenuLayer.Draw(mTestPainter, mTime);
+            }
 
             if (Globals.GetGlobalBool("show_text_strip", false))
             {

@@ -136,7 +136,7 @@ namespace BeatEmUpGame.Data
 
                 public bool IsTrue(Cutscene aObject)
                 {
-                    return System.Linq.Enumerable.Count(StagePlayer.Inst.Manager.GetGameCharactersByTeam("enemies")) == mCount;
+                    return StagePlayer.Inst.GetLiveEnemyCount() == mCount;
                 }
             }
 
