@@ -255,7 +255,7 @@ namespace BeatEmUpGame.Data
 
         private void UpdateGameplay(float aDelta)
         {
-            if(!mFirstUpdateCheck)
+            if(mFirstUpdateCheck)
             {
                 GameSession.Inst.UpdateControllers();
             }
