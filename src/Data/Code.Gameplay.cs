@@ -325,7 +325,7 @@ namespace BeatEmUpGame.Data
             o.SetVelX(lVelX);
             o.SetVelZ(lVelZ);
             string lAnim = lVelX != 0 || lVelZ != 0 ? "grab_walk" : "grab";
-            if (o.HasAnimation(lAnim) && o.CurrentAnim.Name != lAnim)
+            if ((lAnim == "grab_walk" || o.CurrentAnim.Name == "grab_walk") && o.HasAnimation(lAnim) && o.CurrentAnim.Name != lAnim)
             {
                 o.ChangeAnim(lAnim);
             }
