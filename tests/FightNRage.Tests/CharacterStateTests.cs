@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using BeatEmUpGame;
 using BeatEmUpGame.Data;
@@ -13,149 +12,10 @@ using Xunit;
 
 namespace FightNRage.Tests
 {
+    [Collection(GameHost.COLLECTION)]
     public class CharacterStateTests
     {
         const float DT = 1f / 60f;
-
-        #region Fake back end: blank bitmaps and surfaces, no audio, no input
-
-        class FakeBitmap : IBitmap
-        {
-            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
-            public int Width { get; }
-            public int Height { get; }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Color GetPixel(Coord2D aPos) { return Color.White; }
-            public void SetPixel(Coord2D aPos, Color aColor) { }
-            public void SetPixels(byte[] aPixels) { }
-            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
-            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
-            public void Save(string aFileName) { }
-            public IBitmap GetBaseBitmap() { return this; }
-            public void Dispose() { }
-        }
-
-        class FakeSurface : IDrawableSurface
-        {
-            public int Width { get { return 354; } }
-            public int Height { get { return 200; } }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Rectangle ClipRect { get; set; }
-            public void Clear(Color aColor) { }
-            public void ResetMatrix() { }
-            public object GetMatrix() { return null; }
-            public void SetMatrix(object aMatrixObj) { }
-            public void ApplyMatrixTransformation(Transformation aTransformation) { }
-            public Color Color { get; set; }
-            public BLEND_MODE BlendMode { get; set; }
-            public bool Smoothing { get; set; }
-            public IShader Shader { get; set; }
-            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
-            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
-            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
-            public void Renderize() { }
-            public IDrawableSurface GetBaseSurface() { return this; }
-            public int LastDrawCallsCount { get { return 0; } }
-            public void Dispose() { }
-        }
-
-        class FakeDisplay : IDisplayEngine
-        {
-            public IDrawableSurface MainSurface { get; } = new FakeSurface();
-            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
-            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
-            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(256, 256); }
-            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(256, 256); }
-            public bool IsShaderAvailable() { return false; }
-            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
-        }
-
-        class FakePlayback : IMusic, ISoundInstance
-        {
-            public void Play() { }
-            public void Stop() { }
-            public void Pause() { }
-            public void Resume() { }
-            public float Volume { get; set; }
-            public float Pitch { get; set; }
-            public float Pan { get; set; }
-            public bool Loop { get; set; }
-            public bool IsPlaying { get { return false; } }
-            public IMusic GetBaseMusic() { return this; }
-            public void Dispose() { }
-        }
-
-        class FakeSound : ISound
-        {
-            public ISoundInstance CreateInstance() { return new FakePlayback(); }
-            public void Play(float aVolume, float aPosition, float aPitch, bool aLoop) { }
-            public void Stop() { }
-            public ISound GetBaseSound() { return this; }
-            public IAudioPlayback Inst { get; } = new FakePlayback();
-            public void Dispose() { }
-        }
-
-        class FakeAudio : IAudioEngine
-        {
-            public float MasterVolume { get; set; }
-            public IMusic CreateMusic(string aPath) { return new FakePlayback(); }
-            public ISound CreateSound(string aPath) { return new FakeSound(); }
-            public void Update() { }
-        }
-
-        class FakeCore : ICoreEngine
-        {
-            private bool mClosing;
-            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
-            public IAudioEngine AudioEngine { get; } = new FakeAudio();
-            public bool Focused { get { return true; } }
-            public bool IsClosing { get { return mClosing; } }
-            public void Initialize(AppDescriptor aDescriptor) { }
-            public void ProcessEvents() { }
-            public KeyboardState GetKeyboardState() { return KeyboardState.Empty; }
-            public MouseState GetMouseState() { return MouseState.Empty; }
-            public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
-            public void Present() { }
-            public void Close() { mClosing = true; }
-            public void Dispose() { }
-        }
-
-        class Listener : IAppListener
-        {
-            public void Initialize() { }
-            public void Update(float aDeltaTime) { App.Close(); }
-            public void Render(float aDeltaTime) { }
-            public void Deinitialize() { }
-        }
-
-        static bool mGameLoaded;
-
-        /// <summary>
-        /// Starts the app on the fake core and loads the game's scripts and assets as the program does.
-        /// </summary>
-        static void LoadGame()
-        {
-            AppDescriptor lDesc = AppDescriptor.Default;
-            lDesc.Listener = new Listener();
-            lDesc.PauseWhenLosesFocus = false;
-            App.Run(lDesc, new FakeCore(), null);
-            // the index source closes when the game's assets are loaded (here or by another test class)
-            if (mGameLoaded || Assets.INDEX_SOURCE.IsClosed)
-                return;
-            if (SoundPlayer.Inst == null)
-                SoundPlayer.Initialize(64);
-            SoundPlayer.Inst.FakeMode = true;
-            if (MusicPlayer.Inst == null)
-                MusicPlayer.Initialize();
-            MusicPlayer.Inst.FakeMode = true;
-            Commands.InitialzeMainUISkin();
-            Assets.LoadAll();
-            Program.LoadScripts();
-            Program.LoadFinalAssets();
-            mGameLoaded = true;
-        }
-
-        #endregion
 
         #region A stage with gal, played as GameplayContainer plays it
 
@@ -166,7 +26,7 @@ namespace FightNRage.Tests
 
             public Stage()
             {
-                LoadGame();
+                GameHost.LoadGame();
                 Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, "character_state_tests");
                 Globals.SetGlobalBool("player1_cpu", false);
                 GameSession lSession = GameSession.Inst;

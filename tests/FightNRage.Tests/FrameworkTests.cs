@@ -9,123 +9,14 @@ using IxnoNix.Framework.Utils.Input;
 using IxnoNix.Services;
 using Xunit;
 using Bitmap = IxnoNix.Framework.Bitmap;
+using static FightNRage.Tests.GameHost;
 
 namespace FightNRage.Tests
 {
+    [Collection(GameHost.COLLECTION)]
     public class FrameworkTests
     {
-        #region Fake back end
-
-        class FakeBitmap : IBitmap
-        {
-            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
-            public int Width { get; }
-            public int Height { get; }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Color GetPixel(Coord2D aPos) { return Color.White; }
-            public void SetPixel(Coord2D aPos, Color aColor) { }
-            public void SetPixels(byte[] aPixels) { }
-            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
-            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
-            public void Save(string aFileName) { }
-            public IBitmap GetBaseBitmap() { return this; }
-            public void Dispose() { }
-        }
-
-        class FakeSurface : IDrawableSurface
-        {
-            public int Width { get { return 320; } }
-            public int Height { get { return 240; } }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, 320, 240); } }
-            public Rectangle ClipRect { get; set; }
-            public void Clear(Color aColor) { }
-            public void ResetMatrix() { }
-            public object GetMatrix() { return null; }
-            public void SetMatrix(object aMatrixObj) { }
-            public void ApplyMatrixTransformation(Transformation aTransformation) { }
-            public Color Color { get; set; }
-            public BLEND_MODE BlendMode { get; set; }
-            public bool Smoothing { get; set; }
-            public IShader Shader { get; set; }
-            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
-            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
-            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
-            public void Renderize() { }
-            public IDrawableSurface GetBaseSurface() { return this; }
-            public int LastDrawCallsCount { get { return 0; } }
-            public void Dispose() { }
-        }
-
-        class FakeDisplay : IDisplayEngine
-        {
-            public IDrawableSurface MainSurface { get; } = new FakeSurface();
-            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
-            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
-            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(128, 48); }
-            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(128, 48); }
-            public bool IsShaderAvailable() { return false; }
-            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
-        }
-
-        class FakeAudio : IAudioEngine
-        {
-            public float MasterVolume { get; set; }
-            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
-            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
-            public void Update() { }
-        }
-
-        /// <summary>
-        /// Gives the keyboard state a script asks for at each update count, and closes when told to.
-        /// </summary>
-        class FakeCore : ICoreEngine
-        {
-            public Func<ulong, Key[]> KeysDown = u => new Key[0];
-            public Func<ulong, string> TypedChars = u => "";
-            public Func<ulong, Coord2D> MousePos = u => Coord2D.Zero;
-            public Func<ulong, bool> JoypadButton0 = u => false;
-            public bool Disposed;
-            private bool mClosing;
-
-            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
-            public IAudioEngine AudioEngine { get; } = new FakeAudio();
-            public bool Focused { get { return true; } }
-            public bool IsClosing { get { return mClosing; } }
-            public void Initialize(AppDescriptor aDescriptor) { }
-            public void ProcessEvents() { }
-
-            public KeyboardState GetKeyboardState()
-            {
-                KeyboardState lState = KeyboardState.Empty;
-                foreach (Key lKey in KeysDown(App.Inst.GetUpdateCount()))
-                    lState.AddKey(lKey);
-                lState.TypedChars = TypedChars(App.Inst.GetUpdateCount());
-                return lState;
-            }
-
-            public MouseState GetMouseState()
-            {
-                MouseState lState = MouseState.Empty;
-                Coord2D lPos = MousePos(App.Inst.GetUpdateCount());
-                lState.SetPos(lPos.X, lPos.Y);
-                return lState;
-            }
-
-            public JoypadState GetJoypadState(int aIndex)
-            {
-                JoypadState lState = JoypadState.Empty;
-                if (aIndex == 0 && JoypadButton0(App.Inst.GetUpdateCount()))
-                {
-                    lState.IsConnected = true;
-                    lState.ButtonStates[0] = true;
-                }
-                return lState;
-            }
-
-            public void Present() { }
-            public void Close() { mClosing = true; }
-            public void Dispose() { Disposed = true; }
-        }
+        #region A listener on GameHost's fake back end
 
         class Listener : IAppListener
         {
@@ -135,14 +26,6 @@ namespace FightNRage.Tests
             public void Update(float aDeltaTime) { OnUpdate(); }
             public void Render(float aDeltaTime) { }
             public void Deinitialize() { }
-        }
-
-        static AppDescriptor Descriptor(IAppListener aListener)
-        {
-            AppDescriptor lDesc = AppDescriptor.Default;
-            lDesc.Listener = aListener;
-            lDesc.PauseWhenLosesFocus = false;
-            return lDesc;
         }
 
         static void CloseAfter(int aUpdates)
@@ -385,7 +268,9 @@ namespace FightNRage.Tests
                 lSize = lFont.MeasureString(aText);
                 App.Close();
             };
-            App.Run(Descriptor(lListener), new FakeCore(), null);
+            var lCore = new FakeCore();
+            lCore.Display.FileBitmapSize = new Coord2D(128, 48);
+            App.Run(Descriptor(lListener), lCore, null);
 
             Assert.Equal(aWidth, lSize.X);
             Assert.Equal(aHeight, lSize.Y);

@@ -8,13 +8,13 @@ namespace FightNRage.Tests
 {
     // The part of GameCharacterTests that goes through the game's own reactions (CharacterMethods, HitDef, Globals,
     // StagePlayer, CharacterStateDefinitions): it comes into the test build with the game side.
+    [Collection(GameHost.COLLECTION)]
     public partial class GameCharacterTests
     {
         [Fact]
         public void HitDefThroughTheHumanPassiveReactionTakesTheVictimsLife()
         {
-            Globals.InitializeAll();
-            HitDef.InitializeGlobals();
+            GameHost.LoadGame();
             Assert.NotNull(CharacterStateDefinitions.Inst);
             var lStage = new StagePlayer();
 

@@ -14,6 +14,7 @@ namespace FightNRage.Tests
     /// The game from its start, on the OpenTK back end (run under Xvfb): the flow from the loading screen to the
     /// title, quitting from the menu, and replays.
     /// </summary>
+    [Collection(GameHost.COLLECTION)]
     public class GameFlowTests
     {
         #region Driven back end
@@ -111,8 +112,7 @@ namespace FightNRage.Tests
         /// </summary>
         static void RunGame(DrivenCore aCore, params string[] aArgs)
         {
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(BeatEmUpGame.Program).Assembly.Location));
-            BeatEmUpGame.Program.Run(aCore, null, null, aArgs);
+            GameHost.RunProgram(aCore, aArgs);
         }
 
         // From the title: any key shows the main menu; cancel goes to its last entry (quit) and cancel again asks

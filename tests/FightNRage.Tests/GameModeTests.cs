@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using BeatEmUpGame;
 using BeatEmUpGame.Data;
 using BeatEmUpGame.GameStates;
@@ -8,7 +7,6 @@ using DorteRia;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
-using OTKAudioEngine = OpenTK_Implementation.OTKAudioEngine;
 using Xunit;
 
 namespace FightNRage.Tests
@@ -17,87 +15,12 @@ namespace FightNRage.Tests
     /// Each mode from the command its menu runs (once the characters are chosen), played by the game's own states,
     /// stage player and listeners, update by update.
     /// </summary>
+    [Collection(GameHost.COLLECTION)]
     public class GameModeTests
     {
         const float DT = 1f / 60f;
 
-        #region Fake back end: blank bitmaps and surfaces, OpenAL audio (the null driver under the tests), no input
-
-        class FakeBitmap : IBitmap
-        {
-            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
-            public int Width { get; }
-            public int Height { get; }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Color GetPixel(Coord2D aPos) { return Color.White; }
-            public void SetPixel(Coord2D aPos, Color aColor) { }
-            public void SetPixels(byte[] aPixels) { }
-            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
-            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
-            public void Save(string aFileName) { }
-            public IBitmap GetBaseBitmap() { return this; }
-            public void Dispose() { }
-        }
-
-        class FakeSurface : IDrawableSurface
-        {
-            public int Width { get { return 354; } }
-            public int Height { get { return 200; } }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Rectangle ClipRect { get; set; }
-            public void Clear(Color aColor) { }
-            public void ResetMatrix() { }
-            public object GetMatrix() { return null; }
-            public void SetMatrix(object aMatrixObj) { }
-            public void ApplyMatrixTransformation(Transformation aTransformation) { }
-            public Color Color { get; set; }
-            public BLEND_MODE BlendMode { get; set; }
-            public bool Smoothing { get; set; }
-            public IShader Shader { get; set; }
-            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
-            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
-            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
-            public void Renderize() { }
-            public IDrawableSurface GetBaseSurface() { return this; }
-            public int LastDrawCallsCount { get { return 0; } }
-            public void Dispose() { }
-        }
-
-        class FakeDisplay : IDisplayEngine
-        {
-            public IDrawableSurface MainSurface { get; } = new FakeSurface();
-            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
-            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
-            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(256, 256); }
-            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(256, 256); }
-            public bool IsShaderAvailable() { return false; }
-            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
-        }
-
-        class FakeCore : ICoreEngine
-        {
-            private bool mClosing;
-            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
-            public IAudioEngine AudioEngine { get; } = new OTKAudioEngine();
-            public bool Focused { get { return true; } }
-            public bool IsClosing { get { return mClosing; } }
-            public void Initialize(AppDescriptor aDescriptor) { }
-            public void ProcessEvents() { }
-            public KeyboardState GetKeyboardState() { return KeyboardState.Empty; }
-            public MouseState GetMouseState() { return MouseState.Empty; }
-            public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
-            public void Present() { }
-            public void Close() { mClosing = true; }
-            public void Dispose() { }
-        }
-
-        class Listener : IAppListener
-        {
-            public void Initialize() { }
-            public void Update(float aDeltaTime) { App.Close(); }
-            public void Render(float aDeltaTime) { }
-            public void Deinitialize() { }
-        }
+        #region The game
 
         /// <summary>
         /// The state the game waits in until a mode's command sets the next one.
@@ -110,31 +33,13 @@ namespace FightNRage.Tests
             public void Dispose() { }
         }
 
-        static bool mGameLoaded;
-
         /// <summary>
-        /// Starts the app on the fake core, sets up what the program's InitializeAll does (sound and music players,
-        /// main skin, assets, scripts), clears the save data and gives the game its state manager, waiting in an idle
-        /// state.
+        /// Loads the game on the fake core (GameHost), clears the save data and gives the game its state manager, waiting in
+        /// an idle state.
         /// </summary>
         static SimpleGame StartGame()
         {
-            AppDescriptor lDesc = AppDescriptor.Default;
-            lDesc.Listener = new Listener();
-            lDesc.PauseWhenLosesFocus = false;
-            App.Run(lDesc, new FakeCore(), null);
-            if (!mGameLoaded)
-            {
-                if (SoundPlayer.Inst == null)
-                    SoundPlayer.Initialize(64);
-                if (MusicPlayer.Inst == null)
-                    MusicPlayer.Initialize();
-                Commands.InitialzeMainUISkin();
-                Assets.LoadAll();
-                Program.LoadScripts();
-                Program.LoadFinalAssets();
-                mGameLoaded = true;
-            }
+            GameHost.LoadGame();
             SaveData.Inst.Reset();
 
             SimpleGame lGame = new SimpleGame(new Idle(), 0f, null, null);

@@ -5,7 +5,6 @@ using BeatEmUpGame;
 using BeatEmUpGame.Data;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
-using OpenTK_Implementation;
 using ValneTix;
 using Xunit;
 using DECISION_TYPE = BeatEmUpGame.Data.Code.AI.DECISION_TYPE;
@@ -16,6 +15,7 @@ namespace FightNRage.Tests
     /// The game's scripts: Globals with assets/scripts/globals.valnetix and its hooks, the cheat file, and the musical
     /// events of AudioLoader.
     /// </summary>
+    [Collection(GameHost.COLLECTION)]
     public class GameScriptsTests
     {
         public GameScriptsTests()
@@ -173,9 +173,7 @@ namespace FightNRage.Tests
             string lAfterStart = null, lAfterMenuEnter = null, lAfterUnknown = null, lAfterFadeOut = null, lAfterSkip = null, lAfterRestart = null;
             float lFadeVelocity = 0;
 
-            AppDescriptor lDesc = AppDescriptor.Default;
-            lDesc.PauseWhenLosesFocus = false;
-            lDesc.Listener = new Listener
+            var lListener = new Listener
             {
                 OnInitialize = () =>
                 {
@@ -198,7 +196,7 @@ namespace FightNRage.Tests
                     lAfterRestart = MusicPlayer.Inst.CurrentMusic;
                 }
             };
-            App.Run(lDesc, new OTKCore(null), null);
+            GameHost.RunApp(lListener);
 
             Assert.Equal("title", lAfterStart);
             Assert.Equal(0.5f, lFadeVelocity);

@@ -13,137 +13,31 @@ using Xunit;
 
 namespace FightNRage.Tests
 {
+    [Collection(GameHost.COLLECTION)]
     public class MenuTests
     {
         const float DT = 1f / 60f;
 
-        #region Fake back end: blank bitmaps and surfaces, no audio, a scripted keyboard
-
-        class FakeBitmap : IBitmap
-        {
-            public FakeBitmap(int aWidth, int aHeight) { Width = aWidth; Height = aHeight; }
-            public int Width { get; }
-            public int Height { get; }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Color GetPixel(Coord2D aPos) { return Color.White; }
-            public void SetPixel(Coord2D aPos, Color aColor) { }
-            public void SetPixels(byte[] aPixels) { }
-            public void SetPixels(byte[] aPixels, Rectangle aZone) { }
-            public byte[] GetPixels() { return new byte[Width * Height * 4]; }
-            public void Save(string aFileName) { }
-            public IBitmap GetBaseBitmap() { return this; }
-            public void Dispose() { }
-        }
-
-        class FakeSurface : IDrawableSurface
-        {
-            public int Width { get { return 354; } }
-            public int Height { get { return 200; } }
-            public Rectangle FullRect { get { return new Rectangle(0, 0, Width, Height); } }
-            public Rectangle ClipRect { get; set; }
-            public void Clear(Color aColor) { }
-            public void ResetMatrix() { }
-            public object GetMatrix() { return null; }
-            public void SetMatrix(object aMatrixObj) { }
-            public void ApplyMatrixTransformation(Transformation aTransformation) { }
-            public Color Color { get; set; }
-            public BLEND_MODE BlendMode { get; set; }
-            public bool Smoothing { get; set; }
-            public IShader Shader { get; set; }
-            public void Draw(IBitmap aBitmap, Rectangle aSourceRect, Transformation aTransformation, Vector2D aAxis) { }
-            public void DrawVertexs(IBitmap aBitmap, PrimitiveType aPrimitiveType, TextureAddressingMode aTextureAddressingMode, params Vertex2D[] aVertexs) { }
-            public IBitmap GetBitmap() { return new FakeBitmap(Width, Height); }
-            public void Renderize() { }
-            public IDrawableSurface GetBaseSurface() { return this; }
-            public int LastDrawCallsCount { get { return 0; } }
-            public void Dispose() { }
-        }
-
-        class FakeDisplay : IDisplayEngine
-        {
-            public IDrawableSurface MainSurface { get; } = new FakeSurface();
-            public IDrawableSurface CreateSurface(int aWidth, int aHeight) { return new FakeSurface(); }
-            public IBitmap CreateBitmap(int aWidth, int aHeight) { return new FakeBitmap(aWidth, aHeight); }
-            public IBitmap CreateBitmap(string aFile) { return new FakeBitmap(256, 256); }
-            public IBitmap CreateBitmap(Stream aStream) { return new FakeBitmap(256, 256); }
-            public bool IsShaderAvailable() { return false; }
-            public IShader CreateShader(string aFile) { throw new NotSupportedException(); }
-        }
-
-        class FakeAudio : IAudioEngine
-        {
-            public float MasterVolume { get; set; }
-            public IMusic CreateMusic(string aPath) { throw new NotSupportedException(); }
-            public ISound CreateSound(string aPath) { throw new NotSupportedException(); }
-            public void Update() { }
-        }
-
-        class FakeCore : ICoreEngine
-        {
-            public Func<ulong, Key[]> KeysDown = u => new Key[0];
-            private bool mClosing;
-
-            public IDisplayEngine DisplayEngine { get; } = new FakeDisplay();
-            public IAudioEngine AudioEngine { get; } = new FakeAudio();
-            public bool Focused { get { return true; } }
-            public bool IsClosing { get { return mClosing; } }
-            public void Initialize(AppDescriptor aDescriptor) { }
-            public void ProcessEvents() { }
-
-            public KeyboardState GetKeyboardState()
-            {
-                KeyboardState lState = KeyboardState.Empty;
-                foreach (Key lKey in KeysDown(App.Inst.GetUpdateCount()))
-                    lState.AddKey(lKey);
-                return lState;
-            }
-
-            public MouseState GetMouseState() { return MouseState.Empty; }
-            public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
-            public void Present() { }
-            public void Close() { mClosing = true; }
-            public void Dispose() { }
-        }
+        #region The game on the fake back end, a scripted keyboard
 
         class Listener : IAppListener
         {
             public Func<ulong, bool> OnUpdate = u => false;
-            public void Initialize() { PrepareGame(); }
+            public void Initialize() { SaveData.Inst.Reset(); }
             public void Update(float aDeltaTime) { if (!OnUpdate(App.Inst.GetUpdateCount())) App.Close(); }
             public void Render(float aDeltaTime) { }
             public void Deinitialize() { }
         }
 
         /// <summary>
-        /// What the game sets up before its first menu: the fonts of the skin, the sound player (muted here),
-        /// the main skin and fresh save data.
-        /// </summary>
-        static void PrepareGame()
-        {
-            foreach (ImageFont lFont in new[] { Assets.FNT_COMIC, Assets.FONT_SMALL })
-            {
-                if (!lFont.IsLoaded)
-                    lFont.Load();
-            }
-            if (SoundPlayer.Inst == null)
-                SoundPlayer.Initialize(8);
-            SoundPlayer.Inst.FakeMode = true;
-
-            Commands.InitialzeMainUISkin();
-            SaveData.Inst.Reset();
-        }
-
-        /// <summary>
-        /// Runs the app on the fake core: aKeys gives the keys held at each update, aUpdate runs once per update
+        /// Runs the app on the fake core, one update a frame, with the game loaded and fresh save data: aKeys gives the keys held at each update, aUpdate runs once per update
         /// (after the input is read) for as long as it returns true.
         /// </summary>
         static void RunGame(Func<ulong, Key[]> aKeys, Func<ulong, bool> aUpdate)
         {
+            GameHost.LoadGame();
             var lListener = new Listener() { OnUpdate = aUpdate };
-            AppDescriptor lDesc = AppDescriptor.Default;
-            lDesc.Listener = lListener;
-            lDesc.PauseWhenLosesFocus = false;
-            App.Run(lDesc, new FakeCore() { KeysDown = aKeys }, null);
+            GameHost.RunApp(lListener, new GameHost.FakeCore() { KeysDown = aKeys, OneUpdateAFrame = true });
         }
 
         static void StartGame()
