@@ -695,9 +695,9 @@ namespace BeatEmUpGame.Scripts
             aObject.SetChasePosition(aX, aObject.Y, aZ);
             aObject.ChasePositionOffset = Vector3D.Zero;
             aObject.SetFlag(Code.FLAG_TRYING_TO_REACH_PLACE, true);
+            aObject.SetFlag(Code.FLAG_USE_CUSTOM_ANIM, aTryRun && aObject.HasAnimation("run"));
             if (aTryRun && aObject.HasAnimation("run"))
             {
-                aObject.SetFlag(Code.FLAG_USE_CUSTOM_ANIM, true);
                 aObject.SetProperty(Code.P_CUSTOM_ANIM, "run");
             }
         }

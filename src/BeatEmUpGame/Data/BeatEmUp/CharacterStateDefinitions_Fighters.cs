@@ -160,8 +160,38 @@ namespace BeatEmUpGame.Scripts
             AddCondition(COND_IS_STATETIME_GREATER_THAN(3f));
             AddAction(ACT_CHARACTER_KILL);
 
+            // cave_interior_2: the bat leaps from above onto P1 and knocks him down (the cutscene waits for his damage_air).
+            ComposeState("BAT_FIRST_INTRO", "action", GetStateDef("jump_forward"), PHYSIC_AIR);
+            AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
+            AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_walls"));
+            AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_camera_limits"));
+            AddTriggerOnce("leap");
+            AddCondition(Always);
+            AddAction(ActionCode(LeapToMainPlayer));
+            AddTriggerOnce("land");
+            AddCondition(COND_FALL_TO_FLOOR);
+            AddAction(RequestStateLiteral("BAT_ATTACK_3"));
+
             DefineCallState("LEADGIRL_CALL_ENEMIES");
             DefineCallState("CHEETA_CATCH_INTRO");
+        }
+
+        /// <summary>
+        /// A jump that lands just in front of the first player, facing him.
+        /// </summary>
+        private static void LeapToMainPlayer(GameCharacter o)
+        {
+            const float TIME = 0.75f;
+            GameCharacter lPlayer = StagePlayer.Inst.GetFirstValidPlayer();
+            if (lPlayer == null)
+            {
+                return;
+            }
+            int lSide = o.X < lPlayer.X ? -1 : 1;
+            o.SetDirectionByValue(-lSide);
+            o.VelX = (lPlayer.X + lSide * 24f - o.X) / TIME;
+            o.VelZ = (lPlayer.Z - o.Z) / TIME;
+            o.VelY = (lPlayer.Y - o.Y) / TIME - 0.5f * Constants.DEFAULT_GRAVITY * TIME;
         }
 
         private void DefineCallState(string aStateName)

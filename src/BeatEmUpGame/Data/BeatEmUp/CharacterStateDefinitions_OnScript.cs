@@ -181,6 +181,12 @@ namespace BeatEmUpGame.Scripts
             AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(COND_IS_OVER_FLOOR));
             AddAction(new RequestState("fall"));
+            // A cutscene order (CustomActions.Acting*, Code.Utils.SetFollowDestination) sets the place to reach.
+            AddTriggerInfinite("reach place");
+            AddCondition(new IsFlagEnabled(Code.FLAG_TRYING_TO_REACH_PLACE));
+            AddCondition(new IsPermittedType("basic"));
+            AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddAction(RequestStateLiteral("HUMAN_COMMAND_WALK"));
 
             ComposeState(PHYSIC_AIR, "", GetStateDef(null));
             AddStartAction(new SetProperty(Code.PROPERTY_PHYSIC, Code.PHYSIC_AIR));
@@ -283,6 +289,7 @@ namespace BeatEmUpGame.Scripts
         {
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
+            AddCondition(Not(COND_IS_PASSIVE_MODE));
             foreach (ICondition<GameCharacter> lCondition in aConditions)
             {
                 AddCondition(lCondition);
@@ -367,6 +374,7 @@ namespace BeatEmUpGame.Scripts
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
+            AddCondition(Not(COND_IS_PASSIVE_MODE));
             AddCondition(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack));
             AddAction(new RequestState("walk"));
             AddTriggerInfinite("face enemy");
@@ -411,7 +419,7 @@ namespace BeatEmUpGame.Scripts
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack)));
+            AddCondition(Or(COND_IS_PASSIVE_MODE, Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack))));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("cpu stop");
             AddCondition(Not(IsHumanControlled));

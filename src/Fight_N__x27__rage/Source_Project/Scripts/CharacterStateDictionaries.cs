@@ -135,7 +135,7 @@ namespace BeatEmUpGame.Scripts
             if (aCharacter == "bat")
             {
                 Add("entry:custom1", "HUMAN_FALL");
-                Add("first_intro", "HUMAN_FALL");
+                Add("first_intro", "BAT_FIRST_INTRO");
             }
         }
 
