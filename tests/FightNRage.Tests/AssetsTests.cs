@@ -61,8 +61,6 @@ namespace FightNRage.Tests
         [InlineData("afraid")]
         [InlineData("escaping")]
         [InlineData("escaping_2")]
-        [InlineData("act_caught")]
-        [InlineData("sit_down_waiting")]
         public void FighterLibraryHoldsTheStatesAnimationsWithABody(string aAnim)
         {
             var anim = LoadFighter().GetAnim(aAnim);
@@ -103,6 +101,39 @@ namespace FightNRage.Tests
         public void WalkingReachesForAGrab()
         {
             Assert.All(LoadFighter().GetAnim("walk").Frames, frame => Assert.NotNull(frame.GetRectangles("ActiveCollisions")));
+        }
+
+        [Theory]
+        [InlineData("master", "act_caught")]
+        [InlineData("leader", "sit_down_waiting")]
+        [InlineData("slave_girl", "bait")]
+        [InlineData("slave_girl", "afraid_2")]
+        [InlineData("slave_girl", "lying_front_funny")]
+        [InlineData("lead_girl", "angry_start")]
+        [InlineData("lead_girl", "whip_end")]
+        [InlineData("general_tiger", "defeated")]
+        [InlineData("minotaur", "acting_crouch")]
+        [InlineData("minotaur", "act_dash")]
+        [InlineData("girl", "taking_weapon")]
+        [InlineData("colonel", "dead")]
+        public void CharacterLibraryHoldsTheAnimationsItsCutscenesGiveIt(string aCharacter, string aAnim)
+        {
+            var library = new CharAnimationLibrary("assets/anims/characters/" + aCharacter + ".xml");
+            library.Load();
+
+            Assert.NotEmpty(library.GetAnim(aAnim).Frames);
+        }
+
+        [Fact]
+        public void AnimationsWaitedForEndInEveryCharacterLibrary()
+        {
+            string[] lMustEnd = { "grab", "grab_attack", "grab_throw", "attack_1", "rise", "take", "taunt", "sit_down_rise", "rise_from_afraid", "rise_front" };
+            foreach (string lPath in Directory.GetFiles("assets/anims/characters", "*.xml").Where(path => !path.EndsWith("weapon.xml")))
+            {
+                var library = new CharAnimationLibrary(lPath);
+                library.Load();
+                Assert.All(lMustEnd.Where(library.HasAnim), name => Assert.False(library.GetAnim(name).IsLoop, lPath + ": " + name));
+            }
         }
 
         private static CharAnimationLibrary mFighter;
