@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using IxnoNix.Core;
 
 namespace IxnoNix.Framework
 {
@@ -232,9 +233,11 @@ namespace IxnoNix.Framework
             }
             else if (mDescriptor.Mode == AppDescriptor.MODE.REPLAY_SAVING)
             {
-                mReplay = new Replay(mDescriptor.ReplaySaveData, mDescriptor.ReplayCheckVersionString);
+                mReplay = new Replay(mDescriptor.ReplaySaveData, mDescriptor.ReplayCheckVersionString, Environment.TickCount);
                 mSavingReplay = true;
             }
+            if (mReplay != null)
+                Rnd.Inst = new Rnd(mReplay.Seed);
 
             try
             {

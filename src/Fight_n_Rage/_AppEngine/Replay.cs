@@ -11,7 +11,7 @@ namespace IxnoNix.Framework
     /// A recorded session: the save data it started with, its properties and flags, a gameplay log and every
     /// input change by update step. Plain text, one entry a line, fields split by tabs:
     ///   IXNONIX_REPLAY 1
-    ///   version, savedata, length, property (key, value), flag, log (step, text)
+    ///   version, savedata, seed (of Rnd.Inst), length, property (key, value), flag, log (step, text)
     ///   K step keys lastKey repeat typedChars   (keyboard changes: the key codes that toggled)
     ///   M step buttons posChanged x y          (mouse changes: the buttons that toggled)
     ///   J step index connected buttons sticks description   (a joypad's whole new state)
@@ -37,12 +37,14 @@ namespace IxnoNix.Framework
 
         public string SaveData { get; private set; }
         public string CheckVersionString { get; private set; }
+        public int Seed { get; private set; }
         public ulong Length { get; internal set; }
 
-        internal Replay(string aSaveData, string aCheckVersionString)
+        internal Replay(string aSaveData, string aCheckVersionString, int aSeed)
         {
             SaveData = aSaveData ?? "";
             CheckVersionString = aCheckVersionString ?? "";
+            Seed = aSeed;
         }
 
         #region Save
@@ -59,6 +61,7 @@ namespace IxnoNix.Framework
                 lWriter.WriteLine(HEADER);
                 WriteLine(lWriter, "version", Escape(CheckVersionString));
                 WriteLine(lWriter, "savedata", Escape(SaveData));
+                WriteLine(lWriter, "seed", Seed.ToString(CultureInfo.InvariantCulture));
                 WriteLine(lWriter, "length", Length.ToString(CultureInfo.InvariantCulture));
 
                 foreach (KeyValuePair<string, string> lProperty in mProperties)
@@ -118,7 +121,7 @@ namespace IxnoNix.Framework
             if (lLines.Length == 0 || lLines[0] != HEADER)
                 throw new FormatException("\"" + aPath + "\" is not a replay file.");
 
-            Replay lReplay = new Replay("", "");
+            Replay lReplay = new Replay("", "", 0);
             for (int i = 1; i < lLines.Length; i++)
             {
                 if (lLines[i].Length == 0)
@@ -132,6 +135,9 @@ namespace IxnoNix.Framework
                         break;
                     case "savedata":
                         lReplay.SaveData = Unescape(lFields[1]);
+                        break;
+                    case "seed":
+                        lReplay.Seed = int.Parse(lFields[1], CultureInfo.InvariantCulture);
                         break;
                     case "length":
                         lReplay.Length = ulong.Parse(lFields[1], CultureInfo.InvariantCulture);

@@ -4,7 +4,7 @@ namespace IxnoNix.Core
 {
     public class Rnd
     {
-        public static readonly Rnd Inst = new Rnd(Environment.TickCount);
+        public static Rnd Inst = new Rnd(Environment.TickCount);
 
         private Random mRandom;
 
