@@ -38,7 +38,7 @@ namespace FightNRage.Tests
             Globals.InitializeAll();
 
             Assert.True(Globals.GetGlobalBool("enable_broken_bones", false));
-            Assert.Equal("FINISHER", Globals.GetGlobalString("hitdef_gal_target_combo3_name", ""));
+            Assert.Equal("HOOK", Globals.GetGlobalString("hitdef_gal_target_combo3_name", ""));
             Assert.NotEmpty(CommonData.Inst.GetCloseReactionsArray("default", false));
 
             IValue lInclude;
