@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
@@ -62,6 +63,28 @@ namespace FightNRage.Tests
         private static Process Xdotool(string aArguments)
         {
             return Process.Start(new ProcessStartInfo("xdotool", aArguments) { UseShellExecute = false });
+        }
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(IntPtr aName);
+        [DllImport("libX11.so.6")]
+        private static extern int XAutoRepeatOff(IntPtr aDisplay);
+        [DllImport("libX11.so.6")]
+        private static extern int XAutoRepeatOn(IntPtr aDisplay);
+        [DllImport("libX11.so.6")]
+        private static extern int XCloseDisplay(IntPtr aDisplay);
+
+        /// <summary>
+        /// Turns the X server's key repeat on or off (off, a key held while the machine is slow types its char once).
+        /// </summary>
+        private static void SetKeyRepeat(bool aOn)
+        {
+            IntPtr lDisplay = XOpenDisplay(IntPtr.Zero);
+            if (aOn)
+                XAutoRepeatOn(lDisplay);
+            else
+                XAutoRepeatOff(lDisplay);
+            XCloseDisplay(lDisplay);
         }
 
         #region Display
@@ -139,6 +162,7 @@ namespace FightNRage.Tests
                     App.Close();
                 }
             };
+            SetKeyRepeat(false);
             try
             {
                 Run("OTK key test", lState);
@@ -146,6 +170,7 @@ namespace FightNRage.Tests
             finally
             {
                 Xdotool("keyup x").WaitForExit();
+                SetKeyRepeat(true);
             }
 
             Assert.True(lHeld);
