@@ -15,51 +15,18 @@ namespace FightNRage.Tests
     [Collection(GameHost.COLLECTION)]
     public class CharacterStateTests
     {
-        const float DT = 1f / 60f;
-
         #region A stage with gal, played as GameplayContainer plays it
 
-        class Stage
+        class Stage : GameHost.PlayedStage
         {
-            public readonly GameCharacterManager Manager;
-            public readonly StagePlayer Player;
-
-            public Stage()
+            public Stage() : base("character_state_tests", GameHost.EmptyStage(1600), 0, 5)
             {
-                GameHost.LoadGame();
-                Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, "character_state_tests");
-                Globals.SetGlobalBool("player1_cpu", false);
-                GameSession lSession = GameSession.Inst;
-                lSession.ActivePlayers[0] = true;
-                lSession.ActivePlayers[1] = false;
-                lSession.ActivePlayers[2] = false;
-                lSession.PlayerTypes[0] = "gal";
-                lSession.Lives[0] = 0;
-                lSession.ResetValuesForPlayer(0);
-
-                GameField lField = new GameField(new GameField.CollisionMap(), Commands.CreateEmptyBackground(), Assets.SURFACE_INGAME_BG, Assets.SURFACE_INGAME_ALT);
-                Manager = new GameCharacterManager(
-                    new GameCharacterManager.CharacterDescriptorProvider(CharacterDescriptors.Inst.GetDesc),
-                    new GameCharacterManager.StateDictionaryProvider(CharacterStateDictionaries.Inst.GetDictionary),
-                    new GameCharacterManager.ImageLibraryProvider(ImageLibraryCollections.Inst.Get),
-                    new GameCharacterManager.CharacterAnimationLibraryProvider(AnimLibraryCollections.Inst.Get),
-                    new GameCharacterManager.CharacterStateProvider(CharacterStateDefinitions.Inst.GetDefinedState),
-                    lField, new ComponentFactory(), 5);
-                StageData lData = Commands.CreateEmptyStageData();
-                lData.RightWall = 1600;
-                Player = new StagePlayer();
-                Player.Start(Manager, lData);
                 Pad.IgnoreDir("dpad");
                 foreach (string lButton in new[] { "atk", "jmp", "spc" })
                 {
                     Pad.IgnoreDown(lButton);
                 }
                 Step(2);
-            }
-
-            public GameCharacter Gal
-            {
-                get { return Player.GetPlayerByIndex(0); }
             }
 
             public VirtualController Pad
@@ -96,18 +63,6 @@ namespace FightNRage.Tests
                 Pad.SetPressed(aButton, true);
                 Step();
                 Pad.IgnoreDown(aButton);
-            }
-
-            public void Step(int aUpdates = 1)
-            {
-                for (int i = 0; i < aUpdates; i++)
-                {
-                    Player.PreUpdate(DT);
-                    GameField.Inst.Update(DT);
-                    Manager.Update(DT * GameField.Inst.SpeedScale * Player.SpeedScale);
-                    Player.PostUpdate(DT);
-                    GameField.Inst.Update(0f);
-                }
             }
 
             /// <summary>Steps until the condition holds (at most aMaxUpdates); whether it held.</summary>

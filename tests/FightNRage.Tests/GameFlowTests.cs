@@ -30,6 +30,11 @@ namespace FightNRage.Tests
         }
 
         /// <summary>
+        /// The updates of a frame under the debug fast-forward keys (both held: 4 x 4), run whatever time went by.
+        /// </summary>
+        const int FAST_FORWARD_UPDATES = 16;
+
+        /// <summary>
         /// The OpenTK core with the keyboard in the test's hands: it holds the debug fast-forward keys, taps the
         /// script's keys in order, and calls aOnFrame at every frame (which may close the window).
         /// </summary>
@@ -56,7 +61,7 @@ namespace FightNRage.Tests
             public bool Focused { get { return true; } }
             public bool IsClosing { get { return mClosing || mCore.IsClosing; } }
             public void Initialize(AppDescriptor aDescriptor) { mCore.Initialize(aDescriptor); }
-            public void ProcessEvents() { mCore.ProcessEvents(); }
+            public void ProcessEvents() { mCore.ProcessEvents(); GameHost.RunUpdatesThisFrame(FAST_FORWARD_UPDATES); }
             public MouseState GetMouseState() { return MouseState.Empty; }
             public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
             public void Present() { mCore.Present(); }

@@ -3,7 +3,9 @@ using System.IO;
 using System.Reflection;
 using BeatEmUpGame;
 using BeatEmUpGame.Data;
+using BeatEmUpGame.GameUI;
 using BeatEmUpGame.Scripts;
+using DorteRia;
 using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
@@ -136,18 +138,15 @@ namespace FightNRage.Tests
             public bool IsClosing { get { return mClosing; } }
             public void Initialize(AppDescriptor aDescriptor) { }
             /// <summary>
-            /// Runs the app one update a frame (its debug pause, advanced a frame at each frame), so that every update reads the
-            /// input the script gives for its update count however slow the machine is.
+            /// Runs the app one update a frame, so that every update reads the input the script gives for its update count however
+            /// slow the machine is.
             /// </summary>
             public bool OneUpdateAFrame;
 
             public void ProcessEvents()
             {
                 if (OneUpdateAFrame)
-                {
-                    App.Inst.DebugPause = true;
-                    typeof(App).GetField("mAdvanceFrame", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(App.Inst, true);
-                }
+                    RunUpdatesThisFrame(1);
             }
 
             public KeyboardState GetKeyboardState()
@@ -204,6 +203,15 @@ namespace FightNRage.Tests
             return lDesc;
         }
 
+        /// <summary>
+        /// Has the app run aUpdates updates in the frame it starts (as its replay skip does), whatever time went by: a core calls it
+        /// as its frame starts, so that a scripted input comes at the same updates on a slow machine.
+        /// </summary>
+        public static void RunUpdatesThisFrame(int aUpdates)
+        {
+            typeof(App).GetField("mSkipToUpdate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(App.Inst, App.Inst.GetUpdateCount() + (ulong)aUpdates);
+        }
+
         /// <summary>Runs the app on the core (a new fake one if none) until it closes.</summary>
         public static void RunApp(IAppListener aListener, ICoreEngine aCore = null)
         {
@@ -251,6 +259,65 @@ namespace FightNRage.Tests
         }
 
         /// <summary>
+        /// A stage with one human player (gal), on the loaded game, played update by update in GameplayContainer's order.
+        /// </summary>
+        internal class PlayedStage
+        {
+            public readonly GameField Field;
+            public readonly GameCharacterManager Manager;
+            public readonly StagePlayer Player;
+
+            /// <summary>
+            /// aAutoLoadKey: the stage's name for its automatic files; aRndSeed: the seed of the characters' random numbers.
+            /// </summary>
+            public PlayedStage(string aAutoLoadKey, StageData aData, int aLives, int aRndSeed)
+            {
+                LoadGame();
+                Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, aAutoLoadKey);
+                Globals.SetGlobalBool("player1_cpu", false);
+                GameSession lSession = GameSession.Inst;
+                lSession.ActivePlayers[0] = true;
+                lSession.ActivePlayers[1] = false;
+                lSession.ActivePlayers[2] = false;
+                lSession.PlayerTypes[0] = "gal";
+                lSession.Lives[0] = aLives;
+                lSession.ResetValuesForPlayer(0);
+
+                Field = new GameField(new GameField.CollisionMap(), Commands.CreateEmptyBackground(), Assets.SURFACE_INGAME_BG, Assets.SURFACE_INGAME_ALT);
+                Manager = new GameCharacterManager(CharacterDescriptors.Inst.GetDesc, CharacterStateDictionaries.Inst.GetDictionary,
+                    ImageLibraryCollections.Inst.Get, AnimLibraryCollections.Inst.Get, CharacterStateDefinitions.Inst.GetDefinedState,
+                    Field, new ComponentFactory(), aRndSeed);
+                Player = new StagePlayer();
+                Player.Start(Manager, aData);
+            }
+
+            public GameCharacter Gal
+            {
+                get { return Player.GetPlayerByIndex(0); }
+            }
+
+            public void Step(int aUpdates = 1)
+            {
+                for (int i = 0; i < aUpdates; i++)
+                {
+                    Player.PreUpdate(DT);
+                    Field.Update(DT);
+                    Manager.Update(DT * Field.SpeedScale * Player.SpeedScale);
+                    Player.PostUpdate(DT);
+                    Field.Update(0f);
+                }
+            }
+        }
+
+        /// <summary>A stage of no sectors from 0 to aRightWall.</summary>
+        public static StageData EmptyStage(int aRightWall)
+        {
+            StageData lData = Commands.CreateEmptyStageData();
+            lData.RightWall = aRightWall;
+            return lData;
+        }
+
+        /// <summary>
         /// Runs the game from its Main's call (BeatEmUpGame.Program.Run) on the core, in the output folder as the README's start
         /// command does; the game loads itself there, so what LoadGame loaded goes first.
         /// </summary>
@@ -267,12 +334,13 @@ namespace FightNRage.Tests
         }
 
         /// <summary>
-        /// Forgets the game session and the stage player, as in a new process.
+        /// Forgets the game session, the stage player and the main menu's entry, as in a new process.
         /// </summary>
         static void ClearSession()
         {
             typeof(GameSession).GetField("mInst", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(StagePlayer).GetProperty("Inst").GetSetMethod(true).Invoke(null, new object[] { null });
+            MainMenuComponent.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -289,8 +357,10 @@ namespace FightNRage.Tests
                 AnimLibraryCollections.Inst.Dispose();
             Globals.DisposeAll();
             mGameLoaded = false;
-            // made from the HUD animations just disposed
+            // made from the animations just disposed: the coin of the HUD, the effects and background samples of CommonData (whose
+            // sounds, effects and script tables each load gives again)
             typeof(Commands).GetField("mCoinAnimator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(CommonData).GetField("mInst", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             if (SoundPlayer.Inst != null)
                 SoundPlayer.Deinitialize();
             if (MusicPlayer.Inst != null)

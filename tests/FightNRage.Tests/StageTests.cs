@@ -17,56 +17,17 @@ namespace FightNRage.Tests
     [Collection(GameHost.COLLECTION)]
     public class StageTests
     {
-        const float DT = 1f / 60f;
         const string STAGE_KEY = "stage_tests";
 
         #region A stage played as GameplayContainer plays it
 
         /// <summary>
-        /// A stage with one human player (gal) played update by update in GameplayContainer's order.
+        /// GameHost's stage, which the player walks through.
         /// </summary>
-        class Stage
+        class Stage : GameHost.PlayedStage
         {
-            public readonly GameField Field;
-            public readonly GameCharacterManager Manager;
-            public readonly StagePlayer Player;
-
-            public Stage(StageData aData, int aLives = 0)
+            public Stage(StageData aData, int aLives = 0) : base(STAGE_KEY, aData, aLives, 1)
             {
-                GameHost.LoadGame();
-                Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, STAGE_KEY);
-                Globals.SetGlobalBool("player1_cpu", false);
-                GameSession lSession = GameSession.Inst;
-                lSession.ActivePlayers[0] = true;
-                lSession.ActivePlayers[1] = false;
-                lSession.ActivePlayers[2] = false;
-                lSession.PlayerTypes[0] = "gal";
-                lSession.Lives[0] = aLives;
-                lSession.ResetValuesForPlayer(0);
-
-                Field = new GameField(new GameField.CollisionMap(), Commands.CreateEmptyBackground(), Assets.SURFACE_INGAME_BG, Assets.SURFACE_INGAME_ALT);
-                Manager = new GameCharacterManager(CharacterDescriptors.Inst.GetDesc, CharacterStateDictionaries.Inst.GetDictionary,
-                    ImageLibraryCollections.Inst.Get, AnimLibraryCollections.Inst.Get, CharacterStateDefinitions.Inst.GetDefinedState,
-                    Field, new ComponentFactory(), 1);
-                Player = new StagePlayer();
-                Player.Start(Manager, aData);
-            }
-
-            public GameCharacter Gal
-            {
-                get { return Player.GetPlayerByIndex(0); }
-            }
-
-            public void Step(int aUpdates = 1)
-            {
-                for (int i = 0; i < aUpdates; i++)
-                {
-                    Player.PreUpdate(DT);
-                    Field.Update(DT);
-                    Manager.Update(DT * Field.SpeedScale * Player.SpeedScale);
-                    Player.PostUpdate(DT);
-                    Field.Update(0f);
-                }
             }
 
             /// <summary>
@@ -82,13 +43,6 @@ namespace FightNRage.Tests
                     Step();
                 }
             }
-        }
-
-        static StageData EmptyStage(int aRightWall)
-        {
-            StageData lData = Commands.CreateEmptyStageData();
-            lData.RightWall = aRightWall;
-            return lData;
         }
 
         #endregion
@@ -143,7 +97,7 @@ namespace FightNRage.Tests
         [Fact]
         public void WaveEntriesSpawnWhenThePlayersReachTheirSectorAndTheWaveClearsWhenTheyDie()
         {
-            StageData lData = EmptyStage(1600);
+            StageData lData = GameHost.EmptyStage(1600);
             StageData.Sector lSector = new StageData.Sector { Position = 600 };
             StageData.Wave lWave = new StageData.Wave();
             lWave.ObjectEntries.Add(new StageData.ObjectEntry { Type = "RAT_NORMAL", StartMode = "default", X = 100 });
@@ -176,7 +130,7 @@ namespace FightNRage.Tests
         [Fact]
         public void AWarpTakesThePlayerToItsDestination()
         {
-            StageData lData = EmptyStage(1600);
+            StageData lData = GameHost.EmptyStage(1600);
             lData.CustomSpots.Add(new StageData.CustomSpot { Id = 3, X = 300, Z = 8 });
             StageData.Sector lSector = new StageData.Sector { Position = 177, TrimRight = 400 };
             StageData.Wave lWave = new StageData.Wave();
@@ -204,7 +158,7 @@ namespace FightNRage.Tests
         [Fact]
         public void TheStageIsLostWhenEveryPlayerIsDeadAndWonAtItsEnd()
         {
-            Stage lLost = new Stage(EmptyStage(1600), 1);
+            Stage lLost = new Stage(GameHost.EmptyStage(1600), 1);
             Code.Suicide(lLost.Gal);
             lLost.Step(2);
             Assert.NotNull(lLost.Gal);
@@ -217,7 +171,7 @@ namespace FightNRage.Tests
             Assert.Equal(StagePlayer.STATE.LOSE, lLost.Player.State);
             Assert.True(lLost.Player.GameOver);
 
-            Stage lWon = new Stage(EmptyStage(900));
+            Stage lWon = new Stage(GameHost.EmptyStage(900));
             lWon.WalkUntilCamera(600);
             Assert.Equal(StagePlayer.STATE.PLAY, lWon.Player.State);
             lWon.WalkUntilCamera(900 - 177);
