@@ -225,13 +225,20 @@ namespace FightNRage.Tests
         static bool mGameLoaded;
         static object mLoadedScripts;
 
+        static string OutputFolder
+        {
+            get { return Path.GetDirectoryName(typeof(Program).Assembly.Location); }
+        }
+
         /// <summary>
         /// Leaves App.Inst on the fake core and the game loaded there as the program's InitializeAll loads it without its loading
         /// screen (sound and music players, main skin, assets, scripts, final assets), once per process; the scripts run again when
-        /// a test has run others over them. No game session or stage player is left from an earlier test.
+        /// a test has run others over them. No game session or stage player is left from an earlier test. The game's files are
+        /// read from the output folder, as the README's start command runs it.
         /// </summary>
         public static void LoadGame()
         {
+            Directory.SetCurrentDirectory(OutputFolder);
             RunApp(new ClosingListener());
             ClearSession();
             if (mGameLoaded)
@@ -324,7 +331,7 @@ namespace FightNRage.Tests
         public static void RunProgram(ICoreEngine aCore, params string[] aArgs)
         {
             ClearGame();
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(Program).Assembly.Location));
+            Directory.SetCurrentDirectory(OutputFolder);
             Program.Run(aCore, null, null, aArgs);
         }
 
