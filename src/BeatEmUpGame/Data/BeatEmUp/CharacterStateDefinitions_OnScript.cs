@@ -564,6 +564,14 @@ namespace BeatEmUpGame.Scripts
             o.FaceToChase();
         }
 
+        /// <summary>
+        /// Walks to the chase position itself (an order may only set the position, Cutscene.Actions.ActingMoveToOther).
+        /// </summary>
+        private static void StartFreeChase(GameCharacter o)
+        {
+            o.SetChaseMode(GameCharacter.CHASE_MODE.FREE);
+        }
+
         private static void StopChase(GameCharacter o)
         {
             o.UseChase = false;
@@ -714,6 +722,7 @@ namespace BeatEmUpGame.Scripts
             // Walks of cutscenes (Code.Utils.SetFollowDestination and the end of stage) up to the chase position.
             ComposeState("HUMAN_COMMAND_WALK", "action", GetStateDef("walk"), PHYSIC_STAND);
             AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
+            AddStartAction(ActionCode(StartFreeChase));
             AddStartAction(ActionCode(Code.ActionStartHumanCutsceneWalk));
             AddTriggerInfinite("walk");
             AddCondition(Always);
