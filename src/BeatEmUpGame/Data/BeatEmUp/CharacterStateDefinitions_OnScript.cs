@@ -425,7 +425,7 @@ namespace BeatEmUpGame.Scripts
             AddCondition(Not(IsHumanControlled));
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
+            AddCondition(Or(Not(CondCode(Code.ConditionNeedToWalk)), CondCode(IsWalkBlocked)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
             AddCondition(Always);
@@ -556,6 +556,14 @@ namespace BeatEmUpGame.Scripts
             {
                 new CustomActions.CreateGrab(o.StateDictionary["grab"], true, false).Apply(o);
             }
+        }
+
+        /// <summary>
+        /// A walk against a wall or a limit: no move for a while.
+        /// </summary>
+        private static bool IsWalkBlocked(GameCharacter o)
+        {
+            return o.StateTime > 0.5f && o.UnmovedTime.X > 0.5f && o.UnmovedTime.Z > 0.5f;
         }
 
         private static void StartChase(GameCharacter o)
