@@ -49,7 +49,7 @@ public partial class CharacterStateDefinitions : GameCharacterStateComposer
         if (aEnableWalk)
         {
             AddTriggerInfinite();
-            AddCondition(Always);
+            AddCondition(IsHumanControlled);
             AddAction(ActionCode(Code.ActionHumanGrabWalk));
         }
 
@@ -204,6 +204,7 @@ public partial class CharacterStateDefinitions : GameCharacterStateComposer
         if (aEnableWalk)
         {
             AddTriggerInfinite();
+            AddCondition(IsHumanControlled);
             AddCondition(Or(COND_REGAIN_CONTROL_FLAG,
                             CondCode(Code.ConditionIsGrabWalkAnim)));
             AddAction(ActionCode(Code.ActionHumanGrabWalk));
