@@ -425,7 +425,7 @@ namespace BeatEmUpGame.Scripts
             AddCondition(Not(IsHumanControlled));
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
+            AddCondition(Or(Not(CondCode(Code.ConditionNeedToWalk)), CondCode(IsWalkBlocked)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
             AddCondition(Always);
@@ -558,10 +558,26 @@ namespace BeatEmUpGame.Scripts
             }
         }
 
+        /// <summary>
+        /// A walk against a wall or a limit: no move for a while.
+        /// </summary>
+        private static bool IsWalkBlocked(GameCharacter o)
+        {
+            return o.StateTime > 0.5f && o.UnmovedTime.X > 0.5f && o.UnmovedTime.Z > 0.5f;
+        }
+
         private static void StartChase(GameCharacter o)
         {
             o.UseChase = true;
             o.FaceToChase();
+        }
+
+        /// <summary>
+        /// Walks to the chase position itself (an order may only set the position, Cutscene.Actions.ActingMoveToOther).
+        /// </summary>
+        private static void StartFreeChase(GameCharacter o)
+        {
+            o.SetChaseMode(GameCharacter.CHASE_MODE.FREE);
         }
 
         private static void StopChase(GameCharacter o)
@@ -714,6 +730,7 @@ namespace BeatEmUpGame.Scripts
             // Walks of cutscenes (Code.Utils.SetFollowDestination and the end of stage) up to the chase position.
             ComposeState("HUMAN_COMMAND_WALK", "action", GetStateDef("walk"), PHYSIC_STAND);
             AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
+            AddStartAction(ActionCode(StartFreeChase));
             AddStartAction(ActionCode(Code.ActionStartHumanCutsceneWalk));
             AddTriggerInfinite("walk");
             AddCondition(Always);
