@@ -14,6 +14,7 @@ namespace FightNRage.Tests
     /// The game from its start, on the OpenTK back end (run under Xvfb): the flow from the loading screen to the
     /// title, quitting from the menu, and replays.
     /// </summary>
+    [Collection(GameHost.COLLECTION)]
     public class GameFlowTests
     {
         #region Driven back end
@@ -27,6 +28,11 @@ namespace FightNRage.Tests
             public int AfterUpdates;
             public Key Key;
         }
+
+        /// <summary>
+        /// The updates of a frame under the debug fast-forward keys (both held: 4 x 4), run whatever time went by.
+        /// </summary>
+        const int FAST_FORWARD_UPDATES = 16;
 
         /// <summary>
         /// The OpenTK core with the keyboard in the test's hands: it holds the debug fast-forward keys, taps the
@@ -55,7 +61,7 @@ namespace FightNRage.Tests
             public bool Focused { get { return true; } }
             public bool IsClosing { get { return mClosing || mCore.IsClosing; } }
             public void Initialize(AppDescriptor aDescriptor) { mCore.Initialize(aDescriptor); }
-            public void ProcessEvents() { mCore.ProcessEvents(); }
+            public void ProcessEvents() { mCore.ProcessEvents(); GameHost.RunUpdatesThisFrame(FAST_FORWARD_UPDATES); }
             public MouseState GetMouseState() { return MouseState.Empty; }
             public JoypadState GetJoypadState(int aIndex) { return JoypadState.Empty; }
             public void Present() { mCore.Present(); }
@@ -111,8 +117,7 @@ namespace FightNRage.Tests
         /// </summary>
         static void RunGame(DrivenCore aCore, params string[] aArgs)
         {
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(BeatEmUpGame.Program).Assembly.Location));
-            BeatEmUpGame.Program.Run(aCore, null, null, aArgs);
+            GameHost.RunProgram(aCore, aArgs);
         }
 
         // From the title: any key shows the main menu; cancel goes to its last entry (quit) and cancel again asks
