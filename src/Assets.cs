@@ -39,7 +39,7 @@ namespace BeatEmUpGame
         public static readonly ImageFont FONT_SMALL_PLAIN = CreateFont("small_plain", 6, 9);
         public static readonly ImageFont FONT_DEFAULT = CreateFont("default", 7, 12);
         public static readonly ImageFont FNT_CLEARLY = CreateFont("clearly", 7, 11);
-        public static readonly ImageFont FNT_COMIC = CreateFont("comic", 8, 12);
+        public static readonly ImageFont FNT_COMIC = CreateFont("comic", 8, 12, -1);
         public static readonly ImageFont FNT_RAGE = CreateFont("rage", 10, 14);
         public static readonly ImageFont FNT_POWER_GOLD = CreateFont("power_gold", 10, 14);
         public static readonly ImageFont FNT_SCORE = CreateFont("score", 8, 10);
@@ -201,9 +201,9 @@ namespace BeatEmUpGame
             return aAsset;
         }
 
-        private static ImageFont CreateFont(string aName, int aCharWidth, int aCharHeight)
+        private static ImageFont CreateFont(string aName, int aCharWidth, int aCharHeight, int aHorizontalSpacing = 0)
         {
-            return AddDefault(new ImageFont(FONTS_PATH + aName + ".png", aCharWidth, aCharHeight, 0, 0, 0, 0, ' ', (char)255, '?'));
+            return AddDefault(new ImageFont(FONTS_PATH + aName + ".png", aCharWidth, aCharHeight, aHorizontalSpacing, 0, 0, 0, ' ', (char)255, '?'));
         }
 
         private static Surface CreateSurface()

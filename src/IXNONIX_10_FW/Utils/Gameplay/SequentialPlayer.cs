@@ -56,7 +56,7 @@ namespace IxnoNix.Framework.Utils.Gameplay {
 				}
 				return true;
 			default:
-				return mStepTime >= aStep.Time;
+				return mStepTime > 0 && mStepTime >= aStep.Time;
 			}
 		}
 	}
