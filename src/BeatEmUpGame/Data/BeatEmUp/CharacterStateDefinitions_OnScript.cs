@@ -181,6 +181,12 @@ namespace BeatEmUpGame.Scripts
             AddCondition(Not(new IsLinkedToOther()));
             AddCondition(Not(COND_IS_OVER_FLOOR));
             AddAction(new RequestState("fall"));
+            // A cutscene order (CustomActions.Acting*, Code.Utils.SetFollowDestination) sets the place to reach.
+            AddTriggerInfinite("reach place");
+            AddCondition(new IsFlagEnabled(Code.FLAG_TRYING_TO_REACH_PLACE));
+            AddCondition(new IsPermittedType("basic"));
+            AddCondition(Not(COND_HAS_NEXT_STATE));
+            AddAction(RequestStateLiteral("HUMAN_COMMAND_WALK"));
 
             ComposeState(PHYSIC_AIR, "", GetStateDef(null));
             AddStartAction(new SetProperty(Code.PROPERTY_PHYSIC, Code.PHYSIC_AIR));
@@ -283,6 +289,7 @@ namespace BeatEmUpGame.Scripts
         {
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
+            AddCondition(Not(COND_IS_PASSIVE_MODE));
             foreach (ICondition<GameCharacter> lCondition in aConditions)
             {
                 AddCondition(lCondition);
@@ -367,6 +374,7 @@ namespace BeatEmUpGame.Scripts
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
+            AddCondition(Not(COND_IS_PASSIVE_MODE));
             AddCondition(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack));
             AddAction(new RequestState("walk"));
             AddTriggerInfinite("face enemy");
@@ -411,13 +419,13 @@ namespace BeatEmUpGame.Scripts
             AddCondition(IsHumanControlled);
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack)));
+            AddCondition(Or(COND_IS_PASSIVE_MODE, Not(Or(IsDownDir(PadDir.UP), IsDownDir(PadDir.DOWN), IsDownForward, IsDownBack))));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("cpu stop");
             AddCondition(Not(IsHumanControlled));
             AddCondition(Not(COND_HAS_NEXT_STATE));
             AddCondition(Not(new IsLinkedToOther()));
-            AddCondition(Not(CondCode(Code.ConditionNeedToWalk)));
+            AddCondition(Or(Not(CondCode(Code.ConditionNeedToWalk)), CondCode(IsWalkBlocked)));
             AddAction(new RequestState("stand"));
             AddTriggerInfinite("underwater");
             AddCondition(Always);
@@ -550,10 +558,26 @@ namespace BeatEmUpGame.Scripts
             }
         }
 
+        /// <summary>
+        /// A walk against a wall or a limit: no move for a while.
+        /// </summary>
+        private static bool IsWalkBlocked(GameCharacter o)
+        {
+            return o.StateTime > 0.5f && o.UnmovedTime.X > 0.5f && o.UnmovedTime.Z > 0.5f;
+        }
+
         private static void StartChase(GameCharacter o)
         {
             o.UseChase = true;
             o.FaceToChase();
+        }
+
+        /// <summary>
+        /// Walks to the chase position itself (an order may only set the position, Cutscene.Actions.ActingMoveToOther).
+        /// </summary>
+        private static void StartFreeChase(GameCharacter o)
+        {
+            o.SetChaseMode(GameCharacter.CHASE_MODE.FREE);
         }
 
         private static void StopChase(GameCharacter o)
@@ -706,6 +730,7 @@ namespace BeatEmUpGame.Scripts
             // Walks of cutscenes (Code.Utils.SetFollowDestination and the end of stage) up to the chase position.
             ComposeState("HUMAN_COMMAND_WALK", "action", GetStateDef("walk"), PHYSIC_STAND);
             AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
+            AddStartAction(ActionCode(StartFreeChase));
             AddStartAction(ActionCode(Code.ActionStartHumanCutsceneWalk));
             AddTriggerInfinite("walk");
             AddCondition(Always);
