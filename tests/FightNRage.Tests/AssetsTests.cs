@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using BeatEmUpGame;
+using BeatEmUpGame.Scripts;
 using IxnoNix.Framework.Utils.Animation;
 using IxnoNix.Services;
 using Xunit;
@@ -146,6 +148,24 @@ namespace FightNRage.Tests
                 mFighter.Load();
             }
             return mFighter;
+        }
+        #endregion
+
+        #region Scripts
+        [Fact]
+        public void EveryHitAFighterStateCreatesIsDefinedByTheScripts()
+        {
+            Globals.InitializeAll();
+
+            foreach (string lFighter in new[] { "gal", "minotaur", "master", "rat", "leader", "slavegirl" })
+            {
+                var lHits = Enumerable.Range(1, CharacterStateDefinitions.GetComboLength(lFighter)).Select(hit => "target_combo" + hit)
+                    .Concat(new[] { "run_attack", "anti_air", "air_attack", "air_down_attack", "escape_attack", "air_escape_attack" });
+                Assert.All(lHits, hit => Assert.NotEqual("", Globals.GetGlobalString("hitdef_" + lFighter + "_" + hit + "_name", "")));
+            }
+            Assert.Equal("FINISHER", Globals.GetGlobalString("hitdef_gal_target_combo5_name", ""));
+            Assert.Equal("KNOCK_DOWN", Globals.GetGlobalString("hitdef_rat_target_combo3_damage_type", ""));
+            Assert.Equal("NORMAL", Globals.GetGlobalString("hitdef_master_target_combo3_damage_type", ""));
         }
         #endregion
 
