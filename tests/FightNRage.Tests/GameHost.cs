@@ -224,6 +224,7 @@ namespace FightNRage.Tests
 
         static bool mGameLoaded;
         static object mLoadedScripts;
+        static string mLastProgramStart;
 
         static string OutputFolder
         {
@@ -332,6 +333,10 @@ namespace FightNRage.Tests
         {
             ClearGame();
             Directory.SetCurrentDirectory(OutputFolder);
+            // the replay a run saves is named after the second it starts in: each run starts in a second of its own
+            while (Program.GetDateString() == mLastProgramStart)
+                System.Threading.Thread.Sleep(50);
+            mLastProgramStart = Program.GetDateString();
             Program.Run(aCore, null, null, aArgs);
         }
 
