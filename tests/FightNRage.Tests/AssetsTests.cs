@@ -192,4 +192,41 @@ namespace FightNRage.Tests
         }
         #endregion
     }
+
+    [Collection(GameHost.COLLECTION)]
+    public class AssetsLoadTests
+    {
+        [Fact]
+        public void LoadAllLoadsEveryAssetAndTheLibraries()
+        {
+            GameHost.LoadGame();
+
+            foreach (var lField in typeof(Assets).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                var lAsset = lField.GetValue(null) as IxnoNix.Framework.Asset;
+                if (lAsset != null)
+                    Assert.True(lAsset.IsLoaded, lField.Name);
+            }
+            Assert.True(ImageLibraryCollections.Inst.IsLoaded);
+            Assert.True(AnimLibraryCollections.Inst.IsLoaded);
+        }
+
+        [Fact]
+        public void EveryDescriptorsAnimationLibraryHoldsTheAnimationsItsStatesSet()
+        {
+            GameHost.LoadGame();
+
+            foreach (Constants.CHARACTER_TYPE lType in System.Enum.GetValues(typeof(Constants.CHARACTER_TYPE)))
+            {
+                var lDesc = CharacterDescriptors.Inst.GetDesc(Constants.GetKeyName(lType));
+                CharAnimationLibrary lLibrary = AnimLibraryCollections.Inst.Get(lDesc.AnimLibraryKey);
+                foreach (string lStateName in CharacterStateDictionaries.Inst.GetDictionary(lDesc.StateDictionary).Values.Distinct())
+                {
+                    var lState = CharacterStateDefinitions.Inst.GetDefinedState(lStateName);
+                    if (lState != null && !string.IsNullOrEmpty(lState.Data.InitialAnimation))
+                        Assert.True(lLibrary.HasAnim(lState.Data.InitialAnimation), lDesc.Name + ": " + lStateName + " sets " + lState.Data.InitialAnimation);
+                }
+            }
+        }
+    }
 }
