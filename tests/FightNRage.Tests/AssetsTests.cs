@@ -228,5 +228,68 @@ namespace FightNRage.Tests
                 }
             }
         }
+
+        private class FontState : IxnoNix.Framework.Utils.IGameState
+        {
+            public byte[] Pixels;
+            public int Width;
+            public IxnoNix.Framework.Utils.ImageFont Font;
+            private int mUpdates;
+
+            public void Initialize()
+            {
+                Font = new IxnoNix.Framework.Utils.ImageFont("assets/fonts/default.png", 7, 12, 0, 0, 0, 0, ' ', (char)255, '?');
+                Font.Load();
+            }
+
+            public void Update(float aDeltaTime)
+            {
+                if (++mUpdates == 3)
+                {
+                    Pixels = IxnoNix.Framework.App.Display.MainSurface.GetBitmap().GetPixels();
+                    Width = IxnoNix.Framework.App.Display.MainSurface.Width;
+                    IxnoNix.Framework.App.Close();
+                }
+            }
+
+            public void Render(float aDeltaTime)
+            {
+                var lPainter = new IxnoNix.Framework.Utils.Painter();
+                IxnoNix.Framework.App.Display.MainSurface.Clear(IxnoNix.Core.Palette.BLACK);
+                lPainter.DrawText("FIGHT", Font, new IxnoNix.Core.Vector2D(10, 10), 100, IxnoNix.Core.Palette.WHITE);
+                lPainter.Draw(IxnoNix.Framework.App.Display.MainSurface, aDeltaTime);
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        [Fact]
+        public void AFontMeasuresAndDrawsAString()
+        {
+            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(typeof(Assets).Assembly.Location));
+            var lState = new FontState();
+            var lDescriptor = IxnoNix.Framework.AppDescriptor.Default;
+            lDescriptor.PauseWhenLosesFocus = false;
+            lDescriptor.Listener = new IxnoNix.Framework.Utils.SimpleGame(lState, 0, null, null) { UseDefaultTransition = false };
+            IxnoNix.Framework.App.Run(lDescriptor, new OpenTK_Implementation.OTKCore(null), null);
+
+            Assert.Equal(5 * 7, lState.Font.MeasureStringWidth("FIGHT"));
+            int lLit = 0;
+            for (int y = 0; y < lState.Pixels.Length / 4 / lState.Width; y++)
+            {
+                for (int x = 0; x < lState.Width; x++)
+                {
+                    if (lState.Pixels[(y * lState.Width + x) * 4 + 1] > 128)
+                    {
+                        Assert.InRange(x, 10, 10 + 5 * 7 - 1);
+                        Assert.InRange(y, 10, 10 + 12 - 1);
+                        lLit++;
+                    }
+                }
+            }
+            Assert.True(lLit > 20, lLit + " lit pixels");
+        }
     }
 }
