@@ -270,10 +270,7 @@ namespace FightNRage.Tests
         {
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(typeof(Assets).Assembly.Location));
             var lState = new FontState();
-            var lDescriptor = IxnoNix.Framework.AppDescriptor.Default;
-            lDescriptor.PauseWhenLosesFocus = false;
-            lDescriptor.Listener = new IxnoNix.Framework.Utils.SimpleGame(lState, 0, null, null) { UseDefaultTransition = false };
-            IxnoNix.Framework.App.Run(lDescriptor, new OpenTK_Implementation.OTKCore(null), null);
+            GameHost.RunApp(new IxnoNix.Framework.Utils.SimpleGame(lState, 0, null, null) { UseDefaultTransition = false }, new OpenTK_Implementation.OTKCore(null));
 
             Assert.Equal(5 * 7, lState.Font.MeasureStringWidth("FIGHT"));
             int lLit = 0;
