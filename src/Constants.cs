@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using IxnoNix.Core;
 
 namespace BeatEmUpGame
@@ -144,31 +145,7 @@ namespace BeatEmUpGame
             CHARACTER_TYPE.LEADER
         };
 
-        public static readonly CHARACTER_TYPE[] SELECTABLE_CHARACTERS = new CHARACTER_TYPE[]
-        {
-            CHARACTER_TYPE.GAL,
-            CHARACTER_TYPE.MINOTAUR,
-            CHARACTER_TYPE.MASTER,
-            CHARACTER_TYPE.PUGICAT,
-            CHARACTER_TYPE.RAT,
-            CHARACTER_TYPE.SUMOPIG,
-            CHARACTER_TYPE.JUDOG,
-            CHARACTER_TYPE.WOLF,
-            CHARACTER_TYPE.FLY,
-            CHARACTER_TYPE.MONKEY,
-            CHARACTER_TYPE.DOBERMAN,
-            CHARACTER_TYPE.THAICHICK,
-            CHARACTER_TYPE.BAT,
-            CHARACTER_TYPE.NINJADOVE,
-            CHARACTER_TYPE.LEADGIRL,
-            CHARACTER_TYPE.GENERALTIGER,
-            CHARACTER_TYPE.BISON,
-            CHARACTER_TYPE.COLONEL,
-            CHARACTER_TYPE.FATCAT,
-            CHARACTER_TYPE.CHEETA,
-            CHARACTER_TYPE.TURTLE,
-            CHARACTER_TYPE.LEADER
-        };
+        public static readonly CHARACTER_TYPE[] SELECTABLE_CHARACTERS = MAIN_CHARACTERS.Concat(SHOP_CHARACTERS).ToArray();
 
         public static string GetKeyName(CHARACTER_TYPE aCharacterType)
         {
