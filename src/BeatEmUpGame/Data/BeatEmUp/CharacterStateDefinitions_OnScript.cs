@@ -650,10 +650,12 @@ namespace BeatEmUpGame.Scripts
             AddTriggerOnce("dead blink");
             AddCondition(Not(COND_HAS_LIFE));
             AddCondition(Not(new IsFlagEnabled("_keep_corpse")));
+            AddCondition(Not(CondCode(Code.Utils.IsVsMode)));
             AddCondition(COND_IS_STATETIME_GREATER_THAN(1f));
             AddAction(ACT_ENABLE_TEMP_FLAG("_deading_blink"));
             AddTriggerOnce("die");
             AddCondition(Not(COND_HAS_LIFE));
+            AddCondition(Not(CondCode(Code.Utils.IsVsMode)));
             AddCondition(COND_IS_STATETIME_GREATER_THAN(2f));
             AddAction(ACT_CREATE_CORPSE_AND_DIE);
             AddTriggerOnce("rise");
