@@ -536,11 +536,12 @@ namespace BeatEmUpGame.Data
             }
 
             /// <summary>
-            /// CPU throws go up or down as often as the entry type's throw probability says.
+            /// CPU throws go up or down as often as the entry type's throw probability says; How to Play's player throws when its listener sets _dummy_force_throw.
             /// </summary>
             public static bool GetThrowRandom(GameCharacter c)
             {
-                return c.ControlMode == GameCharacter.CONTROL_MODE.CPU && c.Rnd.GetFloat(1f) < c.GetNum("_ai_throw_probability", 0.5f);
+                return c.IsFlagEnabled("_dummy_force_throw")
+                    || c.ControlMode == GameCharacter.CONTROL_MODE.CPU && c.Rnd.GetFloat(1f) < c.GetNum("_ai_throw_probability", 0.5f);
             }
 
             public static class Behavior

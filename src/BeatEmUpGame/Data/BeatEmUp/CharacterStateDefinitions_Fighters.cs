@@ -64,7 +64,7 @@ namespace BeatEmUpGame.Scripts
             int lComboLength = GetComboLength(aCharacter);
             for (int lHit = 1; lHit <= lComboLength; lHit++)
             {
-                DefineTargetComboHeader(aCharacter, null, lHit, lComboLength, "attack_" + lHit, false, null);
+                DefineTargetComboHeader(aCharacter, null, lHit, lComboLength, "attack_" + lHit, lHit == lComboLength, null);
             }
             for (int lHit = 1; lHit <= 3; lHit++)
             {
