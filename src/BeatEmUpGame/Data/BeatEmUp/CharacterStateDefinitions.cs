@@ -54,7 +54,8 @@ namespace BeatEmUpGame.Scripts
                         new IsPreviousStateName(aCharacter.ToUpperInvariant() + "_GRAB"),
                         new IsPreviousStateName(aCharacter.ToUpperInvariant() + "_GRAB_ATTACK"))),
                     IsHumanControlled,
-                    StateScriptField<GameCharacter, GameCharacter.StateDef>.CondCode(Code.Utils.IsLastDownDown))),
+                    StateScriptField<GameCharacter, GameCharacter.StateDef>.CondCode(Code.Utils.IsLastDownDown),
+                    StateScriptField<GameCharacter, GameCharacter.StateDef>.Not(COND_IS_FLAG_ENABLED("_dummy_force_throw_forward")))),
                 TurnFacing,
                 new SetAnim(aGrabBackwardsAnim),
                 ACT_ENABLE_TEMP_FLAG("reversed")));
