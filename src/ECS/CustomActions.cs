@@ -249,6 +249,7 @@ namespace BeatEmUpGame.Scripts
                 lHit.DamageAsEnemy = 0;
                 lHit.Sound = null;
                 lHit.GrabState = mGrabState;
+                lHit.GrabDistance = float.MaxValue;
                 lHit.UseLiteralStateName = true;
                 lHit.IgnoreGrabOnAir = mIgnoreGrabOnAir;
                 lHit.IgnoreGrabOnFloor = mIgnoreGrabOnFloor;
