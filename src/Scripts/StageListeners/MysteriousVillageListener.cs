@@ -722,6 +722,7 @@ namespace BeatEmUpGame.Scripts.StageListeners
             _tHelper.ActorDestroy(_tWomanID);
             _tHelper.ActorDestroy(_tManID);
 
+            _tHelper.PlayerRequestState(_tHelper.P1, "stand");
             _tHelper.NewEntriesUnlock();
             _tHelper.PassiveModeDisable();
             _tHelper.PlayerDoSomething(_tHelper.P1, BeatEmUpGame.Data.Code.StartHyperModeTimer);
