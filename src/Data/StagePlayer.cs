@@ -1535,7 +1535,9 @@ namespace BeatEmUpGame.Data
             float lLead = float.NaN;
             foreach (GameCharacter lPlayer in mPlayers)
             {
-                if (lPlayer == null || lPlayer.IsDead)
+                // A player walking off the screen, or gone off it, is not followed, or he would take the screen with him
+                if (lPlayer == null || lPlayer.IsDead || lPlayer.IsFlagEnabled(Code.FLAG_WANT_LEAVE_SCREEN)
+                    && (lPlayer.IsFlagEnabled(Code.FLAG_TRYING_TO_REACH_PLACE) || Code.Utils.IsOutOfScreen(lPlayer)))
                 {
                     continue;
                 }
