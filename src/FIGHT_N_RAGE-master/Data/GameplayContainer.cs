@@ -403,8 +403,10 @@ namespace BeatEmUpGame.Data
                     mCapturing = !mCapturing;
                 }
             }
-
-
+            else
+            {
+                return;
+            }
 
             if (Keyboard.IsPressed(Key.Escape))
             {
