@@ -86,6 +86,17 @@ namespace FightNRage.Tests
             Assert.Equal(GameCharacter.CONTROL_MODE.HUMAN, StagePlayer.Inst.GetPlayerByIndex(0).ControlMode);
             Assert.Equal(GameCharacter.CONTROL_MODE.CPU, StagePlayer.Inst.GetPlayerByIndex(1).ControlMode);
 
+            // the editors' keys (D, P) do nothing in a player's game
+            foreach (Key lKey in new[] { Key.D, Key.P })
+            {
+                KeyboardState lState = KeyboardState.Empty;
+                lState.AddKey(lKey);
+                Keyboard.Process(lState);
+                lGame.Update(DT);
+                Keyboard.Process(KeyboardState.Empty);
+                lGame.Update(DT);
+            }
+
             // the intro plays, then the first wave's rats come in
             Assert.True(RunUntil(lGame, () => StagePlayer.Inst.TryGetCharacter("rat", Code.TEAM_ENEMIES, true, 0) != null, 60 * 20));
             Assert.Equal(StagePlayer.STATE.PLAY, StagePlayer.Inst.State);
