@@ -156,6 +156,20 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void TheCameraDoesNotFollowAPlayerWalkingOffTheScreen()
+        {
+            Stage lStage = new Stage(GameHost.EmptyStage(1600));
+            lStage.WalkUntilCamera(400);
+            float lCamera = lStage.Player.CurrentCameraPos;
+
+            // told to leave the screen, he walks to his place past its edge
+            lStage.Gal.SetFlag(Code.FLAG_WANT_LEAVE_SCREEN, true);
+            lStage.Gal.SetFlag(Code.FLAG_TRYING_TO_REACH_PLACE, true);
+            lStage.WalkUntilCamera(600);
+            Assert.Equal(lCamera, lStage.Player.CurrentCameraPos);
+        }
+
+        [Fact]
         public void TheStageIsLostWhenEveryPlayerIsDeadAndWonAtItsEnd()
         {
             Stage lLost = new Stage(GameHost.EmptyStage(1600), 1);
