@@ -103,7 +103,37 @@ namespace FightNRage.Tests
         }
 
         [Fact]
-        public void ABattleRoundEndsWhenAFighterRunsOutOfLifeAndTheNextRoundStarts()
+        public void HowToPlayRunsThroughItsLessonsAsThePlayerAttacksAndThenTheArcadeStarts()
+        {
+            SimpleGame lGame = StartGame();
+            bool lEnded = false;
+            Commands.GoToHowToPlay(() => lEnded = true)();
+            Assert.True(RunUntil(lGame, () => IsPlaying, 300));
+            foreach (var lDevice in SaveData.Inst.InputData)
+            {
+                if (lDevice.Value.IsKeyboard)
+                {
+                    GameSession.Inst.SetPlayerDevice(lDevice.Key, 0);
+                    break;
+                }
+            }
+
+            // the player walks on and attacks; the dummies' combos end in the throws the lessons wait for
+            int lUpdate = 0;
+            Assert.True(RunUntil(lGame, () =>
+            {
+                KeyboardState lState = KeyboardState.Empty;
+                lState.AddKey(Key.Right);
+                if (++lUpdate % 16 < 4)
+                    lState.AddKey(Key.X);
+                Keyboard.Process(lState);
+                return lEnded;
+            }, 60 * 150));
+            Keyboard.Process(KeyboardState.Empty);
+        }
+
+        [Fact]
+        public void ABattleRoundEndsWhenAFighterRunsOutOfLifeAndTwoRoundsWinTheMatch()
         {
             SimpleGame lGame = StartGame();
             Commands.SetActivePlayers("gal", "minotaur");
@@ -125,14 +155,30 @@ namespace FightNRage.Tests
             Assert.Same(lFirstRound, SimpleGame.Inst.StateManager.CurrentState);
 
             // its life runs out as a hit takes the last of it
-            lLoser.SetNum(Code.NUM_LIFE, 0);
-            lLoser.SetFlag(Code.FLAG_ALMOST_DEAD, true);
-            lLoser.ForceRequestState(Code.DAMAGE_AIR);
+            KnockOut(lLoser);
 
             Assert.True(RunUntil(lGame, () => VsModeListener.Round == 1, 60 * 15));
             Assert.True(RunUntil(lGame, () => IsPlaying && SimpleGame.Inst.StateManager.CurrentState != lFirstRound, 300));
             Assert.Equal(0, VsModeListener.VictoryCountP1);
             Assert.True(Code.ConditionHasLife(StagePlayer.Inst.GetPlayerByIndex(1)));
+
+            // the human loses the next two rounds, and with them the match: the game's end menu waits for him
+            for (int lRound = 2; lRound <= 3; lRound++)
+            {
+                Assert.True(RunUntil(lGame, () => IsPlaying && !StagePlayer.Inst.PassiveMode, 60 * 8));
+                KnockOut(StagePlayer.Inst.GetPlayerByIndex(0));
+                Assert.True(RunUntil(lGame, () => VsModeListener.Round == lRound || StagePlayer.Inst.GameOver, 60 * 15));
+            }
+            Assert.True(StagePlayer.Inst.GameOver);
+            Assert.Equal(1, VsModeListener.VictoryCountP2);
+            Assert.NotNull(StagePlayer.Inst.GetPlayerByIndex(0));
+        }
+
+        static void KnockOut(GameCharacter aFighter)
+        {
+            aFighter.SetNum(Code.NUM_LIFE, 0);
+            aFighter.SetFlag(Code.FLAG_ALMOST_DEAD, true);
+            aFighter.ForceRequestState(Code.DAMAGE_AIR);
         }
 
         [Fact]
