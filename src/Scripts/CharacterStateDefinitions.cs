@@ -69,7 +69,7 @@ namespace BeatEmUpGame.Scripts
                 _tempList.Add(ACT_ENABLE_TEMP_FLAG("_ground_shake"));
             }
 
-            return ActionGroup(new CustomActions.ApplyDamageToBindingEnemy(aDamage), new CustomActions.SetGuiltyValueToBindingEnemy(), new DorteRia.Actions.Gameplay.ReleaseBindingCharacter("Enemy", "damage_air", aX, aY, aBehind ? -1 : 1, aReverseDirection? FacingDirection.RIGHT: FacingDirection.LEFT, _tempList.ToArray()));
+            return ActionGroup(new CustomActions.ApplyDamageToBindingEnemy(aDamage), new CustomActions.SetGuiltyValueToBindingEnemy(), new DorteRia.Actions.Gameplay.ReleaseBindingCharacter("Enemy", "damage_air", aX, aY, aBehind ? -1 : 1, aReverseDirection? FacingDirection.LEFT: FacingDirection.RIGHT, _tempList.ToArray()));
         }
 
         public static IAction<GameCharacter> ACT_WRITELINE(string aTxt)
