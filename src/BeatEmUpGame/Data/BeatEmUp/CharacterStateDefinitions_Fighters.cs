@@ -160,13 +160,16 @@ namespace BeatEmUpGame.Scripts
             AddCondition(COND_IS_STATETIME_GREATER_THAN(3f));
             AddAction(ACT_CHARACTER_KILL);
 
-            // cave_interior_2: the bat leaps from above onto P1 and knocks him down (the cutscene waits for his damage_air).
+            // cave_interior_2: the bat waits on high while the players look away, then leaps onto P1 and knocks him down (the cutscene waits for his damage_air).
             ComposeState("BAT_FIRST_INTRO", "action", GetStateDef("jump_forward"), PHYSIC_AIR);
             AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
             AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_walls"));
             AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_camera_limits"));
+            AddStartAction(new SetGravity(0f));
+            AddStartAction(ACT_STOP_VEL_Y);
             AddTriggerOnce("leap");
-            AddCondition(Always);
+            AddCondition(COND_IS_STATETIME_GREATER_THAN(1f));
+            AddAction(ACT_RESTORE_GRAVITY);
             AddAction(ActionCode(LeapToMainPlayer));
             AddTriggerOnce("land");
             AddCondition(COND_FALL_TO_FLOOR);
