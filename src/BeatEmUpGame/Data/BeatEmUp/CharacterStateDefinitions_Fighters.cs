@@ -176,7 +176,18 @@ namespace BeatEmUpGame.Scripts
             AddAction(RequestStateLiteral("BAT_ATTACK_3"));
 
             DefineCallState("LEADGIRL_CALL_ENEMIES");
-            DefineCallState("CHEETA_CATCH_INTRO");
+            DefineCallState("CHEETA_CATCH_INTRO", ActionCode(DropCaughtBait));
+        }
+
+        /// <summary>
+        /// cabaret_trap: Attary comes down with the bait he caught and slashed; she lies at his feet, still breathing (the end cutscene looks for her).
+        /// </summary>
+        private static void DropCaughtBait(GameCharacter o)
+        {
+            GameCharacter lGirl = Code.Utils.SpawnCharacter((int)o.X - 32, (int)o.Y, (int)o.Z, "slavegirl", false, Code.TEAM_NEUTRAL, "default");
+            lGirl.SetFlag(Code.FLAG_INVINCIBLE, true);
+            lGirl.RequestStateLiteral("NPC_ACTING");
+            lGirl.SetAnim("act_liedown_fixed");
         }
 
         /// <summary>
@@ -197,11 +208,15 @@ namespace BeatEmUpGame.Scripts
             o.VelY = (lPlayer.Y - o.Y) / TIME - 0.5f * Constants.DEFAULT_GRAVITY * TIME;
         }
 
-        private void DefineCallState(string aStateName)
+        private void DefineCallState(string aStateName, params IAction<GameCharacter>[] aStartActions)
         {
             ComposeState(aStateName, "action", GetStateDef("taunt"), PHYSIC_STAND);
             AddStartAction(ACT_STOP_WALK_VEL);
             AddStartAction(ACT_CPU_AUTO_FACE_ENEMY);
+            foreach (IAction<GameCharacter> lAction in aStartActions)
+            {
+                AddStartAction(lAction);
+            }
             ChangeStateWhenAnimEnd("stand");
         }
         #endregion

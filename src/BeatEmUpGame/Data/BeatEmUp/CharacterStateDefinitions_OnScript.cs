@@ -457,7 +457,7 @@ namespace BeatEmUpGame.Scripts
 
             ComposeState("HUMAN_FALL", "action", GetStateDef("fall"), PHYSIC_AIR);
             AddPermittedTypes("attack", "sp_attack");
-            ChangeStateWhenLand("land");
+            ChangeStateWhenLand("land", Not(COND_HAS_NEXT_STATE));
 
             ComposeState("HUMAN_TAKING", "action", GetStateDef("take"), PHYSIC_STAND);
             AddStartAction(ACT_STOP_WALK_VEL);
