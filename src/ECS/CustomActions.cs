@@ -651,7 +651,7 @@ namespace BeatEmUpGame.Scripts
             }
         }
 
-        /// <summary>Makes the character walk (or run) out of the screen, forward or backwards.</summary>
+        /// <summary>Makes the character walk (or run) out of the screen, forward (the way the stage advances) or backwards.</summary>
         public struct ActingLeaveScreen : IAction<GameCharacter>
         {
             private const int MARGIN = 64;
@@ -667,7 +667,7 @@ namespace BeatEmUpGame.Scripts
 
             public void Apply(GameCharacter aObject)
             {
-                int lDirection = mForward ? aObject.DirectionValue : -aObject.DirectionValue;
+                int lDirection = mForward ? StagePlayer.Inst.Direction : -StagePlayer.Inst.Direction;
                 Rectangle lCamera = GameField.Inst.Camera;
                 int lX = lDirection > 0 ? lCamera.Right + MARGIN : lCamera.Left - MARGIN;
                 aObject.SetFlag(Code.FLAG_WANT_LEAVE_SCREEN, true);
