@@ -168,6 +168,21 @@ namespace FightNRage.Tests
             Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 30));
         }
 
+        [Fact]
+        public void AStateAskedForAsAFallLandsIsTheOneThatStarts()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 60);
+            lRat.ForceRequestState("fall");
+            lStage.Step();
+            Assert.Equal("HUMAN_FALL", StateOf(lRat));
+
+            // it lands in the update that starts the cutscene's order
+            lRat.RequestStateLiteral("NPC_ACTING");
+            lStage.Step();
+            Assert.Equal("NPC_ACTING", StateOf(lRat));
+        }
+
         #endregion
 
         #region Hits

@@ -156,16 +156,22 @@ namespace FightNRage.Tests
         }
 
         [Fact]
-        public void TheCameraDoesNotFollowAPlayerWalkingOffTheScreen()
+        public void APlayerToldToLeaveTheScreenWalksOffItTheWayTheStageGoesAndTheCameraStays()
         {
             Stage lStage = new Stage(GameHost.EmptyStage(1600));
             lStage.WalkUntilCamera(400);
             float lCamera = lStage.Player.CurrentCameraPos;
 
-            // told to leave the screen, he walks to his place past its edge
-            lStage.Gal.SetFlag(Code.FLAG_WANT_LEAVE_SCREEN, true);
-            lStage.Gal.SetFlag(Code.FLAG_TRYING_TO_REACH_PLACE, true);
-            lStage.WalkUntilCamera(600);
+            // she faces back, but leaves forward, the way the stage goes
+            lStage.Gal.SetDirectionByValue(-1);
+            Cutscene.Helper lCutscene = new Cutscene.Helper();
+            lCutscene.PlayerLeaveScreen(lCutscene.P1);
+            lCutscene.WaitUntilAllPlayersLeaveScreen();
+            lCutscene.End();
+            for (int i = 0; i < 600 && lStage.Gal.IntX <= GameField.Inst.Camera.Right; i++)
+                lStage.Step();
+
+            Assert.True(lStage.Gal.IntX > GameField.Inst.Camera.Right);
             Assert.Equal(lCamera, lStage.Player.CurrentCameraPos);
         }
 
