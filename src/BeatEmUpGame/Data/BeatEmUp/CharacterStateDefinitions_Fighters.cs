@@ -160,20 +160,34 @@ namespace BeatEmUpGame.Scripts
             AddCondition(COND_IS_STATETIME_GREATER_THAN(3f));
             AddAction(ACT_CHARACTER_KILL);
 
-            // cave_interior_2: the bat leaps from above onto P1 and knocks him down (the cutscene waits for his damage_air).
+            // cave_interior_2: the bat waits on high while the players look away, then leaps onto P1 and knocks him down (the cutscene waits for his damage_air).
             ComposeState("BAT_FIRST_INTRO", "action", GetStateDef("jump_forward"), PHYSIC_AIR);
             AddStartAction(ACT_ENABLE_TEMP_FLAG(Code.FLAG_DISABLED_AI));
             AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_walls"));
             AddStartAction(ACT_ENABLE_TEMP_FLAG("_ignore_camera_limits"));
+            AddStartAction(new SetGravity(0f));
+            AddStartAction(ACT_STOP_VEL_Y);
             AddTriggerOnce("leap");
-            AddCondition(Always);
+            AddCondition(COND_IS_STATETIME_GREATER_THAN(1f));
+            AddAction(ACT_RESTORE_GRAVITY);
             AddAction(ActionCode(LeapToMainPlayer));
             AddTriggerOnce("land");
             AddCondition(COND_FALL_TO_FLOOR);
             AddAction(RequestStateLiteral("BAT_ATTACK_3"));
 
             DefineCallState("LEADGIRL_CALL_ENEMIES");
-            DefineCallState("CHEETA_CATCH_INTRO");
+            DefineCallState("CHEETA_CATCH_INTRO", ActionCode(DropCaughtBait));
+        }
+
+        /// <summary>
+        /// cabaret_trap: Attary comes down with the bait he caught and slashed; she lies at his feet, still breathing (the end cutscene looks for her).
+        /// </summary>
+        private static void DropCaughtBait(GameCharacter o)
+        {
+            GameCharacter lGirl = Code.Utils.SpawnCharacter((int)o.X - 32, (int)o.Y, (int)o.Z, "slavegirl", false, Code.TEAM_NEUTRAL, "default");
+            lGirl.SetFlag(Code.FLAG_INVINCIBLE, true);
+            lGirl.RequestStateLiteral("NPC_ACTING");
+            lGirl.SetAnim("act_liedown_fixed");
         }
 
         /// <summary>
@@ -194,11 +208,15 @@ namespace BeatEmUpGame.Scripts
             o.VelY = (lPlayer.Y - o.Y) / TIME - 0.5f * Constants.DEFAULT_GRAVITY * TIME;
         }
 
-        private void DefineCallState(string aStateName)
+        private void DefineCallState(string aStateName, params IAction<GameCharacter>[] aStartActions)
         {
             ComposeState(aStateName, "action", GetStateDef("taunt"), PHYSIC_STAND);
             AddStartAction(ACT_STOP_WALK_VEL);
             AddStartAction(ACT_CPU_AUTO_FACE_ENEMY);
+            foreach (IAction<GameCharacter> lAction in aStartActions)
+            {
+                AddStartAction(lAction);
+            }
             ChangeStateWhenAnimEnd("stand");
         }
         #endregion
