@@ -296,7 +296,7 @@ namespace BeatEmUpGame.Data
         {
             if (o.HasBindingCharacter("Enemy"))
             {
-                ReleaseCharacter(o, "Enemy", DAMAGE_AIR, Vector3D.Zero, -o.DirectionValue);
+                ReleaseCharacter(o, "Enemy", DAMAGE_AIR, Vector3D.Zero, -1);
             }
         }
 
@@ -305,7 +305,7 @@ namespace BeatEmUpGame.Data
             GameCharacter lEnemy = o.GetBindingCharacter("Enemy");
             if (lEnemy != null && !ConditionHasLife(lEnemy))
             {
-                ReleaseCharacter(o, "Enemy", DAMAGE_AIR, Vector3D.Zero, -o.DirectionValue);
+                ReleaseCharacter(o, "Enemy", DAMAGE_AIR, Vector3D.Zero, -1);
             }
         }
 

@@ -235,6 +235,42 @@ namespace FightNRage.Tests
             Assert.True(lStage.StepUntil(() => !lStage.Gal.HasBindingCharacter("Enemy"), 120));
             Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air_land") || lRat.IsStateEqualsSafe("rise"), 240));
             Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "HUMAN_STAND", 240));
+            // thrown forward, it lands in front of her
+            Assert.True(lRat.X > lStage.Gal.X);
+        }
+
+        [Fact]
+        public void AnEnemyLetGoWhenTheHolderLeavesHerGrabFacesHer()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", -30);
+            lStage.HoldDir(-1, 0);
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            lStage.HoldDir(0, 0);
+
+            lStage.Gal.ForceRequestState("stand");
+            lStage.Step(2);
+            Assert.False(lStage.Gal.HasBindingCharacter("Enemy"));
+            Assert.Equal(1, lRat.DirectionValue);
+        }
+
+        [Fact]
+        public void HoldingBackAsSheThrowsTurnsHerAndTheEnemyLandsBehindWhereSheFaced()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 30);
+            lStage.HoldDir(1, 0);
+            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            float lGrabX = lStage.Gal.X;
+
+            lStage.Step(2);
+            lStage.HoldDir(-1, 0);
+            lStage.Press("atk");
+            Assert.Equal("GAL_GRAB_THROW", StateOf(lStage.Gal));
+            Assert.True(lStage.StepUntil(() => !lStage.Gal.HasBindingCharacter("Enemy"), 120));
+            Assert.Equal(-1, lStage.Gal.DirectionValue);
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air_land") || lRat.IsStateEqualsSafe("rise"), 240));
+            Assert.True(lRat.X < lGrabX);
         }
 
         #endregion
