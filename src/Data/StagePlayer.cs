@@ -1100,6 +1100,10 @@ namespace BeatEmUpGame.Data
                     mPlayers[i] = SpawnPlayer(i, lX, GameField.Inst.GetCenterZ(lX), Code.PHYSIC_STAND);
                     mPlayers[i].AddTimer(Code.TIMER_INVENCIBLE, RESPAWN_INVENCIBLE_TIME, false);
                     mPlayers[i].SetBlinkTime(RESPAWN_INVENCIBLE_TIME);
+                    foreach (Cutscene lCutscene in mActiveCutscenes)
+                    {
+                        lCutscene.ReplaceActor(lPlayer, mPlayers[i]);
+                    }
                 }
                 else
                 {

@@ -176,6 +176,28 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void APlayerWhoDiesAndRespawnsDuringACutsceneStillPlaysHisPartInIt()
+        {
+            Stage lStage = new Stage(GameHost.EmptyStage(1600), 1);
+            bool lDone = false;
+            Cutscene.Helper lCutscene = new Cutscene.Helper();
+            lCutscene.Wait(1f);
+            lCutscene.WaitUntilPlayerReady(lCutscene.P1);
+            lCutscene.Do(() => lDone = true);
+            lCutscene.End();
+
+            // knocked out, she falls, lies and dies
+            GameCharacter lDead = lStage.Gal;
+            lDead.SetNum(Code.NUM_LIFE, 0);
+            lDead.SetFlag(Code.FLAG_ALMOST_DEAD, true);
+            lDead.ForceRequestState(Code.DAMAGE_AIR);
+            for (int i = 0; i < 600 && !lDone; i++)
+                lStage.Step();
+            Assert.True(lDone);
+            Assert.NotSame(lDead, lStage.Gal);
+        }
+
+        [Fact]
         public void TheStageIsLostWhenEveryPlayerIsDeadAndWonAtItsEnd()
         {
             Stage lLost = new Stage(GameHost.EmptyStage(1600), 1);

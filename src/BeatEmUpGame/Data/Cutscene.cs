@@ -55,6 +55,17 @@ namespace BeatEmUpGame.Data
             mActors.Add(aActorName, aGameCharacter);
         }
 
+        /// <summary>
+        /// Gives a respawned player the parts his dead self had.
+        /// </summary>
+        public void ReplaceActor(GameCharacter aOld, GameCharacter aNew)
+        {
+            foreach (String lName in mActors.Where(p => p.Value == aOld).Select(p => p.Key).ToList())
+            {
+                mActors[lName] = aNew;
+            }
+        }
+
         public GameCharacter GetActor(String aActorName)
         {
             GameCharacter actor = null;
