@@ -1090,9 +1090,9 @@ namespace BeatEmUpGame.Data
                     continue;
                 }
 
-                // The player is gone: respawn while lives remain
+                // The player is gone: respawn while lives remain (also when he fell as the stage was won: its end scene waits for him)
                 mPlayers[i] = null;
-                if (State == STATE.PLAY && GameSession.Inst.Lives[i] > 0)
+                if (State != STATE.LOSE && GameSession.Inst.Lives[i] > 0)
                 {
                     GameSession.Inst.Lives[i]--;
                     GameSession.Inst.ResetValuesForPlayer(i);

@@ -219,6 +219,17 @@ namespace FightNRage.Tests
             lWon.WalkUntilCamera(900 - 177);
             lWon.Step(2);
             Assert.Equal(StagePlayer.STATE.WIN, lWon.Player.State);
+
+            // knocked out as the stage is won, she comes back for its end
+            GameSession.Inst.Lives[0] = 1;
+            GameCharacter lKnockedOut = lWon.Gal;
+            lKnockedOut.SetNum(Code.NUM_LIFE, 0);
+            lKnockedOut.SetFlag(Code.FLAG_ALMOST_DEAD, true);
+            lKnockedOut.ForceRequestState(Code.DAMAGE_AIR);
+            for (int i = 0; i < 600 && lWon.Gal == lKnockedOut; i++)
+                lWon.Step();
+            Assert.NotNull(lWon.Gal);
+            Assert.NotSame(lKnockedOut, lWon.Gal);
         }
 
         [Fact]
