@@ -317,6 +317,14 @@ namespace FightNRage.Tests
             }
         }
 
+        /// <summary>Takes the character's last life as a hit would: it falls, lies and dies.</summary>
+        public static void KnockOut(GameCharacter aCharacter)
+        {
+            aCharacter.SetNum(Code.NUM_LIFE, 0);
+            aCharacter.SetFlag(Code.FLAG_ALMOST_DEAD, true);
+            aCharacter.ForceRequestState(Code.DAMAGE_AIR);
+        }
+
         /// <summary>A stage of no sectors from 0 to aRightWall.</summary>
         public static StageData EmptyStage(int aRightWall)
         {

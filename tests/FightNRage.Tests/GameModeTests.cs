@@ -155,7 +155,7 @@ namespace FightNRage.Tests
             Assert.Same(lFirstRound, SimpleGame.Inst.StateManager.CurrentState);
 
             // its life runs out as a hit takes the last of it
-            KnockOut(lLoser);
+            GameHost.KnockOut(lLoser);
 
             Assert.True(RunUntil(lGame, () => VsModeListener.Round == 1, 60 * 15));
             Assert.True(RunUntil(lGame, () => IsPlaying && SimpleGame.Inst.StateManager.CurrentState != lFirstRound, 300));
@@ -166,19 +166,12 @@ namespace FightNRage.Tests
             for (int lRound = 2; lRound <= 3; lRound++)
             {
                 Assert.True(RunUntil(lGame, () => IsPlaying && !StagePlayer.Inst.PassiveMode, 60 * 8));
-                KnockOut(StagePlayer.Inst.GetPlayerByIndex(0));
+                GameHost.KnockOut(StagePlayer.Inst.GetPlayerByIndex(0));
                 Assert.True(RunUntil(lGame, () => VsModeListener.Round == lRound || StagePlayer.Inst.GameOver, 60 * 15));
             }
             Assert.True(StagePlayer.Inst.GameOver);
             Assert.Equal(1, VsModeListener.VictoryCountP2);
             Assert.NotNull(StagePlayer.Inst.GetPlayerByIndex(0));
-        }
-
-        static void KnockOut(GameCharacter aFighter)
-        {
-            aFighter.SetNum(Code.NUM_LIFE, 0);
-            aFighter.SetFlag(Code.FLAG_ALMOST_DEAD, true);
-            aFighter.ForceRequestState(Code.DAMAGE_AIR);
         }
 
         [Fact]

@@ -188,9 +188,7 @@ namespace FightNRage.Tests
 
             // knocked out, she falls, lies and dies
             GameCharacter lDead = lStage.Gal;
-            lDead.SetNum(Code.NUM_LIFE, 0);
-            lDead.SetFlag(Code.FLAG_ALMOST_DEAD, true);
-            lDead.ForceRequestState(Code.DAMAGE_AIR);
+            GameHost.KnockOut(lDead);
             for (int i = 0; i < 600 && !lDone; i++)
                 lStage.Step();
             Assert.True(lDone);
@@ -223,9 +221,7 @@ namespace FightNRage.Tests
             // knocked out as the stage is won, she comes back for its end
             GameSession.Inst.Lives[0] = 1;
             GameCharacter lKnockedOut = lWon.Gal;
-            lKnockedOut.SetNum(Code.NUM_LIFE, 0);
-            lKnockedOut.SetFlag(Code.FLAG_ALMOST_DEAD, true);
-            lKnockedOut.ForceRequestState(Code.DAMAGE_AIR);
+            GameHost.KnockOut(lKnockedOut);
             for (int i = 0; i < 600 && lWon.Gal == lKnockedOut; i++)
                 lWon.Step();
             Assert.NotNull(lWon.Gal);
