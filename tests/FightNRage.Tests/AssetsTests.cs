@@ -255,8 +255,8 @@ namespace FightNRage.Tests
             public void Render(float aDeltaTime)
             {
                 var lPainter = new IxnoNix.Framework.Utils.Painter();
-                IxnoNix.Framework.App.Display.MainSurface.Clear(IxnoNix.Core.Palette.BLACK);
-                lPainter.DrawText("FIGHT", Font, new IxnoNix.Core.Vector2D(10, 10), 100, IxnoNix.Core.Palette.WHITE);
+                IxnoNix.Framework.App.Display.MainSurface.Clear(IxnoNix.Core.Palette.WHITE);
+                lPainter.DrawText("FIGHT", Font, new IxnoNix.Core.Vector2D(10, 10), 100, IxnoNix.Core.Palette.BLACK);
                 lPainter.Draw(IxnoNix.Framework.App.Display.MainSurface, aDeltaTime);
             }
 
@@ -265,6 +265,9 @@ namespace FightNRage.Tests
             }
         }
 
+        /// <summary>
+        /// Dark text on a light panel: only the glyphs darken it, the rest of each glyph's cell stays clear.
+        /// </summary>
         [Fact]
         public void AFontMeasuresAndDrawsAString()
         {
@@ -278,7 +281,7 @@ namespace FightNRage.Tests
             {
                 for (int x = 0; x < lState.Width; x++)
                 {
-                    if (lState.Pixels[(y * lState.Width + x) * 4 + 1] > 128)
+                    if (lState.Pixels[(y * lState.Width + x) * 4 + 1] < 128)
                     {
                         Assert.InRange(x, 10, 10 + 5 * 7 - 1);
                         Assert.InRange(y, 10, 10 + 12 - 1);
@@ -286,7 +289,7 @@ namespace FightNRage.Tests
                     }
                 }
             }
-            Assert.True(lLit > 20, lLit + " lit pixels");
+            Assert.InRange(lLit, 20, 5 * 7 * 12 / 2);
         }
     }
 }
