@@ -586,6 +586,8 @@ namespace BeatEmUpGame.Data
                 if (lType.DisplayNames != null && lType.DisplayNames.Length > 0)
                 {
                     string lName = lType.DisplayNames[Math.Min(lVariation, lType.DisplayNames.Length - 1)];
+                    if (lName.StartsWith("CH_NAME"))
+                        lName = Assets.TEXT_MANAGER.GetText(lName);
                     c.SetProperty(PROPERTY_DISPLAY_NAME, lName);
                     c.SetProperty(PROPERTY_DISPLAY_NAME_UPPER, lName.ToUpperInvariant());
                 }

@@ -219,6 +219,16 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void TheLeadersLifeBarShowsTheTextOfHisNameKey()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lLeader = lStage.AddEnemy("leader", 60);
+
+            Code.Utils.InitializeEnemyValues(lLeader, "LEADER_NORMAL");
+            Assert.Equal("LEADER", Code.GetEnemyEnergyBarData(lLeader, 0, 0, null).Name);
+        }
+
+        [Fact]
         public void WalkingIntoAnEnemyGrabsItAndAttackThrowsIt()
         {
             Stage lStage = new Stage();
