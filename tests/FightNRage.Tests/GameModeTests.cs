@@ -103,6 +103,15 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void AnEndingStagesCaptionIsItsShortName()
+        {
+            SimpleGame lGame = StartGame();
+            Commands.StartTestStage("ending_outside_fortress");
+            Assert.True(RunUntil(lGame, () => IsPlaying, 300));
+            Assert.Equal("ENDING", GameSession.Inst.CurrentStageDisplayName);
+        }
+
+        [Fact]
         public void HowToPlayRunsThroughItsLessonsAsThePlayerAttacksAndThenTheArcadeStarts()
         {
             SimpleGame lGame = StartGame();
