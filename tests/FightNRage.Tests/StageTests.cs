@@ -228,6 +228,63 @@ namespace FightNRage.Tests
             Assert.NotSame(lKnockedOut, lWon.Gal);
         }
 
+        /// <summary>
+        /// Runs aWork in the app's first update on the fake core (the editors draw with the app's default images), then closes it.
+        /// </summary>
+        class AppWork : IAppListener
+        {
+            public Action Work;
+            public void Initialize() { }
+            public void Update(float aDeltaTime) { Work(); App.Close(); }
+            public void Render(float aDeltaTime) { }
+            public void Deinitialize() { }
+        }
+
+        /// <summary>
+        /// Holds the keys for one update of the stage data editor, which then draws itself.
+        /// </summary>
+        static void Press(StageDataEditor aEditor, params Key[] aKeys)
+        {
+            KeyboardState lState = KeyboardState.Empty;
+            foreach (Key lKey in aKeys)
+                lState.AddKey(lKey);
+            Keyboard.Process(lState);
+            aEditor.ProcessInput();
+            aEditor.DrawHud(new Painter(), 1f, 0f, 1f, Coord2D.Zero, Coord2D.Zero);
+            Keyboard.Process(KeyboardState.Empty);
+        }
+
+        [Fact]
+        public void TheStageDataEditorShowsAndEditsEveryEntryOfEveryStageFile()
+        {
+            new Stage(GameHost.EmptyStage(1600));
+            GameHost.RunApp(new AppWork { Work = () =>
+            {
+                foreach (string lFile in Directory.GetFiles("assets/stages", "*[st].xml"))
+                {
+                    Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, Path.GetFileName(lFile).Replace("[st].xml", ""));
+                    StageData lData = new StageData();
+                    StageDataEditor lEditor = new StageDataEditor(lData, true, aPassedZones => { });
+                    // sectors, their waves, then each wave's entries one by one; Tab goes on to the next sector's waves
+                    Press(lEditor, Key.Z);
+                    Press(lEditor, Key.Enter);
+                    foreach (StageData.Wave lWave in lData.Sectors.SelectMany(s => s.Waves))
+                    {
+                        Press(lEditor, Key.Enter);
+                        foreach (StageData.ObjectEntry lEntry in lWave.ObjectEntries)
+                        {
+                            // its category to the next one and back (an event's next is a plain entry)
+                            Press(lEditor, Key.C);
+                            Press(lEditor, Key.LShift, Key.C);
+                            Press(lEditor, Key.Tab);
+                        }
+                        Press(lEditor, Key.Escape);
+                        Press(lEditor, Key.Tab);
+                    }
+                }
+            } });
+        }
+
         [Fact]
         public void BackgroundAndPhysicsFilesLoadIntoTheBackgroundAndTheCollisionMap()
         {
