@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml;
 using BeatEmUpGame;
 using BeatEmUpGame.Data;
+using BeatEmUpGame.GameStates;
 using BeatEmUpGame.Scripts;
 using BeatEmUpGame.Tools;
 using DorteRia;
@@ -283,6 +284,38 @@ namespace FightNRage.Tests
                     }
                 }
             } });
+        }
+
+        [Fact]
+        public void OneKeyPressInTheGlobalsEditorChangesAValueByOneStep()
+        {
+            GameHost.LoadGame();
+            Globals.SetGlobalString(Constants.V_AUTO_LOAD_ACCESS, STAGE_KEY);
+            string lFirst = null;
+            GameHost.FakeCore lCore = new GameHost.FakeCore { OneUpdateAFrame = true };
+            lCore.KeysDown = u =>
+            {
+                if (u == 10)
+                {
+                    // the editor opens on the first of the variables' names
+                    lFirst = Globals.GlobalVariables.GetValueNames().Where(n => !n.StartsWith("$")).OrderBy(n => n).First();
+                    Globals.SetGlobalNumber(lFirst, 5);
+                    return new[] { Key.G };
+                }
+                if (u == 20)
+                    App.Close();
+                return u == 15 ? new[] { Key.Right } : new Key[0];
+            };
+            Program.ENABLE_EDITORS = true;
+            try
+            {
+                GameHost.RunApp(new SimpleGame(new TestState(), 0f, null, null) { UseDefaultTransition = false }, lCore);
+            }
+            finally
+            {
+                Program.ENABLE_EDITORS = false;
+            }
+            Assert.Equal(6f, Globals.GetGlobalFloat(lFirst, 0f));
         }
 
         [Fact]

@@ -168,10 +168,6 @@ namespace BeatEmUpGame.Data
             else if (mEditMode == EDITION_MODE.GLOBALS)
             {
                 mVariableEditor.Update(aDelta);
-                if (mVariableEditor.ProcessInput(aDelta))
-                {
-                    mEditMode = EDITION_MODE.NONE;
-                }
             }
             else if (mEditMode == EDITION_MODE.PHYSICS)
             {
@@ -715,6 +711,7 @@ namespace BeatEmUpGame.Data
                 if (mCaptureCount > 1000) { mCapturing = false; }
                 else if (!IxnoNix.Framework.App.Inst.DebugPause || mCaptureUpdate)
                 {
+                    System.IO.Directory.CreateDirectory("capture");
                     Assets.SURFACE_INGAME.GetBitmap().Save("capture/zzz_capture_" + (1000 + mCaptureCount++).ToString().Substring(1) + ".png");
                     mCaptureUpdate = false;
                 }
