@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using BeatEmUpGame.GameUI;
 using IxnoNix.Core;
 using IxnoNix.Framework;
@@ -225,6 +226,7 @@ namespace BeatEmUpGame
             if (key == (int)Key.F12)
             {
                 string nameOfTheFile = Program.GetDateString();
+                Directory.CreateDirectory("capture");
 
                 if (CtrlDown)
                 {
@@ -483,6 +485,7 @@ namespace BeatEmUpGame
                         ? App.Display.MainSurface.GetBitmap()
                         : Assets.SURFACE_INGAME.GetBitmap();
 
+                    Directory.CreateDirectory("capture");
                     bitmap.Save("capture/frame_" + (LastSavedImageIndex % 10000).ToString("00000") + ".png");
                     Console.WriteLine("Saved Frame: " + LastSavedImageIndex + " from frame number " + ReplayScreenSavePosition);
 
