@@ -219,6 +219,21 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void AnEnemyThePlayerDefeatsCountsTowardItsCharacterInTheShop()
+        {
+            Stage lStage = new Stage();
+            GameCharacter lRat = lStage.AddEnemy("rat", 20);
+            lRat.SetNum(Code.NUM_LIFE, 1f);
+            int lCount = SaveData.Inst.GetCharacterDefeatCount(Constants.CHARACTER_TYPE.RAT);
+            uint lDefeated = SaveData.Inst.DefeatedCount;
+
+            lStage.Press("atk");
+            Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air"), 30));
+            Assert.Equal(lCount + 1, SaveData.Inst.GetCharacterDefeatCount(Constants.CHARACTER_TYPE.RAT));
+            Assert.Equal(lDefeated + 1, SaveData.Inst.DefeatedCount);
+        }
+
+        [Fact]
         public void WalkingIntoAnEnemyGrabsItAndAttackThrowsIt()
         {
             Stage lStage = new Stage();

@@ -1235,6 +1235,8 @@ namespace BeatEmUpGame.Scripts
 					if (Code.IsPlayer(aAggressor))
 					{
 						GameSession.Inst.DefeatedEnemies[playerIndex]++;
+						SaveData.Inst.DefeatedCount++;
+						SaveData.Inst.NotifyEnemyDead(aVictim.CurrentDescriptor.Name);
 					}
 
 					if (Code.IsPlayer(aVictim))
