@@ -231,6 +231,11 @@ namespace FightNRage.Tests
             Assert.True(lStage.StepUntil(() => lRat.IsStateEqualsSafe("damage_air"), 30));
             Assert.Equal(lCount + 1, SaveData.Inst.GetCharacterDefeatCount(Constants.CHARACTER_TYPE.RAT));
             Assert.Equal(lDefeated + 1, SaveData.Inst.DefeatedCount);
+
+            // the title's demo, whose players are all the CPU, counts none
+            Commands.SetAllCpuPlayers();
+            CharacterMethods.ProcessDamage(lStage.Gal, lStage.AddEnemy("rat", 40), 1000f, true);
+            Assert.Equal(lCount + 1, SaveData.Inst.GetCharacterDefeatCount(Constants.CHARACTER_TYPE.RAT));
         }
 
         [Fact]

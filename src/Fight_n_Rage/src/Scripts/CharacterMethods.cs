@@ -1235,8 +1235,11 @@ namespace BeatEmUpGame.Scripts
 					if (Code.IsPlayer(aAggressor))
 					{
 						GameSession.Inst.DefeatedEnemies[playerIndex]++;
-						SaveData.Inst.DefeatedCount++;
-						SaveData.Inst.NotifyEnemyDead(aVictim.CurrentDescriptor.Name);
+						if (!Commands.IsDemoMode())
+						{
+							SaveData.Inst.DefeatedCount++;
+							SaveData.Inst.NotifyEnemyDead(aVictim.CurrentDescriptor.Name);
+						}
 					}
 
 					if (Code.IsPlayer(aVictim))
