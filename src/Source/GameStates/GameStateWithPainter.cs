@@ -98,8 +98,10 @@ namespace BeatEmUpGame.GameStates
 
             IDrawableSurface lScreen = App.Display.MainSurface;
             Shader lTvFrame = Assets.SHADER_TV_FRAME.GetBaseShader() != null ? Assets.SHADER_TV_FRAME : null;
+            mScreenPainter.AddSmoothingChange(true);
             mScreenPainter.AddShaderModeChange(lTvFrame);
             mScreenPainter.DrawBitmap(lInGame.GetBitmap(), 0, 0, (float)lScreen.Width / lInGame.Width, (float)lScreen.Height / lInGame.Height, Palette.WHITE, 1f);
+            mScreenPainter.AddSmoothingChange(false);
             mScreenPainter.AddShaderModeChange(null);
 
             FrontPaint(mScreenPainter);
