@@ -291,6 +291,7 @@ namespace BeatEmUpGame.GameUI
                         Interpolation.Jump(
                             Interpolation.EaseOutQuad(focusValue)) * -24);
 
+            g.ApplyTransformation(Transformation.Create(Constants.SCREEN_WIDTH / 2, Constants.SCREEN_HEIGHT / 2));
             g.ApplyTransformation(Transformation.Create(left, top));
             g.ApplyTransformation(Transformation.Create(0, 0, scalingFactorX, scalingFactorY, 0));
 
@@ -302,6 +303,7 @@ namespace BeatEmUpGame.GameUI
 
             g.ApplyTransformation(Transformation.Create(0, 0, 1.0f / scalingFactorX, 1 / scalingFactorY, 0));
             g.ApplyTransformation(Transformation.Create(-left, -top));
+            g.ApplyTransformation(Transformation.Create(-Constants.SCREEN_WIDTH / 2, -Constants.SCREEN_HEIGHT / 2));
 
             bounds.X = X + offsetX;
             bounds.Y = Y + offsetY;
