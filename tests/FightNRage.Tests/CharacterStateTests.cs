@@ -58,6 +58,15 @@ namespace FightNRage.Tests
                 Pad.SetDir("dpad", aX, aY);
             }
 
+            /// <summary>Walks Gal into a rat placed aOffsetX away until she grabs it; the rat.</summary>
+            public GameCharacter GrabRat(int aOffsetX)
+            {
+                GameCharacter lRat = AddEnemy("rat", aOffsetX);
+                HoldDir(Math.Sign(aOffsetX), 0);
+                Assert.True(StepUntil(() => StateOf(Gal) == "GAL_GRAB", 120));
+                return lRat;
+            }
+
             public void Press(string aButton)
             {
                 Pad.SetPressed(aButton, true);
@@ -252,10 +261,7 @@ namespace FightNRage.Tests
         public void WalkingIntoAnEnemyGrabsItAndAttackThrowsIt()
         {
             Stage lStage = new Stage();
-            GameCharacter lRat = lStage.AddEnemy("rat", 30);
-
-            lStage.HoldDir(1, 0);
-            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            GameCharacter lRat = lStage.GrabRat(30);
             Assert.True(lStage.Gal.HasBindingCharacter("Enemy"));
 
             lStage.Step(2);
@@ -273,9 +279,7 @@ namespace FightNRage.Tests
         public void AnEnemyLetGoWhenTheHolderLeavesHerGrabFacesHer()
         {
             Stage lStage = new Stage();
-            GameCharacter lRat = lStage.AddEnemy("rat", -30);
-            lStage.HoldDir(-1, 0);
-            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            GameCharacter lRat = lStage.GrabRat(-30);
             lStage.HoldDir(0, 0);
 
             lStage.Gal.ForceRequestState("stand");
@@ -288,9 +292,7 @@ namespace FightNRage.Tests
         public void HoldingBackAsSheThrowsTurnsHerAndTheEnemyLandsBehindWhereSheFaced()
         {
             Stage lStage = new Stage();
-            GameCharacter lRat = lStage.AddEnemy("rat", 30);
-            lStage.HoldDir(1, 0);
-            Assert.True(lStage.StepUntil(() => StateOf(lStage.Gal) == "GAL_GRAB", 120));
+            GameCharacter lRat = lStage.GrabRat(30);
             float lGrabX = lStage.Gal.X;
 
             lStage.Step(2);
