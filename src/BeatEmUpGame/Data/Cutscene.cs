@@ -1224,7 +1224,7 @@ namespace BeatEmUpGame.Data
             {
                 ActorDoSomething(aActor, STATE.ActionCode(delegate(GameCharacter o)
                     {
-                        o.SetNumRelative("_max_life", MathBasics.Round(o.GetNum("_max_life", 1) * aLifeMultiplyValue));
+                        o.SetNum("_max_life", MathBasics.Round(o.GetNum("_max_life", 1) * aLifeMultiplyValue));
                         o.SetNum("_life", o.GetNum("_max_life"));
                     }));
             }
