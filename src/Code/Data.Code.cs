@@ -24,7 +24,7 @@ namespace BeatEmUpGame.Data {
         
         internal static bool IsLifeInDanger(GameCharacter o)
         {
-            return IsHyperMode(o) || o.GetNum(NUM_LIFE, 0) >= (int)(o.GetNum(NUM_LIFE_MAX) / 4);
+            return IsHyperMode(o) || o.GetNum(NUM_LIFE, 0) < (int)(o.GetNum(NUM_LIFE_MAX) / 4);
         }
         
         internal static void PutLifeMark(GameCharacter o)
@@ -243,10 +243,10 @@ namespace BeatEmUpGame.Data {
                 foreach (Rectangle rectangle in rectangles) {
                     x = rectangle.CenterX;
                     y = rectangle.CenterY;
-                    MakeSelfAnimEffect(o, anim, x * o.DirectionValue, y, 0, forward, additive, depth, color, 1);
+                    MakeSelfAnimEffect(o, anim, x, y, 0, forward, additive, depth, color, 1);
                 }
             } else {
-                MakeSelfAnimEffect(o, anim, x * o.DirectionValue, y, 0, forward, additive, depth, color, 1);
+                MakeSelfAnimEffect(o, anim, x, y, 0, forward, additive, depth, color, 1);
             }
         }
 
