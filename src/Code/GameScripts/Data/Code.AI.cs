@@ -43,11 +43,11 @@ namespace BeatEmUpGame.Data
                             { 
                                 switch(aDistance)
                                 {
-                                    case DISTANCE_TYPE.CLOSE: if(TryPerformState(c, "close_attack")) Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true;
-                                    case DISTANCE_TYPE.MID: if(TryPerformState(c, "mid_attack")) Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true;
-                                    case DISTANCE_TYPE.FAR: if(TryPerformState(c, "far_attack")) Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true;
-                                    case DISTANCE_TYPE.ANY: if(TryPerformState(c, "free_attack")) Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true;
-                                    case DISTANCE_TYPE.SIDE: if(TryPerformState(c, "side_attack")) Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true;
+                                    case DISTANCE_TYPE.CLOSE: if(TryPerformState(c, "close_attack")) { Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true; } break;
+                                    case DISTANCE_TYPE.MID: if(TryPerformState(c, "mid_attack")) { Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true; } break;
+                                    case DISTANCE_TYPE.FAR: if(TryPerformState(c, "far_attack")) { Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true; } break;
+                                    case DISTANCE_TYPE.ANY: if(TryPerformState(c, "free_attack")) { Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true; } break;
+                                    case DISTANCE_TYPE.SIDE: if(TryPerformState(c, "side_attack")) { Code.ActionCpuResetAttackTemptation(c); c.SetProperty(P_LAST_AI_DECISION, aType.ToString()); return true; } break;
                                 }
                             }
                             break;
