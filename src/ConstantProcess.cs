@@ -326,69 +326,67 @@ namespace BeatEmUpGame
                     pc = 0;
                 }
 
-                if (Assets.SHADER_TV_FRAME.GetBaseShader() == null)
+                if (Assets.SHADER_TV_FRAME.GetBaseShader() != null)
                 {
-                    return;
+                    Assets.SHADER_TV_FRAME.SetParameter("curveValue", MathBasics.Median(0, 2, pc));
+                    Assets.SHADER_TV_FRAME.SetParameter("bleedValue", MathBasics.Median(0, 1, pc));
+
+                    // -- SCANLINES SHADERS
+
+                    float ps = MathBasics.GetProportionAt(Data.SaveData.Inst.CurrentDisplayScanlines, 0, 10);
+                    ps = mScanlines = MathBasics.MoveValue(mScanlines, ps, moveSpeed);
+
+                    if (Debugging.DisableShaders)
+                    {
+                        ps = 0;
+                    }
+
+                    Assets.SHADER_TV_FRAME.SetParameter("scanlinesValue", MathBasics.Median(0, 1, ps));
+                    Assets.SHADER_TV_FRAME.SetParameter("colorGain", MathBasics.Median(0, 0.75f, ps));
+
+                    // -- SATURATION SHADERS
+
+                    float sat = MathBasics.GetProportionAt(Data.SaveData.Inst.CurrentDisplayColor, 0, 10);
+                    sat = mSaturation = MathBasics.MoveValue(mSaturation, sat, moveSpeed);
+
+                    if (Debugging.DisableShaders)
+                    {
+                        sat = 1;
+                    }
+
+                    Assets.SHADER_TV_FRAME.SetParameter("grayscaleValue", MathBasics.Median(1, 0, sat));
+
+                    // -- CONTRAST / BRIGHTNESS SHADERS
+
+                    float gain = MathBasics.GetValuePortion(Data.SaveData.Inst.CurrentDisplayContrast, 0, 10);
+                    gain = mGain = MathBasics.MoveValue(mGain, gain, moveSpeed);
+
+                    if (gain < 0.50)
+                    {
+                        gain = MathBasics.Median(0.9f, 1.5f, (gain * 2f));
+                        gain *= 0.85f;
+                    }
+                    else
+                    {
+                        gain = MathBasics.Median(1.5f, 3f, ((gain - 0.5f) * 2f));
+                    }
+
+                    if (Debugging.DisableShaders)
+                    {
+                        gain = 1;
+                    }
+
+                    Assets.SHADER_TV_FRAME.SetParameter("contrast", gain);
+
+                    float brightness = MathBasics.GetValuePortion(Data.SaveData.Inst.CurrentDisplayContrast, 0, 2);
+                    brightness = mBrightness = MathBasics.MoveValue(mBrightness, brightness, moveSpeed);
+
+                    if (Debugging.DisableShaders)
+                    {
+                        brightness = 1;
+                    }
+                    Assets.SHADER_TV_FRAME.SetParameter("brightness", MathBasics.Median(0.1f, 0, brightness));
                 }
-
-                Assets.SHADER_TV_FRAME.SetParameter("curveValue", MathBasics.Median(0, 2, pc));
-                Assets.SHADER_TV_FRAME.SetParameter("bleedValue", MathBasics.Median(0, 1, pc));
-
-                // -- SCANLINES SHADERS
-
-                float ps = MathBasics.GetProportionAt(Data.SaveData.Inst.CurrentDisplayScanlines, 0, 10);
-                ps = mScanlines = MathBasics.MoveValue(mScanlines, ps, moveSpeed);
-
-                if (Debugging.DisableShaders)
-                {
-                    ps = 0;
-                }
-
-                Assets.SHADER_TV_FRAME.SetParameter("scanlinesValue", MathBasics.Median(0, 1, ps));
-                Assets.SHADER_TV_FRAME.SetParameter("colorGain", MathBasics.Median(0, 0.75f, ps));
-
-                // -- SATURATION SHADERS
-
-                float sat = MathBasics.GetProportionAt(Data.SaveData.Inst.CurrentDisplayColor, 0, 10);
-                sat = mSaturation = MathBasics.MoveValue(mSaturation, sat, moveSpeed);
-
-                if (Debugging.DisableShaders)
-                {
-                    sat = 1;
-                }
-
-                Assets.SHADER_TV_FRAME.SetParameter("grayscaleValue", MathBasics.Median(1, 0, sat));
-
-                // -- CONTRAST / BRIGHTNESS SHADERS
-
-                float gain = MathBasics.GetValuePortion(Data.SaveData.Inst.CurrentDisplayContrast, 0, 10);
-                gain = mGain = MathBasics.MoveValue(mGain, gain, moveSpeed);
-
-                if (gain < 0.50)
-                {
-                    gain = MathBasics.Median(0.9f, 1.5f, (gain * 2f));
-                    gain *= 0.85f;
-                }
-                else
-                {
-                    gain = MathBasics.Median(1.5f, 3f, ((gain - 0.5f) * 2f));
-                }
-
-                if (Debugging.DisableShaders)
-                {
-                    gain = 1;
-                }
-
-                Assets.SHADER_TV_FRAME.SetParameter("contrast", gain);
-
-                float brightness = MathBasics.GetValuePortion(Data.SaveData.Inst.CurrentDisplayContrast, 0, 2);
-                brightness = mBrightness = MathBasics.MoveValue(mBrightness, brightness, moveSpeed);
-
-                if (Debugging.DisableShaders)
-                {
-                    brightness = 1;
-                }
-                Assets.SHADER_TV_FRAME.SetParameter("brightness", MathBasics.Median(0.1f, 0, brightness));
 
                 // -- SOUND
 
