@@ -86,7 +86,7 @@ namespace IxnoNix.Framework {
 			get {
 				Transformation ret = new Transformation();
 				ret.position = position * -1;
-				ret.scale = scale.Divide(ret.scale);
+				ret.scale = Core.Vector2D.One.Divide(scale);
 				ret.rotation = -rotation;
 				return ret;
 			}
