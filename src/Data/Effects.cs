@@ -457,7 +457,7 @@ namespace BeatEmUpGame.Data
                 g.DrawVLine(rect.X + (int)(mMarkValue * rect.Width - 1.0f), rect.Top - auxMarkExtraSize, rect.Height + (auxMarkExtraSize * 2), Palette.WHITE, aAlpha * auxMarkAlpha);
             }
 
-            if (ShowNumbers)
+            if (ShowNumbers && Font != null)
             {
                 g.DrawText(mLifeNum.ToString() + "/" + mMaxLifeNum, Font, new Vector2D(rect.X, rect.Y), 0, Palette.WHITE);
             }
