@@ -366,6 +366,7 @@ namespace BeatEmUpGame.Scripts.ModeListeners
                         mDifficulty = Constants.DIFFICULTY.INSANE;
                         break;
                 }
+                Commands.SetDifficultyValues(mDifficulty);
                 Globals.SetGlobalBool("enable_food", false);
                 Globals.SetGlobalBool("enable_weapons", false);
                 Globals.SetGlobalBool("enable_powerups", false);
