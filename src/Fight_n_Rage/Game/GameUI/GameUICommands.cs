@@ -139,7 +139,7 @@ namespace BeatEmUpGame.GameUI
             bool matched = false;
             foreach (TEnum i in values)
             {
-                if (SaveData.Inst.IsEnumValueAvailable<TEnum>(current))
+                if (SaveData.Inst.IsEnumValueAvailable<TEnum>(i.ToString()))
                 {
                     if (!matched && i.ToString() == current)
                         matched = true;
