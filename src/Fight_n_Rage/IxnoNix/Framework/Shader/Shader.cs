@@ -210,7 +210,7 @@ namespace IxnoNix.Framework {
 
             public string Type { get { return mType; } }
 
-            public int ValueCount { get { return mValues.Length; } }
+            public int ValueCount { get { return mValues == null ? 0 : mValues.Length; } }
             public float GetValue(int index) {
                 return mValues[index];
             }
