@@ -564,6 +564,7 @@ namespace IxnoNix.PlatformGame
             int maxHeight =
                 Math.Max(aObj.RectForH.Bottom, aObj.RectForV.Bottom) - minY;
 
+            aPosition = new Vector2D(aPosition.X + minX, aPosition.Y + minY);
             minY = 0;
 
             for (; minY < maxHeight; minY += this.TileHeight)
@@ -576,7 +577,7 @@ namespace IxnoNix.PlatformGame
                         aPosition.X + minX, aPosition.Y + minY));
                 }
 
-                if (minX < maxWidth)
+                if (minX >= maxWidth)
                 {
                     // Set the max width
                     minX = maxWidth;
@@ -586,7 +587,7 @@ namespace IxnoNix.PlatformGame
                         aPosition.X + minX, aPosition.Y + minY));
                 }
             }
-            if (minY < maxHeight)
+            if (minY >= maxHeight)
             {
                 // Set the max height
                 minY = maxHeight;
@@ -597,7 +598,7 @@ namespace IxnoNix.PlatformGame
                     yield return this.GetAt(new Vector2D(
                         aPosition.X + minX, aPosition.Y + minY));
                 }
-                if (minX < maxWidth)
+                if (minX >= maxWidth)
                 {
                     // Set the max width
                     minX = maxWidth;
