@@ -198,9 +198,6 @@ namespace IxnoNix.Framework.Utils.Animation {
 				}
 			} else {
 				SetFrame(mFrameIndex - 1);
-				if (OnFrameChanged != null) {
-					OnFrameChanged(mFrameIndex, GetCurrentFrameByIndex());
-				}
 			}
 		}
 		private void SetFrame(int aFrameIndex) {
