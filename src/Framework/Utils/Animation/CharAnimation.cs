@@ -181,8 +181,8 @@ namespace IxnoNix.Framework.Utils.Animation {
 							if (image != null) {
 								float SCALE_X = aScaleX * spr.ScaleX;
 								float SCALE_Y = aScaleY * spr.ScaleY;
-								float X = aX + spr.OffsetX * SCALE_X;
-								float Y = aY + spr.OffsetY * SCALE_Y;
+								float X = aX + spr.OffsetX * aScaleX;
+								float Y = aY + spr.OffsetY * aScaleY;
 								aPainter.DrawImage(image, X, Y, SCALE_X, SCALE_Y, spr.Rotation * Math.Sign(aScaleX) * Math.Sign(aScaleY), aColor, aAlpha * spr.Alpha);
 							}
 						}
