@@ -555,6 +555,8 @@ namespace IxnoNix.Framework.Utils.Input
             this.mReadingMode = false;
 
             this.mSavedStates.Clear();
+            this.mSavedStates.Add(mPrevState);
+            this.mSavedStates.Add(mCurrState);
             this.mSavePos = 0;
             this.mStreamSavePos = 0;
         }
