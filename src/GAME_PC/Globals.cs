@@ -225,6 +225,7 @@ namespace BeatEmUpGame
             code.CheckErrors();
 
             code.Run(GlobalVariables);
+            includedFiles.Remove(path);
             return null;
         }
 
