@@ -4,6 +4,7 @@ using System.Linq;
 using IxnoNix.Core;
 using System.Xml;
 using System.Xml.Linq;
+using System.Globalization;
 namespace IxnoNix.Framework.Utils.Animation
 {
     public class CharAnimationLibrary : Asset
@@ -234,12 +235,12 @@ namespace IxnoNix.Framework.Utils.Animation
                                 spr.Image     = xSub.Attributes["image"    ].Value;
                                 spr.OffsetX   = int.Parse(xSub.Attributes["xOffset"].Value);
                                 spr.OffsetY   = int.Parse(xSub.Attributes["yOffset"].Value);
-                                spr.ScaleX    = float.Parse(xSub.Attributes["xScale" ].Value);
-                                spr.ScaleY    = float.Parse(xSub.Attributes["yScale" ].Value);
-                                spr.Rotation  = float.Parse(xSub.Attributes["rotation"].Value);
+                                spr.ScaleX    = float.Parse(xSub.Attributes["xScale" ].Value, CultureInfo.InvariantCulture);
+                                spr.ScaleY    = float.Parse(xSub.Attributes["yScale" ].Value, CultureInfo.InvariantCulture);
+                                spr.Rotation  = float.Parse(xSub.Attributes["rotation"].Value, CultureInfo.InvariantCulture);
                                 if (xSub.Attributes["alpha"] != null)
                                 {
-                                    spr.Alpha = float.Parse(xSub.Attributes["alpha"].Value);
+                                    spr.Alpha = float.Parse(xSub.Attributes["alpha"].Value, CultureInfo.InvariantCulture);
                                 }
                                 else
                                     spr.Alpha = 1;
