@@ -224,13 +224,13 @@ namespace IxnoNix.Core
 
 		public static int Round(float aNum)
 		{
-			if((int)aNum + .5f < aNum)
+			if((float)Math.Floor(aNum) + .5f < aNum)
 			{
-				return (int)aNum + 1;
+				return (int)Math.Floor(aNum) + 1;
 			}
 			else
 			{
-				return (int)aNum;
+				return (int)Math.Floor(aNum);
 			}
 		}
 
