@@ -57,7 +57,10 @@ namespace OpenTK_Implementation
                 {
                     using (var uncompressedStream = new System.IO.Compression.GZipStream(compressedStream, System.IO.Compression.CompressionMode.Decompress))
                     {
-                        bitmap = new System.Drawing.Bitmap(uncompressedStream);
+                        var memoryStream = new MemoryStream();
+                        uncompressedStream.CopyTo(memoryStream);
+                        memoryStream.Position = 0;
+                        bitmap = new System.Drawing.Bitmap(memoryStream);
                     }
                 }
             }
