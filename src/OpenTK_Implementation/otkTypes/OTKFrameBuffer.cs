@@ -121,6 +121,9 @@ namespace OpenTK_Implementation.otkTypes {
         {
             mWidth = aWidth;
             mHeight = aHeight;
+            mFullRect = new Rectangle(0, 0, aWidth, aHeight);
+            mClipRect = mFullRect;
+            mClipRectMustChange = true;
         }
 
         public void Clear(Color aColor)
@@ -304,8 +307,10 @@ namespace OpenTK_Implementation.otkTypes {
 
         public void Dispose()
         {
-            mTexture.Dispose();
-            GL.DeleteFramebuffers(1, ref mFrameBufferId);
+            if (mTexture != null)
+                mTexture.Dispose();
+            if (!mIsBackBuffer)
+                GL.DeleteFramebuffers(1, ref mFrameBufferId);
         }
 
         static bool CheckFboStatus()
