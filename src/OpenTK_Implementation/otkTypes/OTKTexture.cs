@@ -93,6 +93,10 @@ namespace OpenTK_Implementation.otkTypes {
         public void SetPixel(Coord2D aPos, Color aColor)
         {
             mOriginal.SetPixel(aPos.X, aPos.Y, System.Drawing.Color.FromArgb(aColor.A, aColor.R, aColor.G, aColor.B));
+            byte[] pixel = new byte[] { (byte)aColor.B, (byte)aColor.G, (byte)aColor.R, (byte)aColor.A };
+            GL.BindTexture(TextureTarget.Texture2D, mTextureId);
+            GL.TexSubImage2D(TextureTarget.Texture2D, 0, aPos.X, aPos.Y, 1, 1,
+                            OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, pixel);
         }
 
         public void SetPixels(byte[] aPixels) {
