@@ -82,7 +82,7 @@ namespace DorteRia{
                 mTeamEntries[lChar.Team].Remove(lChar);
             }
 
-            foreach(GameCharacter lDeadFighter in mDeadGameCharacters){
+            foreach(IGameCharacter lDeadFighter in mDeadGameCharacters){
                 foreach(IGameCharacter lFighter in mGameCharacters){
                     lFighter.NotifyGameCharacterDead(lDeadFighter.Id);
                 }
@@ -243,7 +243,7 @@ namespace DorteRia{
 
         public void TryRemoveGameCharacter(uint aId){
             IGameCharacter lChar = GetGameCharacterById(aId);
-            if(mDeadGameCharacters.Contains(lChar)){
+            if(lChar == null || mDeadGameCharacters.Contains(lChar)){
                 return;
             }
             RemoveGameCharacter(aId);
