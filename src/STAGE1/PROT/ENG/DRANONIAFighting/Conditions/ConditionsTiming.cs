@@ -139,7 +139,7 @@ namespace DorteRia
 				public bool IsTrue(GameCharacter aObject)
 				{
 					if (mExact == true) {
-						return MathBasics.PassedTimeLoop(aObject.TotalLifeTime + mLifeTimeLoopOf, aObject.CurrentDelta, mLifeTimeLoopOf);
+						return MathBasics.PassedTimeLoop(aObject.TotalLifeTime + mOffset, aObject.CurrentDelta, mLifeTimeLoopOf);
 					} else {
 						return ((aObject.TotalLifeTime + mOffset) % (mLifeTimeLoopOf * 2)) < mLifeTimeLoopOf;
 					}
