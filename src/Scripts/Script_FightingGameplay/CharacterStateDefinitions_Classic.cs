@@ -122,6 +122,7 @@ public partial class CharacterStateDefinitions : GameCharacterStateComposer
         AddAction(ACT_PLAY_WIND_SOUND(Snd("grab_attack_wind_sound", "SND_WIND_STRONG")));
 
         AddTriggerOnce("cut grab");
+        AddCondition(COND_IS_TEMP_FLAG_DISABLED("dont_cut"));
         AddCondition(Not(COND_HAS_BINDING_ENEMY));
         AddAction(RequestState("stand"));
 
