@@ -1709,7 +1709,7 @@ namespace BeatEmUpGame.Tools
 		{
 			var objectType= StageEntriesDefinitions.Inst.Get(entry.Type);
 
-			if (objectType.Group != StageData.ObjectType.GROUP_TYPE.ENEMY && objectType.Group != StageData.ObjectType.GROUP_TYPE.BREAKABLE_OBJECT)
+			if (objectType == null || (objectType.Group != StageData.ObjectType.GROUP_TYPE.ENEMY && objectType.Group != StageData.ObjectType.GROUP_TYPE.BREAKABLE_OBJECT))
 			{
 				return null;
 			}
