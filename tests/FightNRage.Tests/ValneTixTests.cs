@@ -162,6 +162,9 @@ namespace FightNRage.Tests
             var context = Run("x = 1; if (x == 1) { y = 2; end; y = 3; } x = 5;");
             Assert.Equal(1f, Number(context, "x"));
             Assert.Equal(2f, Number(context, "y"));
+
+            context = Run("x = 1; { { end; } x = 2; } x = 3;");
+            Assert.Equal(1f, Number(context, "x"));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace ValneTix
             {
                 IValue wRes = it.Evaluate(aContext);
                 if(it.MustRun && wRes.Type == ValueType.CODE)
-                    wRes.AsCode.Run(aContext);
+                    wRes = wRes.AsCode.Run(aContext);
                 if(wRes.IsEnd)
                     return ValueVoid.EndCommand;
             }
