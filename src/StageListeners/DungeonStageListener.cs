@@ -82,7 +82,11 @@ namespace BeatEmUpGame.Scripts.StageListeners
 
         void PerformDanger()
         {
-            if (mFinalCutscene) return;
+            if (mFinalCutscene)
+            {
+                mUseGuide = true;
+                return;
+            }
 
             Helper h = new Helper();
 
