@@ -226,6 +226,8 @@ namespace BeatEmUpGame.Tools
                         }
                         else
                         {
+                            if (col0 != col1)
+                                mTextField.SetCursorAt(0, col, false);
                             mTextField.WriteText("   ", false);
                         }
                     }
@@ -262,6 +264,7 @@ namespace BeatEmUpGame.Tools
                         if(selection != "")
                         {
                             mClipboard = selection;
+                            App.Inst.CallEvent("copy:" + mClipboard);
                             mTextField.Delete();
                         }
                     }
