@@ -168,6 +168,15 @@ namespace FightNRage.Tests
         }
 
         [Fact]
+        public void SignsRightAfterAnAssignmentOrComparisonAndALastStatementWithoutSemicolonParse()
+        {
+            var context = Run("a =-1; b = a ==-1; c = a");
+            Assert.Equal(-1f, Number(context, "a"));
+            Assert.True(Bool(context, "b"));
+            Assert.Equal(-1f, Number(context, "c"));
+        }
+
+        [Fact]
         public void CommentsAreIgnored()
         {
             var context = Run("// x = 5;\nx = 1; /* x = 2;\n x = 3; */ y = x; // y = 4;");

@@ -173,7 +173,7 @@ namespace ValneTix
                         }
                     }
 
-                    if (!IsOperator (ch)) {
+                    if (!IsOperator (ch) || ((ch == '-' || ch == '!') && (IsAssignator (buffer) || IsComparativeOperator (buffer)))) {
                         AddCodeFragment (IsAssignator(buffer) ? CodeFragment.ValueType.ASSIGNATOR : CodeFragment.ValueType.OPERATOR, buffer,
                             line, stringInitCol);
                         mode = kModeSTART;
@@ -852,6 +852,9 @@ namespace ValneTix
                 leftStatement = ComposeParentesisValue (ref carry);
             }
 
+            if (carry >= mCodeFragments.Count) {
+                return leftStatement;
+            }
             currentFragment = mCodeFragments [carry];
             int nextPrecedence = currentFragment.PresedenceValue;
             string op = "";
@@ -891,6 +894,9 @@ namespace ValneTix
                     leftStatement = new XOr(leftStatement, rightStatement) { Line = currentFragment.Line, Column = currentFragment.Column };
                 }
 
+                if (carry >= mCodeFragments.Count) {
+                    return leftStatement;
+                }
                 currentFragment = mCodeFragments [carry];
                 nextPrecedence = currentFragment.PresedenceValue;
             }
