@@ -627,7 +627,7 @@ namespace BeatEmUpGame.Data {
 
                     if ((stepX == 1 && blockX >= aX) || (stepX == -1 && blockX <= aX))
                     {
-                        blockX -= cb.Length;
+                        blockX -= cb.Length * stepX;
                         break;
                     }
 
@@ -639,7 +639,7 @@ namespace BeatEmUpGame.Data {
                     return 0;
                 }
 
-                return cb.GetAltitudeAt((aX - blockX * stepX)) + blockOffset;
+                return cb.GetAltitudeAt((aX - blockX) * stepX) + blockOffset;
             }
 
             public int StartX
@@ -1227,8 +1227,8 @@ namespace BeatEmUpGame.Data {
             finalZ = aZ + aVDisplacement;
 
             CollisionMap.OptimizationCell cell = mCollisionMap.GetCellAt((int)aX);
-            int nowPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)aZ) : this.GetFloorAtCell(aObj.Id, cell, (int)aX, (int)aZ, aIgnoreTempPlatforms);
-            int nextPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)finalZ) : this.GetFloorAtCell(aObj.Id, cell, (int)aX, (int)finalZ, aIgnoreTempPlatforms);
+            int nowPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)aZ) : this.GetFloorAtCell((aObj != null) ? aObj.Id : 0u, cell, (int)aX, (int)aZ, aIgnoreTempPlatforms);
+            int nextPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)finalZ) : this.GetFloorAtCell((aObj != null) ? aObj.Id : 0u, cell, (int)aX, (int)finalZ, aIgnoreTempPlatforms);
             bool keepUp = (nowPlatformAltitude != (int)aZ);
 
             if (nextPlatformAltitude < (int)aY)
@@ -1295,7 +1295,7 @@ namespace BeatEmUpGame.Data {
                 return;
             }
 
-            int floorAtPos = (aIgnoreWalls) ? mCollisionMap.GetFloorAtWithoutWalls((int)aX, (int)aZ) : this.GetFloorAt(aObj.Id, (int)aX, (int)aZ, aIgnoreTempPlatforms);
+            int floorAtPos = (aIgnoreWalls) ? mCollisionMap.GetFloorAtWithoutWalls((int)aX, (int)aZ) : this.GetFloorAt((aObj != null) ? aObj.Id : 0u, (int)aX, (int)aZ, aIgnoreTempPlatforms);
             if (finalY >= floorAtPos)
             {
                 collides = true;
