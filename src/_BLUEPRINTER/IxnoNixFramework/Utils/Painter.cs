@@ -547,7 +547,6 @@ namespace IxnoNix.Framework.Utils
         protected override void OnDraw(IDrawableSurface aSurface, float aDt)
         {
             base.OnDraw(aSurface, aDt);
-            TempMatrix = aSurface.GetMatrix();
             mLastDrawInstructionsCount = mDrawInstructions.Count;
             Color oldColor = aSurface.Color;
             BLEND_MODE oldBlendMode = aSurface.BlendMode;
@@ -560,6 +559,7 @@ namespace IxnoNix.Framework.Utils
             aSurface.BlendMode = BlendMode;
             aSurface.Smoothing = Smoothing;
             aSurface.ApplyMatrixTransformation(this.Transformation);
+            TempMatrix = aSurface.GetMatrix();
             aSurface.Shader = this.Shader;
 
             int nextBlendChange = mBlendModeChanges.Count == 0 ? -1 : mBlendModeChanges.First().CurrentCount;
@@ -568,18 +568,20 @@ namespace IxnoNix.Framework.Utils
             if (nextBlendChange != -1 || nextShaderChange != -1)
             {
                 int currentInstruction = 0;
+                int blendIndex = 0;
+                int shaderIndex = 0;
                 foreach (IDrawInstruction currentDrawInstruction in mDrawInstructions)
                 {
                     if (currentInstruction == nextBlendChange)
                     {
-                        aSurface.BlendMode = mBlendModeChanges.First().BlendMode;
-                        mBlendModeChanges.RemoveAt(0);
-                        nextBlendChange = mBlendModeChanges.Count == 0 ? -1 : mBlendModeChanges.First().CurrentCount;
+                        aSurface.BlendMode = mBlendModeChanges[blendIndex].BlendMode;
+                        blendIndex++;
+                        nextBlendChange = blendIndex >= mBlendModeChanges.Count ? -1 : mBlendModeChanges[blendIndex].CurrentCount;
                     }
 
                     if (currentInstruction == nextShaderChange)
                     {
-                        ChangeShader sc = mShaderChanges.First();
+                        ChangeShader sc = mShaderChanges[shaderIndex];
                         aSurface.Shader = sc.Shader;
                         if (sc.ShaderParams != null)
                         {
@@ -589,8 +591,8 @@ namespace IxnoNix.Framework.Utils
                             }
                         }
 
-                        mShaderChanges.RemoveAt(0);
-                        nextShaderChange = mShaderChanges.Count == 0 ? -1 : mShaderChanges.First().CurrentCount;
+                        shaderIndex++;
+                        nextShaderChange = shaderIndex >= mShaderChanges.Count ? -1 : mShaderChanges[shaderIndex].CurrentCount;
                     }
 
                     currentDrawInstruction.Draw(aSurface);
@@ -847,7 +849,7 @@ namespace IxnoNix.Framework.Utils
                     }
 
 
-                    this.AddSpriteDrawInstruction(new SpriteDrawInstruction(aImage.Bitmap, 
+                    mDrawInstructions.Add(new SpriteDrawInstruction(aImage.Bitmap, 
                         Vector2D.Zero, 
                         imgRect, 
                         new Vector2D(Math.Max(aZone.X, x), Math.Max(aZone.Y, y)), 
