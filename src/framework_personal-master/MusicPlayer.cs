@@ -258,7 +258,7 @@ namespace IxnoNix.Framework.Utils
 				if (keyValuePair.Key == mCurrentMusic)
 				{
 					musicToWatch = keyValuePair.Value;
-					mCurrentPlayingMusic = keyValuePair.Key;
+					if (mCurrentPlayingMusic != keyValuePair.Key) CurrentPlayingMusic = keyValuePair.Key;
 				}
 				else
 				{
