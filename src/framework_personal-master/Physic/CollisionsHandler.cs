@@ -77,7 +77,8 @@ namespace IxnoNix.Framework.Utils.Physic
 								for (int otherInstanceIndex = mColisionableInstances[otroCount].Count - 1;
 									otherInstanceIndex >= 0; otherInstanceIndex--)
 								{
-									if (mColisionableInstances[otroCount][otherInstanceIndex].GetCollider(this) != null &&
+									if ((otroCount != myCategory || otherInstanceIndex < myInstanceIndex) &&
+										mColisionableInstances[otroCount][otherInstanceIndex].GetCollider(this) != null &&
 										mColisionableInstances[myCategory][myInstanceIndex].GetCollider(
 										this).IsCollideWith(
 										mColisionableInstances[otroCount][otherInstanceIndex].GetCollider(this)))
@@ -189,6 +190,8 @@ namespace IxnoNix.Framework.Utils.Physic
 
 			foreach (ICollisionable colIns in mColisionableInstances[aOtherCategory])
 			{
+				if (colIns.GetCollider(this) == null)
+					continue;
 				dist = Vector2D.Distance(aPos, colIns.GetCollider(this).Pos);
 				if (dist < minDist)
 				{
