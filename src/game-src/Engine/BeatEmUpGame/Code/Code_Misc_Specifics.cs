@@ -464,7 +464,7 @@ namespace BeatEmUpGame.Data
                            //each pig should do its own job, so, the sumopig doesn't wait fatpig run and kill the player before
                            if (pig.CurrentState.Name == "SUMOPIG_PRE_RUN_SILENT")
                                return false;
-                           if (o.CurrentState.Name == "SUMOPIG_CPU_RUN")
+                           if (pig.CurrentState.Name == "SUMOPIG_CPU_RUN")
                                return false;
                            
                        }
