@@ -286,7 +286,7 @@ namespace IxnoNix.Framework.Utils.Tiles
                     {
                         obj.ShapeType = ObjectLayer.Object.SHAPE_TYPE.TILE_STAMP;
                         obj.Rectangle = new Rectangle(lX, lY, TileSize.X, TileSize.Y);
-                        obj.TileId = int.Parse(child.Attributes["gid"].Value);
+                        obj.TileId = TileLayer.TData.CreateFromUInt(UInt32.Parse(child.Attributes["gid"].Value)).Id;
                     }
                     else if (child.Attributes["width"] != null) //Rectangle object
                     {
@@ -331,8 +331,8 @@ namespace IxnoNix.Framework.Utils.Tiles
                             }
                         }
 
-                        if (obj.ShapeType == ObjectLayer.Object.SHAPE_TYPE.POLY_LINE ||
-                            obj.ShapeType == ObjectLayer.Object.SHAPE_TYPE.POLYGON)
+                        if (lChild.Name == "polyline" ||
+                            lChild.Name == "polygon")
                         {
                             string[] lPoints = lChild.Attributes["points"].Value.Split(' ');
                             foreach (string lP in lPoints)
@@ -1150,8 +1150,8 @@ namespace IxnoNix.Framework.Utils.Tiles
                                 int lP = 1;
                                 for (; lP < Points.Count; lP++)
                                     g.DrawLine(
-                                        Points[lP - 1].ToVector2D() + Pos.ToVector2D(),
-                                        Points[lP].ToVector2D() + Pos.ToVector2D(),
+                                        Points[lP - 1].ToVector2D() + new Vector2D(aX, aY),
+                                        Points[lP].ToVector2D() + new Vector2D(aX, aY),
                                         aLineColor,
                                         aAlpha);
 
@@ -1159,8 +1159,8 @@ namespace IxnoNix.Framework.Utils.Tiles
                                 {
                                     if (mShapeType == SHAPE_TYPE.POLYGON)
                                         g.DrawLine(
-                                        Points[lP - 1].ToVector2D() + Pos.ToVector2D(),
-                                        Points[0].ToVector2D() + Pos.ToVector2D(),
+                                        Points[lP - 1].ToVector2D() + new Vector2D(aX, aY),
+                                        Points[0].ToVector2D() + new Vector2D(aX, aY),
                                         aLineColor,
                                         aAlpha);
                                 }
