@@ -4,6 +4,7 @@ using IxnoNix.Core;
 using IxnoNix.Framework;
 using IxnoNix.Framework.Utils;
 using System.Linq;
+using System.Globalization;
 
 
 namespace BeatEmUpGame.Data
@@ -577,11 +578,11 @@ namespace BeatEmUpGame.Data
                 if (this.mBackground.Version == -1)
                 {
                     array = item.Attributes["parallax"].Value.Split(',');
-                    this.Parallax = new IxnoNix.Core.Coord2D(IxnoNix.Core.MathBasics.Round(float.Parse(array[0]) * 100f), IxnoNix.Core.MathBasics.Round(float.Parse(array[1]) * 100f));
+                    this.Parallax = new IxnoNix.Core.Coord2D(IxnoNix.Core.MathBasics.Round(float.Parse(array[0], CultureInfo.InvariantCulture) * 100f), IxnoNix.Core.MathBasics.Round(float.Parse(array[1], CultureInfo.InvariantCulture) * 100f));
                     array = item.Attributes["auto_scroll"].Value.Split(',');
-                    this.AutoDisplacement = new IxnoNix.Core.Coord2D(IxnoNix.Core.MathBasics.Round(float.Parse(array[0]) * 100f), IxnoNix.Core.MathBasics.Round(float.Parse(array[1]) * 100f));
+                    this.AutoDisplacement = new IxnoNix.Core.Coord2D(IxnoNix.Core.MathBasics.Round(float.Parse(array[0], CultureInfo.InvariantCulture) * 100f), IxnoNix.Core.MathBasics.Round(float.Parse(array[1], CultureInfo.InvariantCulture) * 100f));
                     this.Color = IxnoNix.Core.Palette.CreateColor("#" + item.Attributes["color"].Value);
-                    this.Alpha = (byte)(float.Parse(item.Attributes["alpha"].Value) * 255f);
+                    this.Alpha = (byte)(float.Parse(item.Attributes["alpha"].Value, CultureInfo.InvariantCulture) * 255f);
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxnoNix.Core;
 using System.Linq;
+using System.Globalization;
 
 namespace IxnoNix.Framework.Utils
 {
@@ -209,7 +210,7 @@ namespace IxnoNix.Framework.Utils
             else if (code.StartsWith(Code.WAIT_SECONDS))
             {
                 float floatValue = 0;
-                float.TryParse(code.Substring(Code.WAIT_SECONDS.Length), out floatValue);
+                float.TryParse(code.Substring(Code.WAIT_SECONDS.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue);
 
                 mWaitTime = floatValue;
             }
@@ -222,7 +223,7 @@ namespace IxnoNix.Framework.Utils
             else if (code.StartsWith(Code.WAIT_FRAMES))
             {
                 float floatValue = 0;
-                float.TryParse(code.Substring(Code.WAIT_SECONDS.Length), out floatValue);
+                float.TryParse(code.Substring(Code.WAIT_SECONDS.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue);
 
                 mWaitTime = floatValue / 60;
             }

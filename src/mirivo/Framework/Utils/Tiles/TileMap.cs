@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Xml;
 using System.Linq;
+using System.Globalization;
 
 using IxnoNix.Core;
 
@@ -1181,7 +1182,7 @@ namespace IxnoNix.Framework.Utils.Tiles
                 {
                     float lF = aDefaultValue;
                     if (mProperties.ContainsKey(aPropertyName))
-                        float.TryParse(mProperties[aPropertyName], out lF);
+                        float.TryParse(mProperties[aPropertyName], NumberStyles.Float, CultureInfo.InvariantCulture, out lF);
                     return lF;
                 }
 
