@@ -1001,13 +1001,13 @@ namespace BeatEmUpGame.Data {
             // Z movement
             if (displacement.Z != 0)
             {
-                TryZMovement(aObj, x, y, aFrom.Z, displacement.Z, out collidesZ, out z, ignorarMuros, ignorarPlataformasTemporales);
+                TryZMovement(aObj, x, y, aFrom.Z, displacement.Z, out collidesZ, out z, ignorarMuros, ignorarPlataformasTemporales, objId);
             }
 
             // Y movement
             if (displacement.Y != 0)
             {
-                TryAirMovement(aObj, x, y, z, displacement.Y, out collidesY, out y, ignorarMuros, ignorarPlataformasTemporales);
+                TryAirMovement(aObj, x, y, z, displacement.Y, out collidesY, out y, ignorarMuros, ignorarPlataformasTemporales, objId);
             }
 
             PhysicCollisionResult<object> res = new PhysicCollisionResult<object>();
@@ -1221,14 +1221,14 @@ namespace BeatEmUpGame.Data {
             }
         }
 
-        private void TryZMovement(GameCharacter aObj, float aX, float aY, float aZ, float aVDisplacement, out bool collides, out float finalZ, bool aIgnoreWalls, bool aIgnoreTempPlatforms)
+        private void TryZMovement(GameCharacter aObj, float aX, float aY, float aZ, float aVDisplacement, out bool collides, out float finalZ, bool aIgnoreWalls, bool aIgnoreTempPlatforms, uint aObjId)
         {
             collides = false;
             finalZ = aZ + aVDisplacement;
 
             CollisionMap.OptimizationCell cell = mCollisionMap.GetCellAt((int)aX);
-            int nowPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)aZ) : this.GetFloorAtCell((aObj != null) ? aObj.Id : 0u, cell, (int)aX, (int)aZ, aIgnoreTempPlatforms);
-            int nextPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)finalZ) : this.GetFloorAtCell((aObj != null) ? aObj.Id : 0u, cell, (int)aX, (int)finalZ, aIgnoreTempPlatforms);
+            int nowPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)aZ) : this.GetFloorAtCell(aObjId, cell, (int)aX, (int)aZ, aIgnoreTempPlatforms);
+            int nextPlatformAltitude = (aIgnoreWalls) ? cell.GetValidFloorAt((int)finalZ) : this.GetFloorAtCell(aObjId, cell, (int)aX, (int)finalZ, aIgnoreTempPlatforms);
             bool keepUp = (nowPlatformAltitude != (int)aZ);
 
             if (nextPlatformAltitude < (int)aY)
@@ -1285,7 +1285,7 @@ namespace BeatEmUpGame.Data {
             }
         }
 
-        private void TryAirMovement(GameCharacter aObj, float aX, float aY, float aZ, float aYDisplacement, out bool collides, out float finalY, bool aIgnoreWalls, bool aIgnoreTempPlatforms)
+        private void TryAirMovement(GameCharacter aObj, float aX, float aY, float aZ, float aYDisplacement, out bool collides, out float finalY, bool aIgnoreWalls, bool aIgnoreTempPlatforms, uint aObjId)
         {
             collides = false;
             finalY = aY + aYDisplacement;
@@ -1295,7 +1295,7 @@ namespace BeatEmUpGame.Data {
                 return;
             }
 
-            int floorAtPos = (aIgnoreWalls) ? mCollisionMap.GetFloorAtWithoutWalls((int)aX, (int)aZ) : this.GetFloorAt((aObj != null) ? aObj.Id : 0u, (int)aX, (int)aZ, aIgnoreTempPlatforms);
+            int floorAtPos = (aIgnoreWalls) ? mCollisionMap.GetFloorAtWithoutWalls((int)aX, (int)aZ) : this.GetFloorAt(aObjId, (int)aX, (int)aZ, aIgnoreTempPlatforms);
             if (finalY >= floorAtPos)
             {
                 collides = true;

@@ -224,13 +224,14 @@ namespace IxnoNix.Core
 
 		public static int Round(float aNum)
 		{
-			if((float)Math.Floor(aNum) + .5f < aNum)
+			int floor = (int)Math.Floor(aNum);
+			if(floor + .5f < aNum)
 			{
-				return (int)Math.Floor(aNum) + 1;
+				return floor + 1;
 			}
 			else
 			{
-				return (int)Math.Floor(aNum);
+				return floor;
 			}
 		}
 
