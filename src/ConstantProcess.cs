@@ -484,7 +484,7 @@ namespace BeatEmUpGame
                         : Assets.SURFACE_INGAME.GetBitmap();
 
                     Directory.CreateDirectory("capture");
-                    bitmap.Save("capture/frame_" + (LastSavedImageIndex % 10000).ToString("00000") + ".png");
+                    bitmap.Save("capture/frame_" + (LastSavedImageIndex % 100000).ToString("00000") + ".png");
                     Console.WriteLine("Saved Frame: " + LastSavedImageIndex + " from frame number " + ReplayScreenSavePosition);
 
                     App.Inst.IgnoreCurrentFrameSkip = true;

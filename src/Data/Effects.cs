@@ -334,7 +334,7 @@ namespace BeatEmUpGame.Data
             if (aData.MaxLife != mMaxLife)
             {
                 mMaxLife = aData.MaxLife;
-                mLastRectangleWidth = mMaxLife % MaxWidth;
+                mLastRectangleWidth = ((mMaxLife - 1) % MaxWidth) + 1;
             }
             mRealLife = aData.Life;
             if (mShowLife > mRealLife)
@@ -368,7 +368,7 @@ namespace BeatEmUpGame.Data
             {
                 return;
             }
-            int aExtraLives = aAuxShowLife / MaxWidth;
+            int aExtraLives = Math.Min(aAuxShowLife / MaxWidth, (mMaxLife - 1) / MaxWidth);
             Color colLife;
             Color colDamage;
             Color colProgress;
@@ -518,23 +518,23 @@ namespace BeatEmUpGame.Data
             rect.X = aX;
             rect.Y = aY;
             rect.Height = Height;
-            int aAuxExtraLives = showLife / MaxWidth;
-            int aAuxLifeExtraLives = life / MaxWidth;
+            int aAuxExtraLives = Math.Min(showLife / MaxWidth, (maxLife - 1) / MaxWidth);
+            int aAuxLifeExtraLives = Math.Min(life / MaxWidth, (maxLife - 1) / MaxWidth);
             int auxCut = (int)(mLastRectangleWidthValue + aX);
             if (aAuxExtraLives == 0)
             {
                 rect.Width = Math.Min(maxLife, MaxWidth);
             }
-            else if (aAuxExtraLives == (maxLife / MaxWidth))
+            else if (aAuxExtraLives == ((maxLife - 1) / MaxWidth))
             {
-                rect.Width = maxLife % MaxWidth;
+                rect.Width = ((maxLife - 1) % MaxWidth) + 1;
             }
             else
             {
                 rect.Width = MaxWidth;
             }
-            int auxShowLife = showLife % MaxWidth;
-            int auxLife = life % MaxWidth;
+            int auxShowLife = showLife - aAuxExtraLives * MaxWidth;
+            int auxLife = life - aAuxLifeExtraLives * MaxWidth;
             if (aAuxLifeExtraLives > aAuxExtraLives)
             {
                 progressRect = rect;

@@ -12,6 +12,7 @@ namespace BeatEmUpGame.GameStates
 
 		protected override void OnStart()	
 		{
+			SaveData.Inst.TotalGalleryTime++;
 			mBackground = Commands.CreateEmptyBackground();
 			mBackground.ApplyXML(PathIndexer.GetXml(Commands.GetAutoFileName("bg", "shop_bg")));
 		
@@ -45,7 +46,6 @@ namespace BeatEmUpGame.GameStates
 		{		
 			base.Update(aDelta);
 			mBackground.Update(aDelta);
-			SaveData.Inst.TotalGalleryTime++;
 			mBannerTime += aDelta;
 
 			if (!mExit && !mMusicalEvent && StateTime > 0.5f)

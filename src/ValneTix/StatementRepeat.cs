@@ -24,7 +24,8 @@ namespace ValneTix
             }
 
             for(int i = 0;i < wRes.AsNumber; i++)
-                mAction.Run(aContext);
+                if (mAction.Run(aContext).IsEnd)
+                    break;
 
             return new ValueVoid();
         }

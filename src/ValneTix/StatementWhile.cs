@@ -28,7 +28,8 @@ namespace ValneTix
                 if (!wRes.AsBool)
                     break;
 
-                mAction.Run(aContext);
+                if (mAction.Run(aContext).IsEnd)
+                    break;
             }
 
             return new ValueVoid();

@@ -242,5 +242,22 @@ namespace FightNRage.Tests
             Assert.Equal(2000, SaveData.Inst.GetScoreAttackScore("gal"));
             Assert.True(RunUntil(lGame, () => StagePlayer.Inst.GameOver, 60 * 6));
         }
+
+        [Fact]
+        public void TheShopWelcomesTheFirstVisitAndWelcomesBackTheNext()
+        {
+            SimpleGame lGame = StartGame();
+            var lGirlText = typeof(ShopState).GetField("mGirlOriginalText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Func<object> lWelcome = () => SimpleGame.Inst.StateManager.CurrentState is ShopState ? lGirlText.GetValue(SimpleGame.Inst.StateManager.CurrentState) : null;
+
+            Commands.GoToShop();
+            Assert.True(RunUntil(lGame, () => lWelcome() != null, 300));
+            Assert.Equal(Assets.TEXT_MANAGER.GetText("SHOP_WELCOME"), lWelcome());
+
+            Commands.GoToShop();
+            Assert.True(RunUntil(lGame, () => lWelcome() == null, 300));
+            Assert.True(RunUntil(lGame, () => lWelcome() != null, 300));
+            Assert.NotEqual(Assets.TEXT_MANAGER.GetText("SHOP_WELCOME"), lWelcome());
+        }
     }
 }

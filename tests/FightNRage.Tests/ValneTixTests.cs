@@ -165,6 +165,9 @@ namespace FightNRage.Tests
 
             context = Run("x = 1; { { end; } x = 2; } x = 3;");
             Assert.Equal(1f, Number(context, "x"));
+
+            context = Run("x = 0; repeat(5) { x += 1; end; }");
+            Assert.Equal(1f, Number(context, "x"));
         }
 
         [Fact]

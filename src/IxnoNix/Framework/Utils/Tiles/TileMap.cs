@@ -361,7 +361,7 @@ namespace IxnoNix.Framework.Utils.Tiles
             }
 
             mObjectLayers.Add(layer);
-            mObjectsLayersByName.Add(layer.Name, layer);
+            mObjectsLayersByName[layer.Name] = layer;
         }
 
         private void ReadProperties(XmlNode n)
