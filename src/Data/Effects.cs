@@ -518,16 +518,17 @@ namespace BeatEmUpGame.Data
             rect.X = aX;
             rect.Y = aY;
             rect.Height = Height;
-            int aAuxExtraLives = Math.Min(showLife / MaxWidth, (maxLife - 1) / MaxWidth);
-            int aAuxLifeExtraLives = Math.Min(life / MaxWidth, (maxLife - 1) / MaxWidth);
+            int auxLastBar = (maxLife - 1) / MaxWidth;
+            int aAuxExtraLives = Math.Min(showLife / MaxWidth, auxLastBar);
+            int aAuxLifeExtraLives = Math.Min(life / MaxWidth, auxLastBar);
             int auxCut = (int)(mLastRectangleWidthValue + aX);
             if (aAuxExtraLives == 0)
             {
                 rect.Width = Math.Min(maxLife, MaxWidth);
             }
-            else if (aAuxExtraLives == ((maxLife - 1) / MaxWidth))
+            else if (aAuxExtraLives == auxLastBar)
             {
-                rect.Width = ((maxLife - 1) % MaxWidth) + 1;
+                rect.Width = mLastRectangleWidth;
             }
             else
             {
